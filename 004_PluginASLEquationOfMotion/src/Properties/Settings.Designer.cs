@@ -1,0 +1,13 @@
+using System.Configuration;
+
+namespace Plugin_ASLEquationOfMotion.Properties
+{
+    [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "17.5.0.0")]
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = (Settings)Synchronized(new Settings());
+
+        public static Settings Default => defaultInstance;
+    }
+
+}

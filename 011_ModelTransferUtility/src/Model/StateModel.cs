@@ -1,0 +1,111 @@
+using System;
+using System.Collections.ObjectModel;
+
+namespace ModelTransferUtility.Model
+{
+    [Serializable()]
+    public class ParameterModel
+    {
+        public long AffectedParameterID { get; set; }
+        public double? MildValue { get; set; }
+        public double? ModerateValue { get; set; }
+        public double SevereValue { get; set; }
+        public long VariableID { get; set; }
+        
+
+        public ParameterModel(DiseaseStateDB.AffectedParameters param)
+        {
+           AffectedParameterID = param.AffectedParameterID;
+            if (param.MildValue != null)
+            MildValue = (double)param.MildValue;
+            if (param.ModerateValue != null)
+            ModerateValue = (double)param.ModerateValue;
+            SevereValue = param.SevereValue;
+            VariableID = param.VariableID;
+          
+        }
+
+        public DiseaseStateDB.AffectedParameters ConvertToDbParam()
+        {
+            DiseaseStateDB.AffectedParameters paramOut = new DiseaseStateDB.AffectedParameters();
+
+            paramOut.AffectedParameterID = AffectedParameterID;
+            if (MildValue != null)
+                paramOut.MildValue = MildValue;
+            if (ModerateValue != null)
+                paramOut.ModerateValue = ModerateValue;
+            paramOut.SevereValue = SevereValue;
+            paramOut.VariableID = VariableID;
+            
+
+            return paramOut;
+
+        }
+        
+    }
+
+    [Serializable()]
+    public class StateModel 
+    {
+        public string Name { get; set; }
+
+        public string ImageSource { get; set; }
+
+        public long PatientTypeID { get; set; }
+
+        public long Immutable { get; set; }
+
+        public long StateID { get; set; }
+        public long PatTypStateID { get; set; }
+
+        public ObservableCollection<ParameterModel> AffectedParameters { get; set; }
+
+
+        public StateModel(DiseaseStateDB.States state)
+        {
+            Name = state.Name;
+            ImageSource = state.ImageSource;
+            PatientTypeID = state.PatientTypeID;
+            Immutable = (long)state.Immutable;
+            StateID = state.StateID;
+            if (state.PatTypStateID.HasValue)
+            {
+                PatTypStateID = state.PatTypStateID.Value;
+            }
+
+            else
+            {
+                PatTypStateID = StateID;
+            }
+
+            AffectedParameters = new ObservableCollection<ParameterModel>();
+            foreach (var param in state.AffectedParameters)
+            {
+                ParameterModel p = new ParameterModel(param);
+                AffectedParameters.Add(p);
+            }
+        }
+
+        public DiseaseStateDB.States ConvertToDbState()
+        {
+            DiseaseStateDB.States stateOut = new DiseaseStateDB.States();
+            stateOut.Name = this.Name;
+            stateOut.ImageSource = this.ImageSource;
+            stateOut.PatientTypeID = this.PatientTypeID;
+            stateOut.Immutable = this.Immutable;
+            stateOut.StateID = this.StateID;
+            stateOut.PatTypStateID = this.PatTypStateID;
+
+             foreach (var param in AffectedParameters)
+             {
+                 stateOut.AffectedParameters.Add(param.ConvertToDbParam());
+             }
+
+            return stateOut;
+        }
+
+
+    }
+    
+
+}
