@@ -16,7 +16,7 @@ namespace AltaLor.SDK.Bridge
         /// Request/response pipe to the bridge. Each command is written as one line and answered
         /// with one line, so calls must not overlap or replies will be read by the wrong caller.
         /// </summary>
-        private NamedPipeClientStream client = new NamedPipeClientStream("ZalrevelAPIWrapper");
+        private NamedPipeClientStream client = new NamedPipeClientStream("LaerdalAPIWrapper");
         private StreamReader reader;
         private StreamWriter writer;
         private bool exitCommand;
@@ -77,9 +77,9 @@ namespace AltaLor.SDK.Bridge
         public void StartServer()
         {
             // The bridge pushes messages over a second pipe in which this side is the server. The
-            // bridge must connect to "ZalrevelAPIEvents" before any message is read.
+            // bridge must connect to "LaerdalAPIEvents" before any message is read.
             serverThread = Task.Factory.StartNew(() => {
-                NamedPipeServerStream server = new NamedPipeServerStream("ZalrevelAPIEvents");                
+                NamedPipeServerStream server = new NamedPipeServerStream("LaerdalAPIEvents");                
                 server.WaitForConnection();
                 StreamReader reader = new StreamReader(server);
                 StreamWriter writer = new StreamWriter(server);
@@ -354,11 +354,11 @@ namespace AltaLor.SDK.Bridge
         {
             if (intubated.HasValue)
             {
-                writer.WriteLine($"STEM|{intubated}");
+                writer.WriteLine($"RIGHTSTEM|{intubated}");
             }
             else
             {
-                writer.WriteLine("STEM");
+                writer.WriteLine("RIGHTSTEM");
             }
 
             writer.Flush();

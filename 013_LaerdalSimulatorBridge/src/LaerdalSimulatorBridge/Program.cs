@@ -133,6 +133,7 @@ namespace LaerdalSimulatorBridge
                                             manikinage = PeltaBex.TELRAVIOConnector.ManikinAge;
                                         }
                                         manikinname = PeltaBex.TELRAVIOConnector.ManikinName;
+                                        InitializeParameters(PeltaBex.TELRAVIOConnector.manikin);
                                         // Every successful CONNECT forces lung mode 3. The setter
                                         // ignores this while the lungMode parameter is null.
                                         LungMode = 3;
@@ -188,19 +189,19 @@ namespace LaerdalSimulatorBridge
                             break;
 
                         case "VOLUME":
-                            int val = 0;
+                            int val = LungVolume;
                             if (args.Length > 1 && int.TryParse(args[1], out val))
                             {
                                 LungVolume = val;
                             }
-                            // Echoes the value that was parsed, or 0 when the argument is missing
-                            // or not an integer. The reply alone cannot tell "set to 0" apart from
-                            // "rejected".
+                            // Echoes the value that was parsed, the current volume when the
+                            // argument is missing, or 0 when it is not an integer. The reply alone
+                            // cannot tell "set to 0" apart from "rejected".
                             writer.WriteLine($"{val}");
                             break;
 
                         case "LUNGMODE":
-                            int lmode = 0;
+                            int lmode = LungMode;
                             if (args.Length > 1 && int.TryParse(args[1], out lmode))
                             {
                                 LungMode = lmode;
@@ -209,7 +210,7 @@ namespace LaerdalSimulatorBridge
                             break;
 
                         case "RIGHTSTEM":
-                            int rstem = 0;
+                            int rstem = RightMainstem;
                             if (args.Length > 1 && int.TryParse(args[1], out rstem))
                             {
                                 RightMainstem = rstem;
@@ -218,7 +219,7 @@ namespace LaerdalSimulatorBridge
                             break;
 
                         case "ONECOMP":
-                            bool oc = false;
+                            bool oc = OneCompartment;
                             // bool.TryParse accepts only "true" or "false", in any case. "1" and
                             // "0" are rejected and the reply is False.
                             if (args.Length > 1 && bool.TryParse(args[1], out oc))
@@ -226,6 +227,15 @@ namespace LaerdalSimulatorBridge
                                 OneCompartment = oc;
                             }
                             writer.WriteLine($"{oc}");
+                            break;
+
+                        case "INOUT":
+                            int ieo = inEqOut ? 1 : 0;
+                            if (args.Length > 1 && int.TryParse(args[1], out ieo))
+                            {
+                                inEqOut = ieo != 0;
+                            }
+                            writer.WriteLine($"{ieo}");
                             break;
 
                         default:
@@ -407,13 +417,24 @@ namespace LaerdalSimulatorBridge
             }
         }
 
-        bool inEqOut = true;
+        static bool inEqOut = true;
         bool wasPassive = false;
 
         #region Initialize
 
         IManikin manikin;
         System.Threading.Timer updateTimer;
+
+        /// <summary>
+        /// Takes the parameters the commands set from the manikin just connected.
+        /// </summary>
+        static void InitializeParameters(IManikin manikin)
+        {
+            externalVentLungVol = manikin.GetParameterAppValue<int>("External vent volume left and right lungs");
+            intubationMistake = manikin.GetParameterModelInteger("intubationMistakeDetectedByManikin");
+            lungMode = manikin.GetParameterAppValue<int>("External lung mode");
+            oneCompartment = manikin.GetParameterAppValue<bool>("one_compartment");
+        }
         #endregion
     }
 }
