@@ -1,6 +1,6 @@
 using ASLServer.VirtualPatient;
 using Google.Protobuf;
-using AltaLor.Isl.Interface;
+using AltaLor.Isl;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.IO.Ports;
@@ -162,16 +162,16 @@ namespace AltaLor.Isl.Emulator
 
             switch (cmd.CommandId)
             {
-                case LungCommandId.Start:
+                case LungCommandId.LungCommandStartSim:
                     StartSim();
                     break;
-                case LungCommandId.Idle:
+                case LungCommandId.LungCommandStopSim:
                     StopSim();
                     break;
-                case LungCommandId.GetStatus:
+                case LungCommandId.LungCommandGetStatus:
                     GetStatus();
                     break;
-                case LungCommandId.ClearBuffer:
+                case LungCommandId.LungCommandClearModelBuffer:
                     ClearModelBuffer();
                     break;
                 default:
@@ -290,16 +290,16 @@ namespace AltaLor.Isl.Emulator
             _model.SetCompliances(cLeft, cRight);
 
             ResistanceType parabX;
-            if (model.Parabolic == ParabolicResistorType.X500)
+            if (model.Parabolic == ParabolicResistorType.LungParabolicParabolic)
                 parabX = ResistanceType.X500;
-            else if (model.Parabolic == ParabolicResistorType.X100)
+            else if (model.Parabolic == ParabolicResistorType.LungParabolicMixed)
                 parabX = ResistanceType.X100;
             else
                 parabX = ResistanceType.None;
 
             _model.SetResistances(
                 model.RTracheaIn,
-                model.RTracheaIn,
+                model.RTracheaOut,
                 model.RLeftIn,
                 model.RLeftOut,
                 model.RRightIn,
@@ -327,13 +327,13 @@ namespace AltaLor.Isl.Emulator
         {
             switch (e.MessageType)
             {
-                case MessageType.SetOptions:
+                case MessageType.LungSetOptions:
                     SetOptions(e.Data);
                     break;
-                case MessageType.Command:
+                case MessageType.LungSimpleCommand:
                     SimpleCommand(e.Data);
                     break;
-                case MessageType.UpdateModel:
+                case MessageType.LungUpdateModel:
                     UpdateModel(e.Data);
                     break;
                 default:
