@@ -1,9 +1,7 @@
 using System.Collections.Concurrent;
 using System.Reflection.Emit;
-using AslFileHandler.FileRepresentations;
 using AltaLor.SDK.DataModels.ASLData;
 using AltaLor.SDK.PipeLines;
-using RespiScopeLib;
 using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace AltaLor.SDK.Analysis;

@@ -1,4 +1,3 @@
-using AslFileHandler;
 
 namespace AltaLor.SDK.Analysis;
 /// <summary>

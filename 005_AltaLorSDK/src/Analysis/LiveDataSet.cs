@@ -1,4 +1,3 @@
-using AslFileHandler.FileRepresentations;
 
 namespace AltaLor.SDK.Analysis;
 /// <summary>

@@ -1,7 +1,6 @@
 using Handlers;
 using AltaLor.Isl;
 using AltaLor.SDK.DataModels.ASLData;
-using AltaLor.SDK.DataModels.PipeLine;
 using AltaLor.SDK.Logger;
 using AltaLor.SDK.Models;
 using AltaLor.SDK.PipeLines;
@@ -647,7 +646,7 @@ namespace AltaLor.SDK.Devices
             Compliance = (float)lungModel.SimplifiedLungModel.Compliance;
             Console.WriteLine($"Effort {Effort}\nRate {RespRate}\nRIn {ResistanceIn}\nROut {ResistanceOut}\nCompliance {Compliance}");
 
-            iModel.ModelType = LungModelType.BreathingSimulation;
+            iModel.ModelType = LungModelType.LungModelPressure;
             iModel.RTracheaIn = ResistanceIn;
             // When InEqualsOut is set, the inspiratory resistance is used for both directions, and
             // ResistanceOut only feeds the stored field.
@@ -753,7 +752,7 @@ namespace AltaLor.SDK.Devices
             // This local iModel shadows the field, so the instance model used by Start and
             // SetLungModel is left unchanged.
             Isl.LungModel iModel = new Isl.LungModel();
-            iModel.ModelType = LungModelType.BreathingSimulation;
+            iModel.ModelType = LungModelType.LungModelPressure;
             if (R != null)
             {
                 // When only R is given, RTracheaOut is set in the Rout branch below from the

@@ -1,4 +1,5 @@
 using ASLFileHandler;
+using Handlers;
 
 using System;
 using System.Net;
@@ -46,7 +47,13 @@ public class ASLControl
     {
         LungModel,
         Scenario,
-        PhysMod
+        PhysMod,
+        MONITOR,
+        INSTRUCTOR,
+        INIT,
+        UNKNOWN,
+        Standalone,
+        Playback
     }
     public enum AslStateEnum : byte
     {

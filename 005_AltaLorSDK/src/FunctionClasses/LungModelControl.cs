@@ -2,18 +2,11 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using AltaLor.SDK.DataModels;
-using AslLocator;
 using ASLFileHandler;
 using System.ComponentModel.Design;
 using AltaLor.SDK.Models;
-using AltaLor.SDK.Utils;
-using AltaLor.SDK.ModelMappers;
-using RespiPRO;
 using Newtonsoft.Json;
-using AltaLor.SDK.DataObjects;
-using SimulationRTCon.MathExtensions;
 using System.Text.Json;
-using RespiPro_Interface;
 
 namespace AltaLor.SDK.FunctionClasses
 {
@@ -33,7 +26,9 @@ namespace AltaLor.SDK.FunctionClasses
             Adolescent = 2,
             Child = 3,
             Infant = 4,
-            Neonatal = 5
+            Neonatal = 5,
+            Obstructive,
+            Custom
         }
 
         public LungModelData CurrentLungModel 

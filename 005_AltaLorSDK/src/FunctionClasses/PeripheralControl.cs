@@ -1,12 +1,10 @@
 using AltaLor.SDK.DataModels;
 using AltaLor.SDK.FunctionClasses.Helpers_and_Utils;
-using AltaLor.SDK.Logging;
 using AltaLor.SDK.Models;
-using AltaLor.SDK.PatientGenerator.DataModels;
 using AltaLor.SDK.Scenario;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using ScenarioControl;
+using static AltaLor.SDK.FunctionClasses.ScenarioControl;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -299,7 +297,7 @@ namespace AltaLor.SDK.FunctionClasses
             // A live send happens only while simulating, or after start when not in instructor
             // mode. This is the same gate used by UpdateVitals, UpdateImage and UpdateWaveform.
             if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING 
-                || (ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode != ASLControl.ModeEnum.INSTRUCTOR))
+                || (ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode != ASLControl.AslRunMode.INSTRUCTOR))
             {
                 OnDataReceived?.Invoke(new SDKDataReceivedEventArgs
                 {
@@ -1016,7 +1014,7 @@ namespace AltaLor.SDK.FunctionClasses
         /// </summary>
         public async Task AddNote(string note)
         {
-            if (ASLControl.Mode != ASLControl.ModeEnum.INSTRUCTOR)
+            if (ASLControl.Mode != ASLControl.AslRunMode.INSTRUCTOR)
             {
                 OnStoreLearnerNote(note);
             }
@@ -1068,7 +1066,7 @@ namespace AltaLor.SDK.FunctionClasses
             // Resend everything when the session is live (the same live gate used elsewhere) or
             // paused. Otherwise only refresh or stop signals are handled.
             if (!(ASLControl.State != ASLControl.AslStateEnum.SIMULATING
-                && (ASLControl.State != ASLControl.AslStateEnum.SIMULATIONSTARTED || ASLControl.Mode == ASLControl.ModeEnum.INSTRUCTOR))
+                && (ASLControl.State != ASLControl.AslStateEnum.SIMULATIONSTARTED || ASLControl.Mode == ASLControl.AslRunMode.INSTRUCTOR))
                 || ASLControl.State == ASLControl.AslStateEnum.PAUSED)
             {
                 //Emit the current state of things
@@ -1252,7 +1250,7 @@ namespace AltaLor.SDK.FunctionClasses
             try
             {
                 if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING
-                    || (ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode != ASLControl.ModeEnum.INSTRUCTOR))
+                    || (ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode != ASLControl.AslRunMode.INSTRUCTOR))
                 {
                     //Update the waveform description if it has been hidden
                     var waveform = PeripheralHelper.LatestTruMonitorVals.waveforms.FirstOrDefault(x => x.type == wfName);
@@ -1289,7 +1287,7 @@ namespace AltaLor.SDK.FunctionClasses
             
             //Don't send these if instructor mode
             if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING
-                    || (ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode != ASLControl.ModeEnum.INSTRUCTOR))
+                    || (ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode != ASLControl.AslRunMode.INSTRUCTOR))
             {
                 OnDataReceived?.Invoke(new SDKDataReceivedEventArgs
                 {
@@ -1380,7 +1378,7 @@ namespace AltaLor.SDK.FunctionClasses
             try
             {
                 if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING
-                    || (ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode != ASLControl.ModeEnum.INSTRUCTOR))
+                    || (ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode != ASLControl.AslRunMode.INSTRUCTOR))
                 {
                     OnDataReceived?.Invoke(new SDKDataReceivedEventArgs
                     {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AltaLor.SDK.DataModels.LungModelData;
+using static AltaLor.SDK.DataModels.LungModelData;
 using AltaLor.SDK.FunctionClasses.Helpers_and_Utils;
 using Microsoft.Extensions.Logging;
-using AltaLor.SDK.DataModels.SpontBreathData;
+using static AltaLor.SDK.DataModels.SpontBreathData;
 using System.Threading.Tasks;
 using System.Threading;
 

@@ -1,14 +1,11 @@
 using AltaLor.SDK;
-using AltaLor.SDK.DataModels.LungModelData;
-using AltaLor.SDK.DataModels.SpontBreathData;
+using static AltaLor.SDK.DataModels.LungModelData;
+using static AltaLor.SDK.DataModels.SpontBreathData;
 using AltaLor.SDK.Models;
-using PeripheralSDK;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using PeripheralSDK.Peripheral.PeripheralDevices;
-using RespiProLib;
 using AltaLor.SDK.Peripheral;
 using AltaLor.SDK.FunctionClasses.Helpers_and_Utils;
 using System.Timers;
@@ -116,45 +113,9 @@ namespace AltaLor.SDK.FunctionClasses
 
         public static event ScenarioHandler.DataReceivedEvent OnDataReceived;
 
-        public class StorePatientConditionArgs : EventArgs
-        {
-            public PatientConditionDTO ActivatedPatientCondition;
-
-            public StorePatientConditionArgs(PatientConditionDTO patientCondition)
-            {
-                ActivatedPatientCondition = patientCondition;
-            }
-        }
-
         public static event EventHandler<StorePatientConditionArgs> StorePatientCondition;
 
-        public class StoreScenarioArgs : EventArgs
-        {
-            public ScenarioDiagramDTO ScenarioDiagram;
-            public ScenarioInfoDTO ScenarioInfo;
-            public ScenarioWorksheetDTO Worksheet;
-
-            public StoreScenarioArgs(ScenarioDiagramDTO scenarioDiagram, ScenarioInfoDTO scenarioInfo, ScenarioWorksheetDTO worksheet)
-            {
-                ScenarioDiagram = scenarioDiagram;
-                ScenarioInfo = scenarioInfo;
-                Worksheet = worksheet;
-            }
-        }
-
         public static event EventHandler<StoreScenarioArgs> StoreScenario;
-
-        public class StoreLearnerActionArgs : EventArgs
-        {
-            public Guid LearnerActionId;
-            public bool Completed;
-
-            public StoreLearnerActionArgs(Guid learnerActionId, bool completed)
-            {
-                LearnerActionId = learnerActionId;
-                Completed = completed;
-            }
-        }
 
         public static event EventHandler<StoreLearnerActionArgs> StoreLearnerAction;
 

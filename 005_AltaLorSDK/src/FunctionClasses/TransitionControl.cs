@@ -1,6 +1,4 @@
 using Microsoft.Extensions.Logging;
-using AltaLor.SDK.Controllers;
-using AltaLor.SDK.DataModels.Enums;
 using AltaLor.SDK.DataModels;
 using AltaLor.SDK.Models;
 using AltaLor.SDK.Scenario;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Net;
 using System.Runtime.CompilerServices;
-using static AltaLor.SDK.Controllers.ConnectionTypes;
 using AltaLor.SDK.Scenario;
 
 namespace AltaLor.SDK.FunctionClasses

@@ -1,8 +1,6 @@
 #nullable disable
-using ASLFileHandler.Utils;
 using Newtonsoft.Json;
 using AltaLor.SDK.Scenario;
-using AltaLor.SDK.Scenario.Events;
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -12,7 +10,6 @@ using AltaLor.SDK.FunctionClasses.Helpers_and_Utils;
 using AltaLor.SDK.Models;
 using AltaLor.SDK.DataModels;
 using System.Timers;
-using AltaLor.SDK.Utils;
 using static System.Net.Mime.MediaTypeNames;
 using System.Security.Cryptography;
 using System.Linq;
@@ -655,7 +652,7 @@ namespace AltaLor.SDK.FunctionClasses
                 CallType = "HubCall",
                 MethodName = "SendCurrentInvestigations"
             });
-            if (ASLControl.Mode != ASLControl.OperatingMode.Standalone)
+            if (ASLControl.Mode != ASLControl.AslRunMode.Standalone)
             {
                 OnStoreVitalsInvestigations(CurrentInvestigations);
             }
@@ -1608,7 +1605,7 @@ namespace AltaLor.SDK.FunctionClasses
                             CallType = "HubCall",
                             MethodName = "SendCurrentInvestigations"
                         });
-                        if (ASLControl.Mode != ASLControl.OperatingMode.Standalone)
+                        if (ASLControl.Mode != ASLControl.AslRunMode.Standalone)
                         {
                             OnStoreVitalsInvestigations(CurrentInvestigations);
                         }
@@ -1713,7 +1710,7 @@ namespace AltaLor.SDK.FunctionClasses
                             CallType = "HubCall",
                             MethodName = "SendCurrentInvestigations"
                         });
-                        if (ASLControl.Mode != ASLControl.OperatingMode.Standalone)
+                        if (ASLControl.Mode != ASLControl.AslRunMode.Standalone)
                         {
                             OnStoreVitalsInvestigations(CurrentInvestigations);
                         }

@@ -2,14 +2,12 @@ using System;
 using System.Threading.Tasks;
 using ASLFileHandler;
 using Newtonsoft.Json;
-using AltaLor.SDK.Communication.FromRemoteApplication.VirtualVentilator;
 using AltaLor.SDK.DataModels.VirtualVentilator.MechanicalVentilationOutput.VentMechanicsWaveformBuilder;
 using AltaLor.SDK.DataModels.VirtualVentilator.MechanicalVentilationOutput;
 using AltaLor.SDK.DataModels.VirtualVentilator.SampleData.RecordGenerator;
 using AltaLor.SDK.DataModels.VirtualVentilator.VentPatientMechanicsBase;
 using AltaLor.SDK.FunctionClasses.Helpers_and_Utils;
 using AltaLor.SDK.Scenario;
-using Pulse_Run_Script;
 using static AltaLor.SDK.DataModels.VirtualVentilator.VentPatientMechanicsBase.VentPatientMechanics;
 using static AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseManager;
 
@@ -70,7 +68,7 @@ namespace AltaLor.SDK.FunctionClasses
             } 
             // && binds tighter than ||, so the mode check applies only to SIMULATIONSTARTED;
             // SIMULATING always stamps the state.
-            if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING || ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode!=ASLControl.AslModeEnum.UNKNOWN)
+            if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING || ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode!=ASLControl.AslRunMode.UNKNOWN)
             {
                 scalar.state = ASLControl.State;
                 scalar.mode = ASLControl.Mode;

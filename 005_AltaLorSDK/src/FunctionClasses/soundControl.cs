@@ -167,7 +167,7 @@ namespace AltaLor.SDK.FunctionClasses
                 OnDataReceived?.Invoke(new SDKDataReceivedEventArgs { Data = CurrentRespiScopePlaylist, CallType = "HubCall", MethodName = "SendRespiScopePlaylist" });
                 // Snapshots are stored only while simulating outside INIT mode, so setup changes
                 // are not recorded.
-                if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING && ASLControl.Mode != ASLControl.AslModeEnum.INIT)
+                if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING && ASLControl.Mode != ASLControl.AslRunMode.INIT)
                 {
                     OnStoreSoundData(new LocalPlaylistDTO(CurrentLocalPlaylist), new RespiScopePlaylistDTO(CurrentRespiScopePlaylist));
                 }
@@ -187,7 +187,7 @@ namespace AltaLor.SDK.FunctionClasses
                 CurrentLocalPlaylist = localPlaylist;
                 OnDataReceived?.Invoke(new SDKDataReceivedEventArgs { Data = CurrentLocalPlaylist, CallType = "HubCall", MethodName = "SendLocalPlaylist" });
 
-                if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING && ASLControl.Mode != ASLControl.AslModeEnum.INIT)
+                if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING && ASLControl.Mode != ASLControl.AslRunMode.INIT)
                 {
                     OnStoreSoundData(new LocalPlaylistDTO(CurrentLocalPlaylist), new RespiScopePlaylistDTO(CurrentRespiScopePlaylist));
                 }
@@ -312,7 +312,7 @@ namespace AltaLor.SDK.FunctionClasses
 
                 OnDataReceived?.Invoke(new SDKDataReceivedEventArgs { Data = CurrentRespiScopePlaylist, CallType = "HubCall", MethodName = "SendRespiScopePlaylist" });
 
-                if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING && ASLControl.Mode != ASLControl.AslModeEnum.INIT)
+                if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING && ASLControl.Mode != ASLControl.AslRunMode.INIT)
                 {
                     OnStoreSoundData(new LocalPlaylistDTO(CurrentLocalPlaylist), new RespiScopePlaylistDTO(CurrentRespiScopePlaylist));
                 }
@@ -334,7 +334,7 @@ namespace AltaLor.SDK.FunctionClasses
                 CurrentLocalPlaylist.Entry(location).SoundId = sound;
                 OnDataReceived?.Invoke(new SDKDataReceivedEventArgs { Data = CurrentLocalPlaylist, CallType = "HubCall", MethodName = "SendLocalPlaylist" });
 
-                if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING && ASLControl.Mode != ASLControl.AslModeEnum.INIT)
+                if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING && ASLControl.Mode != ASLControl.AslRunMode.INIT)
                 {
                     OnStoreSoundData(new LocalPlaylistDTO(CurrentLocalPlaylist), new RespiScopePlaylistDTO(CurrentRespiScopePlaylist));
                 }

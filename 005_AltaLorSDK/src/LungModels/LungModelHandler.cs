@@ -1,9 +1,8 @@
 using AltaLor.SDK.DataModels;
-using AltaLor.SDK.Enums;
+using PatientTypeId = AltaLor.SDK.FunctionClasses.LungModelControl.PatientType;
 using AltaLor.SDK.FunctionClasses;
 using AltaLor.SDK.FunctionClasses.Helpers_and_Utils;
 using AltaLor.SDK.Models;
-using AltaLor.SDK.ScenarioControlClasses.Reading_Classes;
 using System.Text.Json;
 using AltaLor.SDK.Scenario;
 using AltaLor.SDK.Asl;
@@ -424,7 +423,7 @@ public class LungModelHandler
         {
 
             await _trendingControl.AddTrend(module, name, Convert.ToDouble(_helper.TimePerChange),
-                Convert.ToDouble(value), (int)TrendTypes.Linear).ConfigureAwait(false);
+                Convert.ToDouble(value), (int)TrendType.LINEAR).ConfigureAwait(false);
         }
         else
         {
@@ -501,7 +500,7 @@ public class LungModelHandler
                 // The trend resumes with its stored end time and end value, always as a linear
                 // trend.
                 await _trendingControl.AddTrend(newPmus.Module, newPmus.Name, Convert.ToDouble(newPmus.TrendEndTime),
-                    Convert.ToDouble(newPmus.TrendEndValue), (int)TrendTypes.Linear);
+                    Convert.ToDouble(newPmus.TrendEndValue), (int)TrendType.LINEAR);
             }
         }
 

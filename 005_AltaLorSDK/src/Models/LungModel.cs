@@ -33,7 +33,7 @@ namespace AltaLor.SDK.Models
         public AltaLor.Isl.LungModel ToIModel()
         {
             AltaLor.Isl.LungModel lm = new AltaLor.Isl.LungModel();
-            lm.ModelType = LungModelType.Simplified;
+            lm.ModelType = LungModelType.LungModelPressure;
             lm.RTracheaIn = (float)this.SimplifiedLungModel.ResistanceIn;
             lm.RTracheaOut = (float)this.SimplifiedLungModel.ResistanceOut;
             // One compliance value is passed to SetCompliances, and the doubles are narrowed to

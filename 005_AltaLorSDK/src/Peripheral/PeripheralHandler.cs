@@ -14,6 +14,9 @@ public class PeripheralHandler
 
     public readonly PeripheralControl? _peripheralControl;
 
+    // Hub method names that ASLControl's events carry as MethodName.
+    public const string SendASLDevice = nameof(SendASLDevice), SendDeviceChangedMessage = nameof(SendDeviceChangedMessage), SendASLState = nameof(SendASLState);
+
     public PeripheralHandler(SpontBreathControl spontBreathControl, PeripheralControl peripheralControl)
     {
         _spontBreathControl = spontBreathControl;

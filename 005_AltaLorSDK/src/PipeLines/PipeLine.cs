@@ -9,24 +9,17 @@ using AltaLor.SDK.Logger;
 using AltaLor.Isl;
 using AltaLor.SDK.FunctionClasses;
 using ASLServer.FunctionClasses.Helpers_and_Utils.RespiPro;
-using AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Constants;
-using ISL;
-using ASLFileHandler.FileManager.Classes;
 
 using System.IO; // Used when pulling data from text files
 using AltaLor.SDK.Analysis;
-using AltaLor.SDK.Analysis.Session;
 using System.Security.Cryptography;
 using AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing;
 using AltaLor.SDK.Models;
 using AltaLor.SDK.Devices;
-using AltaLor.Api;
 using AltaLor.SDK.DataModels.ASLData;
-using AltaLor.SDK.LearningObjects;
 using AltaLor.SDK.Scenario;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using ASLServer.FunctionClasses.Helpers_and_Utils.SDK;
 
 namespace AltaLor.SDK.PipeLines
 {

@@ -1163,7 +1163,7 @@ namespace AltaLor.SDK.Scenario
         public async Task MarkLearnerAction(Guid learnerActionId, bool completed)
         {
             // In Playback mode the action is tracked but not stored.
-            if (ASLControl.Mode != Mode.Playback)
+            if (ASLControl.Mode != ASLControl.AslRunMode.Playback)
             {
                 _scenarioControl.OnStoreLearnerAction(learnerActionId, completed);
             }

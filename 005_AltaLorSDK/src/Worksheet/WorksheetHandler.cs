@@ -2,11 +2,99 @@ using System;
 using AltaLor.SDK.FunctionClasses;
 using AltaLor.SDK.Models;
 using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.Linq;
+using AltaLor.SDK.Scenario;
+using static AltaLor.SDK.Models.Scenarios;
 
 namespace AltaLor.SDK.Worksheet
 {
     public partial class WorksheetHandler
     {
+        public delegate void DataReceivedEvent(SDKDataReceivedEventArgs sdkDataReceivedEventArgs);
+        public event DataReceivedEvent OnDataReceived;
+        private readonly ScenarioControl _scenarioControl;
+        private readonly SettingsControl _settingsControl;
+
+        public WorksheetHandler(ScenarioControl scenarioControl, SettingsControl settingsControl)
+        {
+            _scenarioControl = scenarioControl;
+            _settingsControl = settingsControl;
+        }
+
+        /// <summary>
+        /// Retrieves the current scenario associated with the scenario control.
+        /// </summary>
+        /// <returns>The current scenario.</returns>
+        public Scenarios GetCurrentScenario()
+        {
+             return _scenarioControl.CurrentScenario;
+        }
+
+        /// <summary>
+        /// Retrieves the information about the current scenario.
+        /// </summary>
+        /// <returns>The information about the current scenario.</returns>
+        public ScenarioInformation GetCurrentScenarioInformation()
+        {
+            return _scenarioControl.CurrentScenario.ScenarioInfo;
+        }
+
+        /// <summary>
+        /// Clearing this back-reference on the scenario information, and the patient's below,
+        /// breaks the navigation from child to parent; callers rely on that being cleared before it
+        /// is used further.
+        /// </summary>
+        public void SetCurrentScenarioInformationScenariosToNull()
+        {
+            _scenarioControl.CurrentScenarioInformation.Scenarios = null;
+        }
+        public void SetCurrentPatientScenariosToNull()
+        {
+            _scenarioControl.CurrentPatient.Scenarios = null;
+        }
+
+        /// <summary>
+        /// Get the patient information from the current local scenario worksheet
+        /// </summary>
+        public Patients GetCurrentPatient()
+        {
+            return _scenarioControl.CurrentPatient;
+        }
+
+        /// <summary>
+        /// Matches on SettingEnvironment1; returns null when none match and throws if several share
+        /// the value.
+        /// </summary>
+        public SettingEnvironmentToScenarioMapping GetSettingEnvironmentToScenarioMapping(string DbField)
+        {
+            var learnerRole = _scenarioControl.CurrentScenarioInformation.SettingEnvironmentToScenarioMapping.SingleOrDefault(x => x.SettingEnvironment.SettingEnvironment1 == DbField);
+            return learnerRole;
+        }
+
+        /// <summary>
+        /// Raises the update event first and only then stamps DateModified and clears Saved, so
+        /// handlers see the old Saved flag on the scenario while the event args already report
+        /// IsSaved false.
+        /// </summary>
+        public void updateScenarioMetadata()
+        {
+            // Local time is used for both the event and DateModified so the two stamps are
+            // identical.
+            DateTime currentTime = DateTime.Now;
+            SDKDataReceivedEventArgs sdkDataReceivedEventArgs = new SDKDataReceivedEventArgs()
+            {
+                UpdatedTime = currentTime,
+                IsSaved = false,
+                ScenarioId = _scenarioControl.CurrentScenario.ScenarioId,
+                CallType = "DbApiCall",
+                MethodName = "UpdateScenarioMetaData"
+            };
+                OnDataReceived?.Invoke(sdkDataReceivedEventArgs);
+            _scenarioControl.CurrentScenario.DateModified = currentTime;
+            _scenarioControl.CurrentScenario.Saved = false;
+        }
+
         // NonInvasiveEquipmentInfo related
         public bool SetNonInvasiveEquipmentInfoChecked(bool isChecked)
         {
@@ -271,6 +359,116 @@ namespace AltaLor.SDK.Worksheet
         {
             bool isChecked = Convert.ToBoolean(value);
             _scenarioControl.CurrentScenarioInformation.SuctionEquipmentInfo.AttachedPrior = isChecked;
+        }
+
+        /// <summary>
+        /// SingleOrDefault returns null when no mapping has this role and throws if two mappings
+        /// share it, so roles must be unique in the list.
+        /// </summary>
+        public LearnerRolesToScenarioMapping GetLearnerRolesToScenarioMapping(string role)
+        {
+            var learnerRole = _scenarioControl.CurrentScenarioInformation.LearnerRolesToScenarioMapping.SingleOrDefault(x => x.LearnerRole.Role == role);
+            return learnerRole;
+        }
+
+        /// <summary>
+        /// Returns null for an unknown role; duplicate roles make SingleOrDefault throw.
+        /// </summary>
+        public ConfederateRoleToScenarioMapping GetConfederateRoleToScenarioMapping(string role)
+        {
+            var learnerRole = _scenarioControl.CurrentScenarioInformation.ConfederateRoleToScenarioMapping.SingleOrDefault(x => x.ConfederateRole.Role == role);
+            return learnerRole;
+        }
+
+        public Guid GetScenarioInfoId()
+        {
+            return _scenarioControl.CurrentScenario.ScenarioInfo.ScenarioInfoId;
+        }
+
+        /// <summary>
+        /// Adds to the current scenario's list without a duplicate check, so adding the same
+        /// mapping twice stores it twice.
+        /// </summary>
+        public void AddPsychomotorSkillsToScenarioMapping(Models.PsychomotorSkillsToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.PsychomotorSkillsToScenarioMapping.Add(mapping);
+        }
+
+        public void AddCognitiveActivitiesToScenarioMapping(Models.CognitiveActivitiesToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.CognitiveActivitiesToScenarioMapping.Add(mapping);
+        }
+
+        public void AddPrebriefChecklistToScenarioMapping(Models.PrebriefChecklistToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.PrebriefChecklistToScenarioMapping.Add(mapping);
+        }
+
+        /// <summary>
+        /// No check for an existing equal mapping; the caller must avoid duplicates.
+        /// </summary>
+        public void AddLearningGoalsToScenarioMapping(Models.LearningGoalsToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.LearningGoalsToScenarioMapping.Add(mapping);
+        }
+
+        public void AddLearningObjectiveToScenarioMapping(Models.LearningObjectiveToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.LearningObjectiveToScenarioMapping.Add(mapping);
+        }
+
+        /// <summary>
+        /// Appends directly; nothing marks the scenario as modified here, so updateScenarioMetadata
+        /// must be called separately.
+        /// </summary>
+        public void AddNonMedicalPropToScenarioMapping(Models.NonMedicalPropToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.NonMedicalPropToScenarioMapping.Add(mapping);
+        }
+
+        public Guid GetScenarioId()
+        {
+            return _scenarioControl.CurrentScenario.ScenarioId;
+        }
+
+        /// <summary>
+        /// List Remove drops only the first equal item and silently does nothing if it is absent;
+        /// equality depends on the mapping type.
+        /// </summary>
+        public void RemovePsychomotorSkillsToScenarioMapping(Models.PsychomotorSkillsToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.PsychomotorSkillsToScenarioMapping.Remove(mapping);
+        }
+
+        public void RemoveCognitiveActivitiesToScenarioMapping(Models.CognitiveActivitiesToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.CognitiveActivitiesToScenarioMapping.Remove(mapping);
+        }
+
+        public void RemovePrebriefChecklistToScenarioMapping(Models.PrebriefChecklistToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.PrebriefChecklistToScenarioMapping.Remove(mapping);
+        }
+
+        /// <summary>
+        /// Removing a missing mapping is a no-op with no error or return value to detect it.
+        /// </summary>
+        public void RemoveLearningGoalsToScenarioMapping(Models.LearningGoalsToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.LearningGoalsToScenarioMapping.Remove(mapping);
+        }
+
+        public void RemoveLearningObjectiveToScenarioMapping(Models.LearningObjectiveToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.LearningObjectiveToScenarioMapping.Remove(mapping);
+        }
+
+        /// <summary>
+        /// As with the other removals, nothing here flags the scenario as unsaved.
+        /// </summary>
+        public void RemoveNonMedicalPropToScenarioMapping(Models.NonMedicalPropToScenarioMapping mapping)
+        {
+            _scenarioControl.CurrentScenario.ScenarioInfo.NonMedicalPropToScenarioMapping.Remove(mapping);
         }
     }
 }

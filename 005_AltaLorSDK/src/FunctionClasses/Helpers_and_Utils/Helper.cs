@@ -1,9 +1,6 @@
 using AltaLor.SDK.DataModels;
-using AltaLor.SDK.DataModels.TruMonitor.AslModels;
 using AltaLor.SDK.Models;
 using AltaLor.SDK.Scenario;
-using AltaLor.SDK.Scenario.UseCases.MonAsl;
-using QuickProfileLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -267,7 +264,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
         private async void VR3Uploaded(object sender, EventArgs e)
         {
              await UpdateVr3ForClient();
-            if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING && ASLControl.Mode != AslControlModeEnum.MONITOR)
+            if (ASLControl.State == ASLControl.AslStateEnum.SIMULATING && ASLControl.Mode != ASLControl.AslRunMode.MONITOR)
             {
                 OnStoreLungModel(_lungModelControl.CurrentLungModel, _spontBreathControl.CurrentSpontBreath, ActiveLungModel);
             }

@@ -1,4 +1,5 @@
 using AltaLor.SDK.DataModels;
+using ASLData = AltaLor.SDK.DataModels.ASLData;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

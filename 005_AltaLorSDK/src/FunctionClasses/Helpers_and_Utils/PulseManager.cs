@@ -4,7 +4,6 @@ using AltaLor.SDK.DataModels.VirtualVentilator.VentPatientMechanicsBase;
 using AltaLor.SDK.DataModels.VirtualVentilator.VentSettings;
 using AltaLor.SDK.DTO;
 using AltaLor.SDK.FunctionClasses.Helpers_and_Utils;
-using AltaLor.SDK.Scenario.UseCases.MonAsl;
 using Pulse;
 using Pulse.CDM;
 using System;
@@ -93,7 +92,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             if(currentSimulationTimeInSeconds < lastUpdatedTime)
             {
                 if(ASLControl.State == ASLControl.AslStateEnum.SIMULATING || 
-                    (ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode != AslControlModeEnum.MONITOR))
+                    (ASLControl.State == ASLControl.AslStateEnum.SIMULATIONSTARTED && ASLControl.Mode != ASLControl.AslRunMode.MONITOR))
                 {
                     // New ASL sim
                     lastUpdatedTime = currentSimulationTimeInSeconds;

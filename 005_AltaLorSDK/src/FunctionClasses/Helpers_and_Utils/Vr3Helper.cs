@@ -1,4 +1,5 @@
 using ASLFileHandler;
+using AltaLor.SDK.Handlers.Models;
 using AltaLor.SDK.Models;
 using System;
 using System.Collections.Generic;

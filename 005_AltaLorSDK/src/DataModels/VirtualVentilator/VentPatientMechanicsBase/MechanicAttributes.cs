@@ -5,22 +5,6 @@ using System.Collections.Generic;
 
 namespace AltaLor.SDK.DataModels.VirtualVentilator.VentPatientMechanicsBase
 {
-    public class VentMechanicItem
-    {
-        public string id { get; set; }
-        public string value { get; set; }
-        /// <summary>
-        /// Null for values with no unit, such as FiO2 or breath state.
-        /// </summary>
-        public Unit? unit { get; set; }
-        public VentMechanicItem(string id = "", string value = "") 
-        {
-            this.id = id;
-            this.value = value;
-        }
-    }
-
-
     public static class StartupInfo 
     {
 
@@ -63,6 +47,20 @@ namespace AltaLor.SDK.DataModels.VirtualVentilator.VentPatientMechanicsBase
         public static readonly int DataPointFrequency = 50; // data points per second, 50 per second, Since we are sending every 20 millisecond
         public static readonly int WaveformDuration = 20; // How many seconds of waveforms 
         public static readonly int PeakDuration = 4; // How many second backwards to build the peaks
+    }
+
+    /// <summary>
+    /// Index of each value in the engine's PullData() array: the time first, then one value per
+    /// data request in StartupInfo's order (PatientMechanicRequests, then PatientMechanicWaveformRequests).
+    /// </summary>
+    public enum eData
+    {
+        SimTime_s, PeakInspiratoryPressure_cmH2O, PositiveEndExpiratoryPressure_cmH2O, InspiratoryTidalVolume_mL,
+        ExpiratoryTidalVolume_mL, TidalVolume_mL, MeanAirwayPressure_cmH2O, TotalPulmonaryVentilation_L_Per_min,
+        FractionInspiredOxygen, RespirationRate_Per_min, BreathState, AirwayPressure_cmH2O, TotalLungVolume_mL,
+        InspiratoryFlow_L_Per_min,
+        // Read after a hold, the airway pressure is the plateau pressure.
+        PlateauPressure_cmH2O = AirwayPressure_cmH2O
     }
 
     public class VentMechanicItemMetadata

@@ -1,4 +1,3 @@
-using AslFileHandler;
 using AltaLor.SDK.DataModels.VirtualVentilator.VentModes;
 
 namespace AltaLor.SDK.DataModels.VirtualVentilator.VentSettings{

@@ -1,6 +1,4 @@
-using AltaLor.SDK.Interfaces;
 using Pulse.CDM;
-using RespiPro.Script;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using AltaLor.SDK.Data_Processing;
 using AltaLor.SDK.DataModels.ASLData;
 using AltaLor.SDK.PipeLines;
 

@@ -2,10 +2,12 @@ using Pulse.CDM;
 using Pulse;
 using AltaLor.SDK.DataModels.VirtualVentilator.SampleData.Healthy_VC_AC;
 using AltaLor.SDK.DTO;
-using AltaLor.SDK.Enums;
 
 namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
 {
+    // Inside the namespace, so it wins over the namespace AltaLor.SDK.Settings.
+    using Settings = AltaLor.SDK.DataModels.VirtualVentilator.SampleData.Healthy_VC_AC.Settings;
+
     /// <summary>
     /// Copies patient settings into Pulse respiratory mechanics; with Pulse_UseSampleData on,
     /// magnitudes come from the healthy sample data while units stay those of patientAction.

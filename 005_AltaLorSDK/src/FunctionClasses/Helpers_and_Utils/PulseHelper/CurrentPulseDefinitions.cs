@@ -3,6 +3,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper;
 using Pulse;
 using Pulse.CDM;
 using AltaLor.SDK.DataModels.VirtualVentilator;
+using VentPatientMechanicsBase = AltaLor.SDK.DataModels.VirtualVentilator.VentPatientMechanicsBase;
 
 public static class CurrentPulseDefinitions
 {

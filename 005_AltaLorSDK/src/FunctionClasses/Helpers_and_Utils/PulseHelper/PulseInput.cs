@@ -1,7 +1,7 @@
 using Pulse;
 using AltaLor.SDK.DataModels.VirtualVentilator.VentModes;
 using AltaLor.SDK.DataModels.VirtualVentilator.VentSettings;
-using AltaLor.SDK.Controllers;
+using AltaLor.SDK.DataModels.VirtualVentilator.VentPatientMechanicsBase;
 using AltaLor.SDK.DTO;
 using Pulse.CDM;
 using static Pulse.CDM.SEDataRequest;

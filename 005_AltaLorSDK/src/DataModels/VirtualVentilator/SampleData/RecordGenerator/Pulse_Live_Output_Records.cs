@@ -5,8 +5,6 @@ using System.Net.Http.Json;
 using AltaLor.SDK.DataModels.VirtualVentilator.VentPatientMechanicsBase;
 using System.Globalization;
 using CsvHelper;
-using PulseCSharp.Business.Entities;
-using PulseCSharp.Business.Entities.Data;
 using CsvHelper.Configuration.Attributes;
 using CsvHelper.Configuration;
 
