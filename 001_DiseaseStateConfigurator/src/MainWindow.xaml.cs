@@ -1,4 +1,4 @@
-using ZENDADORFileHandler;
+using ASLFileHandler;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Windows;
-using ZENDADORFileHandler;
+using ASLFileHandler;
 using System.Windows.Data;
 using Microsoft.TeamFoundation.MVVM;
 using System.Collections.ObjectModel;

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Timers;
 using Microsoft.Win32;
-using ZENDADORFileHandler;
+using ASLFileHandler;
 using System.IO;
 
 namespace DiseaseStateConfigurator
