@@ -6,7 +6,6 @@ using System.Windows.Input;
 using ToggleSwitch;
 using System.ComponentModel;
 using System.Windows.Shapes;
-using SharedProject;
 
 namespace Plugin_ASLLungModel
 {

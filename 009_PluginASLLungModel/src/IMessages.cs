@@ -5,8 +5,9 @@ namespace Plugin_ASLLungModel
 {
     /// <summary>
     /// Lets the same code report a message through a WPF dialog or the console.
+    /// Contract for showing a text message. Each implementation decides how it is displayed.
     /// </summary>
-    interface IMessages
+    public interface IMessages
     {
         void ShowMessage(string message);
     }

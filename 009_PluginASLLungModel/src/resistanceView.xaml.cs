@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using SharedProject;
 using System.Windows.Documents;
 
 namespace Plugin_ASLLungModel

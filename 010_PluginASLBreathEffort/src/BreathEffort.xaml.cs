@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 
-using Syncfusion.UI.Xaml.RadialMenu;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 

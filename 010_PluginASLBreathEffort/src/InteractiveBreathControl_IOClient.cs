@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Timers;
-using System.Deployment;
 using System.Data;
 using System.Xml.Serialization;
 using System.ComponentModel;
@@ -347,7 +346,7 @@ namespace Plugin_ASLBreathEffort
                 return;
             }
             // Parsed with the invariant culture and truncated toward zero, e.g. "12.7" gives 12.
-            Int32 new_rate = (int)Convert.ToDouble((sender as ASLFileHandler.VariableData).Value, System.Globalization.CultureInfo.InvariantCulture);
+            Int32 new_rate = (int)Convert.ToDouble((sender as VariableData).Value, System.Globalization.CultureInfo.InvariantCulture);
             // The stored value is parsed as an integer, so it must hold a whole number.
             if (Int32.Parse(this.parameter_handler.Modules["(spont_breath)"].Variables["breathing_rate"].Value) != new_rate)
             {
@@ -367,7 +366,7 @@ namespace Plugin_ASLBreathEffort
         /// </summary>
         private void CheckDisableRate(object sender, EventArgs e)
         {
-            ASLFileHandler.VariableData data = sender as ASLFileHandler.VariableData;
+            VariableData data = sender as VariableData;
             Int32 value = (int)Convert.ToDouble(data.Value, CultureInfo.InvariantCulture);
             if (data.Variable == "spont_insp_pressure") 
             {

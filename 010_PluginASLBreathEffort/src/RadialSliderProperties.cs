@@ -70,7 +70,7 @@ namespace Plugin_ASLBreathEffort
         }
         public RadialSliderProperties(String Variable)
         {
-            
+            this.VariableName = Variable;
             this.timer.AutoReset = false;
             this.timer.Elapsed += ElapsedMethod;
         }

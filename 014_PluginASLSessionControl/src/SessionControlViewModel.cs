@@ -81,6 +81,39 @@ namespace Plugin_ASLSessionControl
             }
         }
 
+        /// <summary>
+        /// Takes the host's manikin with its lung mode and its start and pause events (which then
+        /// simulate and pause the device), creates the commands the view binds and connects the
+        /// SessionControl pipe on its own thread. In the host's environment the manikin's handler
+        /// shares that pipe.
+        /// </summary>
+        public SessionControlViewModel(bool LaerdalEnvironment)
+        {
+            datapipe = new PipeConnector.PipeClient();
+            SessionHandler = new SessionHandler();
+            if (LaerdalEnvironment)
+            {
+                laerdalHandler = new LaerdalHandler();
+            }
+
+            manikin = Tools.CreateManikin(null, null);
+            manikin.SetParameterListName("asl");
+            manikin.Initialize();
+            lungMode = manikin.GetParameterAppValue<int>("External lung mode");
+            startEvent = manikin.GetParameterAppEventBool("Session started");
+            pauseEvent = manikin.GetParameterAppEventBool("Session paused");
+            startEvent.ValueChanged += StartEvent_Triggered;
+            pauseEvent.ValueChanged += PauseEvent_Triggered;
+
+            CreateConnectionCommand();
+            CreateSimulateCommand();
+            CreatePauseSimulationCommand();
+            CreateEndSimulationCommand();
+            CreateConfigureCommand();
+
+            new Thread(DataPipeThread).Start();
+        }
+
         public SessionHandler SessionHandler { get; set; }
         public LaerdalHandler laerdalHandler { get; set; }
         public ICommand ConnectionCommand { get; internal set; }

@@ -367,6 +367,8 @@ namespace AltaLor.SDK.Devices
             activeBuffer.Add(modelAndData);
 
             bufferSemaphore.Release();
+            // Each sample also goes to OnNewLungData and the local pipeline, in arrival order.
+            ProcessDataThread(modelAndData);
 
 
 

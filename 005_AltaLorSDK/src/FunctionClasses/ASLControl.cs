@@ -306,6 +306,9 @@ public class ASLControl
         PeripheralHelper.IsSimulationStoppedStatusUI = true;
         await BroadcastASLStateChange();
         SimStarted?.Invoke(null, EventArgs.Empty);
+        // The device now runs: SIMULATING is the state that pause, stop and the VR3 upload act on.
+        State = AslStateEnum.SIMULATING;
+        await BroadcastASLStateChange();
         _aslControlLock.Release();
         return true;
     }
@@ -384,6 +387,9 @@ public class ASLControl
         PeripheralHelper.IsSimulationStoppedStatusUI = true;
         await BroadcastASLStateChange();
         SimStarted?.Invoke(null, EventArgs.Empty);
+        // The device now runs: SIMULATING is the state that pause, stop and the VR3 upload act on.
+        State = AslStateEnum.SIMULATING;
+        await BroadcastASLStateChange();
         _aslControlLock.Release();
         return true;
     }
@@ -930,6 +936,7 @@ public class ASLControl
         localDevice.CurrentModel.SimplifiedLungModel.Compliance = (float) C;
         localDevice.CurrentModel.SimplifiedLungModel.Effort = (float) E;
         localDevice.CurrentModel.SimplifiedLungModel.RespiratoryRate = (float) RR;
+        localDevice.UpdateLungModel();
     }
 
     private async Task UpdateLungIni()

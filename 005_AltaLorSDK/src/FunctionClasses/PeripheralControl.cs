@@ -135,9 +135,7 @@ namespace AltaLor.SDK.FunctionClasses
                 //Remove any characters that cannot be used for the CSV filename ('/', '\', etc.)
                 string validDescription = CheckAndReplaceSpecialCharacters(description);
 
-                // The path is built with backslashes, so it only resolves as a folder path where
-                // '\' is the separator.
-                var fullpath = dir + "wwwroot\\images\\TruMonitor\\WaveformData\\ecg\\" + validDescription + ".csv";
+                var fullpath = System.IO.Path.Combine(dir, "wwwroot", "images", "TruMonitor", "WaveformData", "ecg", validDescription + ".csv");
 
                 if (System.IO.File.Exists(fullpath))
                 {
@@ -176,7 +174,7 @@ namespace AltaLor.SDK.FunctionClasses
                 //Remove any characters that cannot be used for the CSV filename ('/', '\', etc.)
                 string validDescription = CheckAndReplaceSpecialCharacters(description);
 
-                var fullpath = dir + "wwwroot\\images\\TruMonitor\\WaveformData\\bp\\" + validDescription + ".csv";
+                var fullpath = System.IO.Path.Combine(dir, "wwwroot", "images", "TruMonitor", "WaveformData", "bp", validDescription + ".csv");
 
                 if (System.IO.File.Exists(fullpath))
                 {
@@ -208,7 +206,7 @@ namespace AltaLor.SDK.FunctionClasses
                 //Remove any characters that cannot be used for the CSV filename ('/', '\', etc.)
                 string validDescription = CheckAndReplaceSpecialCharacters(description);
 
-                var fullpath = dir + "wwwroot\\images\\TruMonitor\\WaveformData\\spo2\\" + validDescription + ".csv";
+                var fullpath = System.IO.Path.Combine(dir, "wwwroot", "images", "TruMonitor", "WaveformData", "spo2", validDescription + ".csv");
 
                 if (System.IO.File.Exists(fullpath))
                 {
@@ -240,7 +238,7 @@ namespace AltaLor.SDK.FunctionClasses
                 //Remove any characters that cannot be used for the CSV filename ('/', '\', etc.)
                 string validDescription = CheckAndReplaceSpecialCharacters(description);
 
-                var fullpath = dir + "wwwroot\\images\\TruMonitor\\WaveformData\\etco2\\" + validDescription + ".csv";
+                var fullpath = System.IO.Path.Combine(dir, "wwwroot", "images", "TruMonitor", "WaveformData", "etco2", validDescription + ".csv");
 
                 if (System.IO.File.Exists(fullpath))
                 {
@@ -1331,8 +1329,8 @@ namespace AltaLor.SDK.FunctionClasses
                 switch (type)
                 {
                     case "ecg":
-                        // A type outside these four leaves fname empty, so the path ends in
-                        // "\.csv" and the trace stays empty.
+                        // A type outside these four leaves fname empty, so the file name is
+                        // just ".csv" and the trace stays empty.
                         fname = waveformOptions.ecg.SingleOrDefault(x => x.waveformId == wid)!.description;
                         break;
                     case "bp":
@@ -1352,7 +1350,7 @@ namespace AltaLor.SDK.FunctionClasses
 
             // With wid -1 the file name is just ".csv", so usually no file is found and the trace
             // is cleared.
-            var fullpath = dir + "wwwroot\\images\\TruMonitor\\WaveformData\\" + type + "\\" + validDescription + ".csv";
+            var fullpath = System.IO.Path.Combine(dir, "wwwroot", "images", "TruMonitor", "WaveformData", type, validDescription + ".csv");
 
             if (System.IO.File.Exists(fullpath))
             {

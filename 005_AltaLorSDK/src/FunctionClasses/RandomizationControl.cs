@@ -21,7 +21,7 @@ namespace AltaLor.SDK.FunctionClasses
         private readonly LungModelControl _lungModelControl;
         private readonly SpontBreathControl _spontBreathControl;
         private readonly Helper _helper;
-        private readonly ILogger _logger;
+        private readonly ILogger _logger = LoggerFactory.Create(builder => { }).CreateLogger<RandomizationControl>();
 
         private List<LungModelParam> _randomizedLungModelParams;
         public List<LungModelParam> RandomizedLungModelParams { get => _randomizedLungModelParams; set { _randomizedLungModelParams = value; } }
@@ -45,6 +45,8 @@ namespace AltaLor.SDK.FunctionClasses
 
             _lungModelControl.InEqOutChanged += _lungModelControl_InEqOutChanged;
             _lungModelControl.OneCompChanged += _lungModelControl_OneCompChanged;
+            // One draw per breath.
+            Helper.NewBreath += UpdateRandom;
         }
 
         /// <summary>

@@ -29,6 +29,8 @@ namespace AltaLor.SDK.FunctionClasses
             ASLControl.SimPaused += ASLControl_SimPaused;
             ASLControl.SimResumed += ASLControl_SimResumed;
             ASLControl.SimStarted += ASLControl_SimStarted;
+            // Trend values are recomputed once per breath.
+            Helper.NewBreath += UpdateTrends;
         }
 
 

@@ -144,15 +144,21 @@ namespace AltaLor.SDK.FunctionClasses
         }
 
         /// <summary>
-        /// Runs when the monitor connects or disconnects. On connect, the last known breath rate is
-        /// pushed through SetParam, which also opens a batching window, and listeners are told the
-        /// link is up. On disconnect, the base URL is cleared and listeners are told the link is
-        /// down, without the monitor port.
+        /// Runs when the monitor connects or disconnects. On connect, the base URL is built from the
+        /// address and port in the connection settings when they are set by hand, else from the
+        /// server address and monitor port; then the last known breath rate is pushed through
+        /// SetParam, which also opens a batching window, and listeners are told the link is up. On
+        /// disconnect, the base URL is cleared and listeners are told the link is down, without the
+        /// monitor port.
         /// </summary>
         private async void TruMonitorConnectionChanged(object sender, EventArgs args)
         {
             if (PeripheralHelper.TruMonitorConnected)
             {
+                bool setByHand = _connectionSettings != null && !_connectionSettings.UseDefaultDiscovery;
+                _deviceIP = setByHand ? _connectionSettings.PmIpAddress.ToString() : PeripheralHelper.ServerIP;
+                _port = setByHand ? _connectionSettings.PmPortNumber.ToString() : PeripheralHelper.TruMonitorPort;
+                _url = "http://" + _deviceIP + ":" + _port + "/";
                 if (PeripheralHelper.CurrentBreathRate != "" && PeripheralHelper.CurrentBreathRate != null)
                 {
                     await SetParam("rr", PeripheralHelper.CurrentBreathRate);
@@ -375,9 +381,9 @@ namespace AltaLor.SDK.FunctionClasses
             if (PeripheralHelper.TruMonitorConnected)
             {
                 string dir = AppDomain.CurrentDomain.BaseDirectory;
-                string imagesPath = dir + @"wwwroot\images\TruMonitor\Investigations\";
+                string imagesPath = System.IO.Path.Combine(dir, "wwwroot", "images", "TruMonitor", "Investigations") + System.IO.Path.DirectorySeparatorChar;
                 // Both paths are normalised with GetFullPath before the prefix test, so a name
-                // such as "..\other.png" resolves to the parent folder and is rejected. The test
+                // such as "../other.png" resolves to the parent folder and is rejected. The test
                 // ignores case, in line with Windows paths.
                 string basePath = System.IO.Path.GetFullPath(imagesPath);
                 string fullPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(basePath, fileName));

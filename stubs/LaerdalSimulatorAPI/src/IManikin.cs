@@ -30,6 +30,8 @@ namespace LaerdalSimulatorAPI
         IPAddress GetServerAddress();
 
         IParameterAppValue<T> GetParameterAppValue<T>(string name);
+        /// <summary>An event the host raises, such as its session's start or pause.</summary>
+        IParameterAppEventBool GetParameterAppEventBool(string name);
         IParameterModelDouble GetParameterModelDouble(string name);
         IParameterModelEnum GetParameterModelEnum(string name);
         IParameterModelInteger GetParameterModelInteger(string name);

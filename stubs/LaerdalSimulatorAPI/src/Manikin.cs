@@ -96,6 +96,11 @@ namespace LaerdalSimulatorAPI
             return GetParameter(name, () => new Parameter<T>());
         }
 
+        public IParameterAppEventBool GetParameterAppEventBool(string name)
+        {
+            return GetParameter(name, () => new EventBool());
+        }
+
         public IParameterModelDouble GetParameterModelDouble(string name)
         {
             return GetParameter(name, () => new ModelDouble());

@@ -32,7 +32,7 @@ namespace LaerdalSimulatorAPI
         int Value { get; set; }
     }
 
-    public interface IParameterAppEventBool
+    public interface IParameterAppEventBool : IValueChanged
     {
         bool Value { get; }
         void Trigger();
@@ -61,6 +61,20 @@ namespace LaerdalSimulatorAPI
                 }
                 ValueChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
             }
+        }
+    }
+
+    /// <summary>An event parameter: each Trigger raises ValueChanged; Value is true once triggered.</summary>
+    internal class EventBool : IParameterAppEventBool
+    {
+        public event PropertyChangedEventHandler ValueChanged;
+
+        public bool Value { get; private set; }
+
+        public void Trigger()
+        {
+            Value = true;
+            ValueChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
         }
     }
 

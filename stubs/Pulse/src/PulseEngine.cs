@@ -1,8 +1,9 @@
 // Stand-in for the Pulse physiology engine (Pulse.PulseEngine): no physiology and no native
 // library. It keeps the configuration, data requests, actions and time it is given, and PullData
-// answers each data request from what it keeps: the last ventilator settings while the ventilator
-// is connected, else the last respiratory mechanics; pressures, flow and volume follow the breath
-// phase that the kept rate and times give. Values keep the units they were given.
+// answers each data request as of the last time step (an action takes effect at the next step),
+// from what it keeps: the last ventilator settings while the ventilator is connected, else the
+// last respiratory mechanics; pressures, flow and volume follow the breath phase that the kept
+// rate and times give. Values keep the units they were given.
 using Pulse.CDM;
 
 namespace Pulse
@@ -17,6 +18,7 @@ namespace Pulse
         private List<SEDataRequest> _dataRequests = new();
         private string? _logFilename;
         private double _time_s;
+        private double[] _lastStep = new double[1];
 
         private Dictionary<string, double> _ventilator = new();
         private bool _ventilatorConnected;
@@ -42,6 +44,7 @@ namespace Pulse
             _patientConfiguration = patientConfiguration;
             _dataRequests = dataRequestManager.GetDataRequests();
             _time_s = 0;
+            _lastStep = Step();
             return true;
         }
 
@@ -58,6 +61,7 @@ namespace Pulse
         public bool AdvanceTime_s(double seconds)
         {
             _time_s += seconds;
+            _lastStep = Step();
             return true;
         }
 
@@ -88,9 +92,12 @@ namespace Pulse
         }
 
         /// <summary>
-        /// The simulation time in seconds, then one value per data request, in request order.
+        /// The simulation time in seconds, then one value per data request, in request order, as
+        /// computed at the last time step.
         /// </summary>
-        public double[] PullData()
+        public double[] PullData() => (double[])_lastStep.Clone();
+
+        private double[] Step()
         {
             eBreathState state = BreathState();
             double[] data = new double[_dataRequests.Count + 1];

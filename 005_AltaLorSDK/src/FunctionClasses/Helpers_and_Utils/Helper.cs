@@ -228,7 +228,12 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
 
             Vr3Helper.VR3Uploaded += VR3Uploaded;
             BreathEffortHandler.NewBreathProfile += BreathEffortHandler_NewBreathProfile;
-
+            // Each new breath count in the device's data is a new breath.
+            ASLControl.localDevice.OnNewLungData += modelAndData =>
+            {
+                if (modelAndData.Data.BreathCount != BreathFileNum)
+                    BreathFileNum = modelAndData.Data.BreathCount;
+            };
         }
 
         /// <summary>

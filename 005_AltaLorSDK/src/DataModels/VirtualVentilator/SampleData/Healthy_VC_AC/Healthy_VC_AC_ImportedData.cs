@@ -357,7 +357,6 @@ namespace AltaLor.SDK.DataModels.VirtualVentilator.SampleData.Healthy_VC_AC
             }
                 }
                }
-              }
              },
               {
                 "PatientAction": {

@@ -1,0 +1,46 @@
+using Xunit;
+using System.Collections.Concurrent;
+using PipeConnector.ClientDataHandler;
+using PipeConnector.GeneralDataHandler;
+
+namespace PipeConnector.Tests
+{
+    public class SessionTests
+    {
+        [Fact]
+        public void SessionCommandsChangeTheStateEveryClientSees()
+        {
+            using var standIn = new StandIn();
+            var control = new SessionHandler();
+            StandIn.Connect("SessionControl").AssignSpecificHandler(control);
+            var monitor = new SessionHandler();
+            StandIn.Connect("ALSMonitor").AssignSpecificHandler(monitor);
+            var states = new BlockingCollection<int>();
+            monitor.PropertyChanged += (sender, e) => { if (e.PropertyName == "State") states.Add(monitor.State); };
+            monitor.Announce();
+            Assert.Equal(ConnectionState.Disconnected, Next(states));
+
+            // Not connected: simulating changes nothing, but the state is reported.
+            control.Simulate();
+            Assert.Equal(ConnectionState.Disconnected, Next(states));
+            control.Connect();
+            Assert.Equal(ConnectionState.Connected, Next(states));
+            Assert.True(monitor.Connection);
+            control.Simulate();
+            Assert.Equal(ConnectionState.Running, Next(states));
+            control.PauseSimulation();
+            Assert.Equal(ConnectionState.Paused, Next(states));
+            control.EndSimulation();
+            Assert.Equal(ConnectionState.Connected, Next(states));
+            control.Disonnect();
+            Assert.Equal(ConnectionState.Disconnected, Next(states));
+            Assert.False(monitor.Connection);
+        }
+
+        private static int Next(BlockingCollection<int> States)
+        {
+            Assert.True(States.TryTake(out int state, TimeSpan.FromSeconds(5)));
+            return state;
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using Xunit;
+using PipeConnector.ClientDataHandler;
+using PipeConnector.Tests;
+using Plugin_ASLBreathEffort;
+
+namespace PluginASLBreathEffort.Tests
+{
+    public class BreathEffortTests
+    {
+        private static readonly string[] Names = { "breathing_rate", "spont_pause_percent", "spont_insp_pressure", "spont_exp_pressure",
+            "insp_rise", "insp_hold", "insp_release", "exp_rise", "exp_hold", "exp_release" };
+
+        private static void Compute(BreathEffortHandler Handler, string Form)
+        {
+            switch (Form)
+            {
+                case "sinusoidal": Handler.SinusoidalEffort(); break;
+                case "first": Handler.FirstOrderEffort(); break;
+                case "second": Handler.SecondOrderEffort(); break;
+            }
+        }
+
+        /// <summary>
+        /// 20 breaths a minute (3 s, 1536 samples); effort 10 in, 4 out; rise 20 %, hold 10 %,
+        /// release 20 %, pause 10 %, expiratory rise, hold and release 10 % each, then zeros.
+        /// Samples 40 (insp rise) and 1000 (exp rise) show the form; 400 is the insp hold, 1150
+        /// the exp hold, 1500 the padding.
+        /// </summary>
+        [Theory]
+        [InlineData("sinusoidal", -2.0311, 2.8629)]
+        [InlineData("first", -7.2804, 3.9751)]
+        [InlineData("second", -3.7510, 3.8493)]
+        public void EffortCurveFollowsRateEffortAndTiming(string Form, double InspRising, double ExpRising)
+        {
+            var handler = new BreathEffortHandler
+            {
+                Rate = 20, InspPressure = 10, ExpPressure = 4, InspRise = 20, InspHold = 10, InspRelease = 20,
+                Pause = 10, ExpRise = 10, ExpHold = 10, ExpRelease = 10
+            };
+
+            Compute(handler, Form);
+
+            List<BreathEffortHandler.Data> curve = handler.PressureProfile;
+            Assert.Equal(1536, curve.Count);
+            Assert.Equal(1000 / 512.0, curve[1000].Time, 9);
+            Assert.Equal(InspRising, curve[40].Pressure, 3);
+            Assert.Equal(-10, curve[400].Pressure, 9);
+            Assert.Equal(ExpRising, curve[1000].Pressure, 3);
+            Assert.Equal(4, curve[1150].Pressure, 9);
+            Assert.Equal(0, curve[1500].Pressure, 9);
+        }
+
+        /// <summary>
+        /// A breath at rate 0 has no length: each form gives a flat curve of a 12-a-minute breath.
+        /// </summary>
+        [Theory]
+        [InlineData("sinusoidal")]
+        [InlineData("first")]
+        [InlineData("second")]
+        public void RateZeroGivesAFlatCurve(string Form)
+        {
+            var handler = new BreathEffortHandler { InspPressure = 20, Rate = 0 };
+
+            Compute(handler, Form);
+
+            Assert.Equal(2560, handler.PressureProfile.Count);
+            Assert.All(handler.PressureProfile, sample => Assert.Equal(0, sample.Pressure));
+        }
+
+        /// <summary>
+        /// A dial's edits are handed on once, half a second after the last, with the last value
+        /// (as the view model joins each dial's NewData to the curve).
+        /// </summary>
+        [Fact]
+        public void DialEditsAreHandedOnOnceWithTheLastValue()
+        {
+            var effort = new BreathEffortHandler();
+            var dial = new RadialSliderProperties("spont_insp_pressure");
+            int handed = 0;
+            dial.NewData += (sender, e) => Interlocked.Increment(ref handed);
+            dial.NewData += effort.UpdateData;
+
+            dial.SliderValue = 10;
+            dial.SliderValue = 15;
+            dial.SliderValue = 25;
+
+            StandIn.WaitFor(() => Volatile.Read(ref handed) == 1 && effort.InspPressure == 25);
+            Thread.Sleep(700);
+            Assert.Equal(1, Volatile.Read(ref handed));
+            Assert.Equal(-25, effort.PressureProfile.Min(sample => sample.Pressure), 3);
+        }
+
+        /// <summary>
+        /// The dials subscribed to (spont_breath) on the plug-in's pipe and joined as its pipe
+        /// thread joins them; another client changes the rate and the effort.
+        /// </summary>
+        [Fact]
+        public void SpontBreathChangesReachTheDialsAndTheEffortCurve()
+        {
+            using var standIn = new StandIn();
+            var parameters = new ParameterHandler(StandIn.Connect("ASLBreathEffort"));
+            var effort = new BreathEffortHandler();
+            Dictionary<string, RadialSliderProperties> dials = Names.ToDictionary(name => name, name => new RadialSliderProperties(name));
+            parameters.Subscribe("(spont_breath)", Names, Handle: false);
+            parameters.SendSubscription();
+            foreach (KeyValuePair<string, RadialSliderProperties> dial in dials)
+            {
+                dial.Value.UpdateProfile += effort.UpdateData;
+                parameters.Modules["(spont_breath)"].Variables[dial.Key].ValueChanged += dial.Value.SetValue;
+            }
+
+            var other = new ParameterHandler(StandIn.Connect("ALSMonitor"));
+            other.Set("(spont_breath)", new[] { "breathing_rate", "spont_insp_pressure" }, new[] { "30", "20.0" });
+
+            StandIn.WaitFor(() => dials["breathing_rate"].SliderValue == 30 && dials["spont_insp_pressure"].SliderValue == 20);
+            StandIn.WaitFor(() => effort.PressureProfile.Count == 1024 && Math.Abs(effort.PressureProfile.Min(sample => sample.Pressure) + 20) < 0.01);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+// Test stand-in for the Windows registry, which throws on Linux: 014's view model reads the device
+// mode (HKCU\Software\AltaLor Medical\ALMSupport, "Mode") and the connector's App Paths entry
+// through these members. It holds no keys or values, as on a machine where the mode was never set
+// and nothing is installed: the mode read gets its default ("ISL"), OpenSubKey gets null.
+namespace Microsoft.Win32
+{
+    internal static class Registry
+    {
+        public static readonly RegistryKey CurrentUser = new RegistryKey();
+        public static readonly RegistryKey LocalMachine = new RegistryKey();
+    }
+
+    internal sealed class RegistryKey : IDisposable
+    {
+        public RegistryKey CreateSubKey(string Subkey) => new RegistryKey();
+
+        public RegistryKey OpenSubKey(string Name) => null;
+
+        public object GetValue(string Name) => null;
+
+        public object GetValue(string Name, object DefaultValue) => DefaultValue;
+
+        public void Dispose() { }
+    }
+}

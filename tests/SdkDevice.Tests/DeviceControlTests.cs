@@ -1,0 +1,128 @@
+using System.Collections.Concurrent;
+using AltaLor.SDK.Asl;
+using AltaLor.SDK.Devices;
+using AltaLor.SDK.FunctionClasses;
+using AltaLor.SDK.Peripheral;
+using AltaLor.SDK.Scenario;
+using Isl.Tests;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+using EmulatorProgram = AltaLor.Isl.Emulator.Emulator;
+
+namespace SdkDevice.Tests
+{
+    /// <summary>
+    /// AslHandler -> ASLControl -> Device -> 012's Isl against 002's emulator on a pty pair. The
+    /// SDK opens the port EMULATE.ISL names, upper-cased and relative to its assembly folder, so
+    /// the pty's end is linked there as COM2.
+    /// </summary>
+    [Collection("SDK statics")]
+    public sealed class DeviceControlTests : IDisposable
+    {
+        static readonly string Folder = AppContext.BaseDirectory;
+        readonly PtyPair _pty = new();
+        readonly CancellationTokenSource _stop = new();
+        readonly Task _emulator;
+        readonly AslHandler _asl;
+        readonly BlockingCollection<string> _states = new();
+        readonly BlockingCollection<LungModelAndData> _data = new();
+
+        public DeviceControlTests()
+        {
+            // RunEmulator returns at its first idle wait, with its port open, and then keeps running.
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            _emulator = new EmulatorProgram(NullLogger<EmulatorProgram>.Instance, _pty.A).RunEmulator(_stop.Token);
+            SynchronizationContext.SetSynchronizationContext(context);
+            File.CreateSymbolicLink(Path.Join(Folder, "COM2"), _pty.B);
+            File.WriteAllText(Path.Join(Folder, "EMULATE.ISL"), "COM2");
+
+            var spont = new SpontBreathControl();
+            _asl = new AslHandler(new ASLControl(new PeripheralHandler(spont, new PeripheralControl(spont))));
+            ASLControl.OnDataReceived += StateReceived;
+            ASLControl.localDevice.OnNewLungData += _data.Add;
+        }
+
+        void StateReceived(SDKDataReceivedEventArgs e)
+        {
+            if (e.MethodName == nameof(PeripheralHandler.SendASLState)) _states.Add((string)e.Data);
+        }
+
+        public void Dispose()
+        {
+            ASLControl.OnDataReceived -= StateReceived;
+            ASLControl.localDevice.OnNewLungData -= _data.Add;
+            ASLControl.localDevice.Disconnect();
+            ASLControl.State = ASLControl.AslStateEnum.UNCONNECTED;
+            File.Delete(Path.Join(Folder, "COM2"));
+            File.Delete(Path.Join(Folder, "EMULATE.ISL"));
+            _stop.Cancel();
+            _emulator.Wait(5000);
+            _pty.Dispose();
+        }
+
+        void StatesAre(params string[] expected)
+        {
+            var got = new List<string>();
+            while (got.Count < expected.Length && _states.TryTake(out var state, 5000)) got.Add(state);
+            Assert.Equal(expected, got);
+            Assert.False(_states.TryTake(out var extra, 100), "unexpected state " + extra);
+        }
+
+        List<LungModelAndData> Take(int count)
+        {
+            var list = new List<LungModelAndData>();
+            while (list.Count < count)
+            {
+                Assert.True(_data.TryTake(out var d, 5000), $"the stream stopped after {list.Count} samples");
+                list.Add(d);
+            }
+            return list;
+        }
+
+        [Fact]
+        public async Task ConnectStartPauseResumeStopFollowTheDeviceWhichRunsTheModelSent()
+        {
+            Assert.False(await _asl.PauseSim());
+            Assert.True(await _asl.ConnectASL(false));
+            StatesAre("CONNECTING", "CONNECTED");
+
+            // R 10 cmH2O/L/s, C 40 mL/cmH2O (20 a lung), effort 8 cmH2O, 30 breaths a minute.
+            await _asl.UpdateLungModel(10, 40, 8, 30);
+            Assert.True(await _asl.StartSim());
+            StatesAre("SIMULATIONSTARTED", "SIMULATING");
+            Assert.False(await _asl.StartSim());
+
+            // One breath and a half: each sample comes with the model the SDK sent.
+            var samples = Take(300);
+            var model = samples[^1].Model;
+            Assert.Equal(10f, model.RTracheaIn);
+            Assert.Equal(1000f / 20, model.LeftCompliances.c_s0_a1);
+            var profile = model.EffortProfile;
+            Assert.Equal(500 * 60 / 30, profile.Count);
+            Assert.Equal(-8f, profile.Min(), 3);
+            foreach (var s in samples.Select(s => s.Data).Where(d => d.LoopTime > 0))
+            {
+                // The emulator steps the effort profile once a loop tick from the start.
+                Assert.Equal(profile[(int)s.LoopTime % profile.Count], s.SpontBreathPressure);
+                // Each lung's recoil is its volume over the compliance sent.
+                if (s.ModelVolumeLeft > 0.01f)
+                    Assert.Equal(20.0, s.ModelVolumeLeft * 1000 / (s.ModelPressureLeft - s.SpontBreathPressure), 2);
+            }
+            Assert.Contains(samples, s => s.Data.ModelVolumeLeft > 0.05f);
+
+            Assert.True(await _asl.PauseSim());
+            StatesAre("PAUSED");
+            Assert.True(await _asl.ResumeSim());
+            StatesAre("SIMULATING");
+            Assert.True(await _asl.StopSim());
+            StatesAre("STOPSIMULATION");
+
+            // The device stops: its loop time, still read while samples are dropped, stands still.
+            Thread.Sleep(300);
+            float last = Device.LastLoopTime;
+            Thread.Sleep(400);
+            Assert.Equal(last, Device.LastLoopTime);
+        }
+    }
+}
