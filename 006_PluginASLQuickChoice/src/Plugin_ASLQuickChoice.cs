@@ -18,7 +18,6 @@ using ASLFileHandler;
 using DiseaseStateDB;
 using System.Data.Entity;
 using System.Timers;
-using Syncfusion.Windows.Tools.Converters;
 
 namespace Plugin_ASLQuickChoice
 {

@@ -274,6 +274,7 @@ namespace Plugin_ASLQuickChoice
             {
                 double ph = 0.25 * borderRatio / controlRatio;
             }
+            sid_model.ShowOptions(((Carousel)sender).SelectedItem);
         }
 
         private void typeCarousel_MouseDoubleClick(object sender, MouseButtonEventArgs e)
@@ -298,7 +299,7 @@ namespace Plugin_ASLQuickChoice
             {
                 double ph = 0.25 * borderRatio / controlRatio;
             }
-
+            sid_model.ShowOptions(((Carousel)sender).SelectedItem);
         }
 
         // Handle double clicking on the state list, apply hthe state and close the list.

@@ -701,6 +701,61 @@ namespace Plugin_ASLQuickChoice
             UpdateStates(null);
         }
 
+        /// <summary>
+        /// Shows the options for a patient type or disease state of the carousels and carries out
+        /// the one chosen; an edit is saved as SaveCustomView_Closing saves a custom state.
+        /// </summary>
+        public void ShowOptions(object item)
+        {
+            OptionsView options = new OptionsView();
+            options.Owner = Window.GetWindow(main_window);
+            options.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            options.ShowDialog();
+
+            switch (options.Result)
+            {
+                case "apply":
+                    ApplyExecute();
+                    break;
+                case "remove":
+                    if (item is States state)
+                    {
+                        RemoveState(state);
+                    }
+                    else if (item is PatientTypes type)
+                    {
+                        RemoveType(type);
+                        entities.SaveChanges();
+                        Refresh();
+                        UpdateStates(null);
+                    }
+                    break;
+                case "edit":
+                    bool toSave = false;
+                    if (item is States edit_state)
+                    {
+                        StateEdit state_edit = new StateEdit(edit_state, config_handler, severity_handler);
+                        state_edit.Owner = Window.GetWindow(main_window);
+                        state_edit.ShowDialog();
+                        toSave = (state_edit.layoutRoot.DataContext as StateEditViewModel).ToSave;
+                    }
+                    else if (item is PatientTypes edit_type)
+                    {
+                        TypeEdit type_edit = new TypeEdit(edit_type);
+                        type_edit.Owner = Window.GetWindow(main_window);
+                        type_edit.ShowDialog();
+                        toSave = (type_edit.layoutRoot.DataContext as TypeEditViewModel).ToSave;
+                    }
+                    if (toSave)
+                    {
+                        entities.SaveChanges();
+                    }
+                    Refresh();
+                    UpdateStates(null);
+                    break;
+            }
+        }
+
         public void UpdateStates(object obj)
         {
             //In case the togglechanged event is raised from the View

@@ -88,7 +88,7 @@ namespace Plugin_ASLQuickChoice
         {
             if (_patientType.States.Any(x => x.Name.ToLower() == _diseaseState.Name.ToLower() && x.Immutable == 0))
             {
-                if (CustomDialog.Show("Do you want to overwrite " + _diseaseState.Name + "?", MessageBoxType.ConfirmationWithYesNo) == MessageBoxResult.Yes)
+                if (CustomDialog.Show("Do you want to overwrite " + _diseaseState.Name + "?", MessageBoxType.YesNo) == MessageBoxResult.Yes)
                 {
                     // The image chosen for the new entry is taken before _diseaseState is replaced
                     // by the stored state. Otherwise the stored state's own image would be written
@@ -109,7 +109,7 @@ namespace Plugin_ASLQuickChoice
             else if (_patientType.States.Any(x => x.Name.ToLower() == _diseaseState.Name.ToLower() && x.Immutable == 1))
             {
                 CustomDialog.Show("Unable to overwrite the default AltaLor " + _diseaseState.Name + " model. Please use a different name.",
-                    MessageBoxType.InformationWithOk);
+                    MessageBoxType.Information);
             }
             else
             { 

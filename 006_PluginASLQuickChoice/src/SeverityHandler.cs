@@ -273,9 +273,9 @@ namespace Plugin_ASLQuickChoice
 
         /// <summary>
         /// Percentage runs 0-100 and works on the parameters from the last SetAffectedParameters or
-        /// SetNormValues call.
+        /// SetNormValues call. silent marks a passive patient, whose efforts are written as zero.
         /// </summary>
-        public void SetSeverity(double percentage, bool PassivePatient)
+        public void SetSeverity(double percentage, bool silent = false)
         {
             // BeginSet and EndSet bracket the writes so they are sent as one batch.
             parameter_handler.BeginSet();
@@ -378,7 +378,7 @@ namespace Plugin_ASLQuickChoice
                         // gives.
                         if (affectedParameter.Variables.Name == ("spont_insp_pressure") || affectedParameter.Variables.Name == ("spont_exp_pressure"))
                         {
-                            if (PassivePatient)
+                            if (silent)
                             {
                                 newNorm = 0;
 

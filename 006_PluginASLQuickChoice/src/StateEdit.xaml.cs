@@ -8,7 +8,6 @@ using Syncfusion.Windows.Controls.Input;
 using ASLFileHandler;
 using DiseaseStateDB;
 using System.Data.Entity;
-using Syncfusion.Windows.Tools.Converters;
 using System.Windows.Resources;
 
 

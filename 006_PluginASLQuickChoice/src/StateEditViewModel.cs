@@ -101,15 +101,15 @@ namespace Plugin_ASLQuickChoice
         {
             // Only the variables that differ from the patient type's NormalVR3 baseline are
             // gathered, so values that are unchanged are not stored.
-            Dictionary<string, ASLFileHandler.ModuleData> affected_parameters = config.DiffAgainst(_diseaseState.PatientTypes.NormalVR3);
+            Dictionary<string, ModuleData> affected_parameters = config.DiffAgainst(_diseaseState.PatientTypes.NormalVR3);
             // Special case because its servovalves means severe respiratory distress and we do not wish to have that anymore
             affected_parameters["(lung_model)"].Variables.Remove("use_inductance_flag");
 
             System.IO.StringWriter strWriter = new System.IO.StringWriter();
             strWriter.WriteLine("Affected parameters are:\n");
-            foreach (KeyValuePair<string, ASLFileHandler.ModuleData> module in affected_parameters)
+            foreach (KeyValuePair<string, ModuleData> module in affected_parameters)
             {
-                foreach(KeyValuePair<string, ASLFileHandler.VariableData> variable in module.Value.Variables)
+                foreach(KeyValuePair<string, VariableData> variable in module.Value.Variables)
                 {
                     // Fixed-width columns line up the module, variable, value and unit in the
                     // confirmation dialog.
@@ -128,16 +128,16 @@ namespace Plugin_ASLQuickChoice
         /// Writes the severity's values into _diseaseState. The context opened here is used only to
         /// look up variable ids and is disposed at the end of this method.
         /// </summary>
-        private void SetAffectedParameter(Dictionary<string, ASLFileHandler.ModuleData> affected_parameters, byte severity_id)
+        private void SetAffectedParameter(Dictionary<string, ModuleData> affected_parameters, byte severity_id)
         {
             double severe;
             using (DiseaseStateEntities entities = new DiseaseStateEntities("metadata=res://*/DiseaseStateDBModel.csdl|res://*/DiseaseStateDBModel.ssdl|res://*/DiseaseStateDBModel.msl;provider=System.Data.SQLite.EF6;provider connection string='data source=C:\\Program Files (x86)\\AltaLor Medical\\Disease States\\DiseaseState.db;'"))
             {
                 entities.Variables.Load();
 
-                foreach (KeyValuePair<string, ASLFileHandler.ModuleData> module in affected_parameters)
+                foreach (KeyValuePair<string, ModuleData> module in affected_parameters)
                 {
-                    foreach (KeyValuePair<string, ASLFileHandler.VariableData> variable in module.Value.Variables)
+                    foreach (KeyValuePair<string, VariableData> variable in module.Value.Variables)
                     {
                         // This uses the current culture, unlike the invariant parsing in
                         // SaveCustomViewModel.
