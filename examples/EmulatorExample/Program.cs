@@ -17,7 +17,7 @@ isl.LungDataReceived += (s, e) => Console.WriteLine(
     $"step {e.Data.LoopTime,5}  muscle {e.Data.SpontBreathPressure,6:F2} cmH2O  volume {e.Data.PistonVolumePrimary * 1000,6:F1} mL");
 isl.Open();
 isl.EnqueueModel(LungModel.AdultNormal());
-isl.SetDataRateDivider(64);   // one frame every 64 model steps: 8 a second
+isl.SetDataRateDivider(250);   // one frame every 250 loop ticks: 8 a second
 isl.StartSimulation();
 
 await Task.Delay(6000);

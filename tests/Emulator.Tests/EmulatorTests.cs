@@ -14,7 +14,7 @@ namespace Emulator.Tests
     /// </summary>
     public sealed class EmulatedDeviceTests : IDisposable
     {
-        const double Dt = 1.0 / 512;
+        const double Dt = 1.0 / 2000;
         readonly PtyPair _pty = new();
         readonly CancellationTokenSource _stop = new();
         readonly Task _emulator;
@@ -76,14 +76,14 @@ namespace Emulator.Tests
         [Fact]
         public void EffortDrawsABreathInAndOutThroughTheResistancesBySide()
         {
-            // 10 and 30 mL/cmH2O; 5 cmH2O/L/s in, 10 out; one 500-sample breath.
+            // 10 and 30 mL/cmH2O; 5 cmH2O/L/s in, 10 out; one 2000-step breath.
             _isl.EnqueueModel(Model(10, 10, 30, 5, 10));
             _isl.StartSimulation();
 
-            var frames = Take(500);
+            var frames = Take(2000);
             int peak = frames.FindIndex(f => f.PistonVolumePrimary == frames.Max(g => g.PistonVolumePrimary));
             Assert.InRange(frames[peak].PistonVolumePrimary, 0.15f, 0.4f);
-            Assert.InRange(peak, 150, 350);
+            Assert.InRange(peak, 600, 1400);
             Assert.True(frames[^1].PistonVolumePrimary < 0.5f * frames[peak].PistonVolumePrimary, "the breath did not fall");
             Assert.Equal(-10f, frames.Min(f => f.SpontBreathPressure), 3);
             // The lungs share one airway, so their volumes split as their compliances.

@@ -66,11 +66,15 @@ namespace SdkDevice.Tests
             {
                 await pipeline.Process(sample, model);
                 if (++fed % 40 != 0) continue;
-                var batch = await NextBatch(pipeline);
-                var litres = await CreateProcessedData.ConvertmLtoL(batch);
-                processed.AddRange((await CreateProcessedData.ProcessData(litres, batch.SelectMany(raw => raw.VarsForAnalysis).ToList(), 0)).Data);
+                processed.AddRange(await ToProcessed(await NextBatch(pipeline)));
             }
             return processed;
+        }
+
+        internal static async Task<List<ProcessedData>> ToProcessed(List<RawData> batch)
+        {
+            var litres = await CreateProcessedData.ConvertmLtoL(batch);
+            return (await CreateProcessedData.ProcessData(litres, batch.SelectMany(raw => raw.VarsForAnalysis).ToList(), 0)).Data;
         }
 
         /// <summary>
@@ -85,7 +89,7 @@ namespace SdkDevice.Tests
             return batch;
         }
 
-        static double Value(BreathByBreathDTO breath, string name) =>
+        internal static double Value(BreathByBreathDTO breath, string name) =>
             double.Parse(breath.Mechanics.First(row => row.Name == name).Value, CultureInfo.CurrentCulture);
 
         [Fact]

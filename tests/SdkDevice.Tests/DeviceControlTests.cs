@@ -1,7 +1,9 @@
 using System.Collections.Concurrent;
 using AltaLor.SDK.Asl;
+using AltaLor.SDK.DataModels.ASLData;
 using AltaLor.SDK.Devices;
 using AltaLor.SDK.FunctionClasses;
+using AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing;
 using AltaLor.SDK.Peripheral;
 using AltaLor.SDK.Scenario;
 using Isl.Tests;
@@ -87,24 +89,39 @@ namespace SdkDevice.Tests
             Assert.True(await _asl.ConnectASL(false));
             StatesAre("CONNECTING", "CONNECTED");
 
-            // R 10 cmH2O/L/s, C 40 mL/cmH2O (20 a lung), effort 8 cmH2O, 30 breaths a minute.
-            await _asl.UpdateLungModel(10, 40, 8, 30);
+            // R 10 cmH2O/L/s, C 40 mL/cmH2O (20 a lung), effort 8 cmH2O, 60 breaths a minute.
+            await _asl.UpdateLungModel(10, 40, 8, 60);
+            var analyser = ASLControl.localDevice.LocalPipeline.Analyser;
+            while (await analyser.GetRawData() != null) { }
             Assert.True(await _asl.StartSim());
             StatesAre("SIMULATIONSTARTED", "SIMULATING");
             Assert.False(await _asl.StartSim());
 
-            // One breath and a half: each sample comes with the model the SDK sent.
-            var samples = Take(300);
+            // The SDK's breath values from the batches its pipeline hands its analyser: the
+            // model's rate, a breath a second.
+            var processed = new List<ProcessedData>();
+            for (var until = DateTime.UtcNow.AddSeconds(10); processed.Count < 1700 && DateTime.UtcNow < until; await Task.Delay(10))
+                if (await analyser.GetRawData() is { } batch) processed.AddRange(await DataProcessingTests.ToProcessed(batch));
+            var indices = await BreathParsing.GetBreathIndices(processed, 4.0, 4.0, 0.5, false, 0.002);
+            var breaths = await BreathByBreath.GetBreathByBreathData(processed, indices, 0.002);
+            Assert.NotEmpty(breaths);
+            Assert.All(breaths, breath => Assert.InRange(DataProcessingTests.Value(breath, "Breath Rate (total)"), 58, 62));
+            Assert.All(breaths.Skip(1).Zip(breaths), pair => Assert.InRange(DataProcessingTests.Value(pair.First, "Time") - DataProcessingTests.Value(pair.Second, "Time"), 0.95, 1.05));
+
+            // Three breaths and a bit at the SDK's 500 samples a second: each sample comes with the
+            // model the SDK sent.
+            var samples = Take(1700);
             var model = samples[^1].Model;
             Assert.Equal(10f, model.RTracheaIn);
             Assert.Equal(1000f / 20, model.LeftCompliances.c_s0_a1);
             var profile = model.EffortProfile;
-            Assert.Equal(500 * 60 / 30, profile.Count);
+            Assert.Equal(500 * 60 / 60, profile.Count);
             Assert.Equal(-8f, profile.Min(), 3);
             foreach (var s in samples.Select(s => s.Data).Where(d => d.LoopTime > 0))
             {
-                // The emulator steps the effort profile once a loop tick from the start.
-                Assert.Equal(profile[(int)s.LoopTime % profile.Count], s.SpontBreathPressure);
+                // The emulator steps the effort profile (500 a second) once every 4 loop ticks
+                // (2000 a second) from the start.
+                Assert.Equal(profile[(int)s.LoopTime / 4 % profile.Count], s.SpontBreathPressure);
                 // Each lung's recoil is its volume over the compliance sent.
                 if (s.ModelVolumeLeft > 0.01f)
                     Assert.Equal(20.0, s.ModelVolumeLeft * 1000 / (s.ModelPressureLeft - s.SpontBreathPressure), 2);
@@ -123,6 +140,12 @@ namespace SdkDevice.Tests
             float last = Device.LastLoopTime;
             Thread.Sleep(400);
             Assert.Equal(last, Device.LastLoopTime);
+
+            // Started again after the stop, the device's loop time starts again from zero.
+            while (_data.TryTake(out _)) { }
+            Assert.True(await _asl.StartSim());
+            StatesAre("SIMULATIONSTARTED", "SIMULATING");
+            Assert.Equal(0f, Take(1)[0].Data.LoopTime);
         }
     }
 }

@@ -264,8 +264,9 @@ public class ASLControl
                 return false;
             case AslStateEnum.CONNECTED:
                 break;
+            // Any other state (a stopped run among them) starts like CONNECTED, holding the lock
+            // that the end of the start releases.
             default:
-                _aslControlLock.Release();
                 break;
         }
         
@@ -350,8 +351,9 @@ public class ASLControl
                 return false;
             case AslStateEnum.CONNECTED:
                 break;
+            // Any other state (a stopped run among them) starts like CONNECTED, holding the lock
+            // that the end of the start releases.
             default:
-                _aslControlLock.Release();
                 break;
         }
         try

@@ -72,6 +72,8 @@ namespace PeltaBex
         {
             pipeline = new PipeLine(null);
             samples.Clear();
+            // The pipeline reads a sample every DataRate loop ticks (2 ms), as the SDK's Device sets.
+            isl.SetDataRateDivider((int)pipeline.DataRate);
             isl.EnqueueModel(Model(Modules));
             isl.StartSimulation();
         }

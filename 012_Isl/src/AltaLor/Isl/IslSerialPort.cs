@@ -93,7 +93,15 @@ namespace AltaLor.Isl
                 if (count <= 0)
                     return;
                 var data = new byte[count];
-                count = _port.Read(data, 0, count);
+                try
+                {
+                    count = _port.Read(data, 0, count);
+                }
+                catch (Exception ex) when (ex is ObjectDisposedException || ex is InvalidOperationException)
+                {
+                    // Closed on another thread between the IsOpen check and the read.
+                    return;
+                }
                 _syncRxBuffer.Append(data, count);
                 if (AutoProcessRxBuffer)
                     ProcessRxBuffer();

@@ -2,7 +2,7 @@ namespace AltaLor.Isl
 {
     /// <summary>
     /// One sample of live readings from a LungData frame: pressures in cmH2O, volumes in L,
-    /// LoopTime in model steps.
+    /// LoopTime in the device's loop ticks, 2000 a second.
     /// </summary>
     public class LungData
     {

@@ -40,7 +40,9 @@ namespace AltaLor.Isl.Emulator
             _divideCount = 0;
 
             DataRateDivider = 1;
-            ModelHz = 512;
+            // The device's loop rate: LoopTime and the data rate divider count its ticks, 2000 a
+            // second, as the SDK reads them.
+            ModelHz = 2000;
             UpdateHz = 32;
         }
 
@@ -98,8 +100,8 @@ namespace AltaLor.Isl.Emulator
                                 var data = _model.Iteration(0, _spont[_spontIndex], dt);
 
                                 // Post-increment sends the first of every DataRateDivider model
-                                // steps; with divider 4 steps 0,4,8... are sent, so at 512 Hz the
-                                // port sees 128 messages per second.
+                                // steps; with divider 4 steps 0,4,8... are sent, so at 2000 Hz the
+                                // port sees 500 messages per second.
                                 if (_divideCount++ == 0)
                                 {
                                     await SendLungData(data);
@@ -113,12 +115,14 @@ namespace AltaLor.Isl.Emulator
                                     _divideCount = 0;
                                 }
 
-                                _spontIndex++;
+                                // The profile holds BreathProfileGenerator.SamplingRate (500)
+                                // entries a second, so each entry lasts 4 steps at 2000 Hz.
+                                if ((_loopTime + 1) % (ModelHz / BreathProfileGenerator.SamplingRate) == 0) _spontIndex++;
                                 // Wraps the profile so it repeats; with a 4-entry profile the
                                 // index runs 0,1,2,3,0...
                                 if (_spontIndex >= _spont.Count) _spontIndex = 0;
-                                // Counts model steps since StartSim, not milliseconds; it is sent
-                                // as LoopTime.
+                                // Counts model steps (the device's loop ticks) since StartSim, not
+                                // milliseconds; it is sent as LoopTime.
                                 _loopTime++;
                             }
                         }
