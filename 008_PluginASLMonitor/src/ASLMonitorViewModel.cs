@@ -17,7 +17,6 @@ namespace Plugin_ASLMonitor
     using PipeConnector.ClientDataHandler;
     using PipeConnector.ClientDataHandler.Parameter;
     using System.Configuration;
-    using StyleLibrary.Evolution;
     using ASLFileHandler;
     using System.Text;
     using System.Diagnostics;
@@ -261,6 +260,10 @@ namespace Plugin_ASLMonitor
         public ICommand LastBreathCommand { get; internal set; }
 
         public ObservableCollection<ExpandedWaveData> VentMonValues { get; set; }
+
+        // The equation-of-motion chart's data: the last breath while LastBreathCommand is on,
+        // the continuous buffer otherwise. LastBreathChange raises its change.
+        public ObservableCollection<EOMWaveData> EquationValues => lastBreathState ? LastBreathEquationValues : ContinousEquationValues;
 
         // In application we have three chart, one is the main chart with pressure, flow and volume. 
         // The next chart is the continuous-chart coupled to the EquationOfMotion chart. These two
@@ -1110,12 +1113,12 @@ namespace Plugin_ASLMonitor
                     }
                     
                     // The lung reporting zero effort is mirrored to the manikin as rate 0. The
-                    // skip token keeps that write from being sent back to the lung as a rate
-                    // change.
+                    // setter queues the skip token that keeps its write from being sent back to
+                    // the lung; a token queued here as well would stay queued when the setter
+                    // writes nothing (the manikin already at 0), and swallow the next rate set.
                     if (ret == 0)
                     {
                         wasPassive = true;
-                        OmitNext("breathsPerMinute_ValueChanged");
                         this.BreathsPerMinute = 0;
 
                     }
@@ -1125,7 +1128,6 @@ namespace Plugin_ASLMonitor
                         // last rate measured from the lung.
                         if (wasPassive) 
                         { 
-                            OmitNext("breathsPerMinute_ValueChanged"); 
                             this.BreathsPerMinute = this.lastSetBBB;
                             wasPassive = false;
                             
@@ -1824,7 +1826,7 @@ namespace Plugin_ASLMonitor
                 if (eom_current_index > newBreathID && eom_current_index - newBreathID > LastBreathEquationValues.Count)
                 {
                     mainUpdate = false;
-                    for (int i = 0; i < LastBreathEquationValues.Count - 1; i++)
+                    for (int i = 0; i < LastBreathEquationValues.Count; i++)
                     {
                         LastBreathEquationValues[i].MusclePressure = ContinousEquationValues[i +
                                                                            newBreathID].MusclePressure;
@@ -1847,7 +1849,7 @@ namespace Plugin_ASLMonitor
                 {
                     mainUpdate = false;
                     int offSet = 0;
-                    for (int i = 0; i < LastBreathEquationValues.Count - 1; i++)
+                    for (int i = 0; i < LastBreathEquationValues.Count; i++)
                     {
                         if (offSet == 0 && i + newBreathID < ContinousEquationValues.Count)
                         {
@@ -1872,7 +1874,7 @@ namespace Plugin_ASLMonitor
                     }
                     int last = ContinousEquationValues.Count - newBreathID + eom_current_index;
                     for (int i = newBreathID + LastBreathEquationValues.Count;
-                         i < last;
+                         i < newBreathID + last;
                          i++)
                     {
                         if (i < ContinousEquationValues.Count)
