@@ -74,6 +74,13 @@ namespace PluginASLMonitor.Tests
 
         public string Value(string Module, string Name) => Parameters.Modules[Module].Variables[Name].Value;
 
+        /// <summary>
+        /// Seconds to wait for two breath reports: not every breath of the lung is reported, so
+        /// reports come some 3 s apart at 60/min and 4.5 s at 40/min, and twice as far apart while
+        /// the emulator runs behind real time on a busy machine.
+        /// </summary>
+        public const int TwoBreathReports = 30;
+
         public static void WaitFor(Func<bool> Condition, int Seconds = 10)
         {
             Assert.True(SpinWait.SpinUntil(Condition, TimeSpan.FromSeconds(Seconds)));

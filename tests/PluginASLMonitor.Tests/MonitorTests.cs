@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Globalization;
+using System.Reflection;
 using PipeConnector.ClientDataHandler;
 using PipeConnector.Tests;
 using Plugin_ASLMonitor;
@@ -93,7 +94,7 @@ namespace PluginASLMonitor.Tests
                 BBBData b = null;
                 // A breath measured above 80/min (as the one cut short by a rate change) shows the
                 // manikin's rate instead; one below is taken.
-                Monitor.WaitFor(() => shown.Any(s => lungBreaths.TryGetValue((b = s).BreathNumber, out var l) && l["BreathRate"][0] <= 80));
+                Monitor.WaitFor(() => shown.Any(s => lungBreaths.TryGetValue((b = s).BreathNumber, out var l) && l["BreathRate"][0] <= 80), Monitor.TwoBreathReports);
                 Dictionary<string, double[]> lung = lungBreaths[b.BreathNumber];
                 Assert.Equal(Math.Round(lung["PIP"][0]), b.PIP);
                 Assert.Equal(Math.Round(lung["PEEP"][0]), b.PEEP);
@@ -104,7 +105,8 @@ namespace PluginASLMonitor.Tests
                 Assert.Equal(Math.Round(lung["PEF"][0]), b.PEF);
                 Assert.Equal(Math.Round(b.BreathRate * b.TidalVolume / 1000, 2), b.MinuteVentillation);
                 Assert.True(b.TidalVolume > 50);
-                Monitor.WaitFor(() => monitor.Rate.Value == (int)viewModel.BreathByBreathValues.BreathRate);
+                // Taken at the next report, or the one after while a rate set is still bouncing back.
+                Monitor.WaitFor(() => monitor.Rate.Value == (int)viewModel.BreathByBreathValues.BreathRate, Monitor.TwoBreathReports);
             }
             finally
             {
@@ -130,17 +132,41 @@ namespace PluginASLMonitor.Tests
             }
         }
 
+        /// <summary>
+        /// Set once the view model has handled the lung's spont_insp_pressure becoming Value. It
+        /// mirrors the lung's effort to the manikin's rate on its pipe's thread, which the lung
+        /// tells after this test's client: a rate set before that handler is done races its write.
+        /// </summary>
+        private ManualResetEventSlim EffortHandled(string Value)
+        {
+            var parameters = (ParameterHandler)typeof(ASLMonitorViewModel).GetField("paremeter_handler", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(viewModel);
+            VariableData effort = parameters.Modules[Spont].Variables["spont_insp_pressure"];
+            var handled = new ManualResetEventSlim();
+            EventHandler after = null;
+            // Added after the view model's own handler, so it runs once that one has returned.
+            after = (sender, e) =>
+            {
+                if (effort.Value != Value) return;
+                effort.ValueChanged -= after;
+                handled.Set();
+            };
+            effort.ValueChanged += after;
+            return handled;
+        }
+
         [Fact]
         public void RateZeroMakesTheLungPassiveAndTheNextRateRestoresItsEffort()
         {
             try
             {
+                ManualResetEventSlim passive = EffortHandled("0");
                 monitor.Rate.Value = 0;
-                Monitor.WaitFor(() => monitor.Value(Spont, "spont_insp_pressure") == "0" && monitor.Value(Spont, "spont_exp_pressure") == "0");
+                Monitor.WaitFor(() => monitor.Value(Spont, "spont_insp_pressure") == "0" && monitor.Value(Spont, "spont_exp_pressure") == "0" && passive.IsSet);
+                ManualResetEventSlim restored = EffortHandled("10");
                 monitor.Rate.Value = 30;
                 // The efforts the lung had before (set by the fixture).
                 Monitor.WaitFor(() => monitor.Value(Spont, "spont_insp_pressure") == "10" && monitor.Value(Spont, "spont_exp_pressure") == "2"
-                    && monitor.Value(Spont, "breathing_rate") == "30");
+                    && monitor.Value(Spont, "breathing_rate") == "30" && restored.IsSet);
             }
             finally
             {
@@ -212,6 +238,53 @@ namespace PluginASLMonitor.Tests
             }
         }
 
+        /// <summary>
+        /// The emulated lung has no ventilator, so its airway pressure stays near 0: the pressures
+        /// and then a breath report (the last one shown, again) are handed to the view model as its
+        /// filtered and breath handlers hand on the lung's, with the chart's lock held so the
+        /// lung's own samples wait. The view model counts the samples that reach the end of the
+        /// chart's ring, so zeros are sent up to that end (a sample under 50 ends an episode), then
+        /// a full ring ending in Samples samples at Pressure.
+        /// </summary>
+        [Theory]
+        [InlineData(49.9, 640, false)]
+        [InlineData(50, 11, true)]
+        [InlineData(59.9, 10, false)]
+        [InlineData(60, 1, true)]
+        public void AirwayPressureOf50For11SamplesOr60OnceWarnsAtTheNextBreath(double Pressure, int Samples, bool Warns)
+        {
+            const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+            object field(string Name) => typeof(ASLMonitorViewModel).GetField(Name, Private).GetValue(viewModel);
+            void raise(string Handler, Dictionary<string, double[]> Data)
+            {
+                object handler = field(Handler);
+                ((NumericEventHandler)typeof(NumericHandler).GetField("NewDataEvent", Private).GetValue(handler))(handler, new NumericEventArgs(Data));
+            }
+            Dictionary<string, double[]> samples(double[] Airway) => new[] { "AirwayPressure", "MusclePressure", "Chamber1Pressure", "Chamber2Pressure",
+                "TotalVolume", "TidalVolume", "Chamber1Volume", "Chamber2Volume", "TotalFlow" }
+                .ToDictionary(channel => channel, channel => channel == "AirwayPressure" ? Airway : new double[Airway.Length]);
+            BBBData b = viewModel.BreathByBreathValues;
+            int ring = viewModel.VentMonValues.Count, shown = Volatile.Read(ref System.Windows.MessageBox.Shown);
+            var mutex = (Mutex)field("wave_mutex");
+            mutex.WaitOne();
+            try
+            {
+                // Past the 200 ms in which a second breath report is dropped (the lung's next
+                // samples now wait for the lock, and its reports behind them).
+                Thread.Sleep(300);
+                raise("filtered_handler", samples(new double[ring - (int)field("current_index")]));
+                raise("filtered_handler", samples(Enumerable.Range(0, ring).Select(i => i < ring - Samples ? 0 : Pressure).ToArray()));
+                raise("breathbybreath_handler", new Dictionary<string, double[]> { ["BreathNumber"] = new[] { b.BreathNumber }, ["IToERatio"] = new[] { b.IToERatio },
+                    ["TidalVolume"] = new[] { b.TidalVolume }, ["PEEP"] = new[] { b.PEEP }, ["PIP"] = new[] { b.PIP }, ["PPLAT"] = new[] { b.PPLAT },
+                    ["BreathRate"] = new[] { b.BreathRate }, ["PIF"] = new[] { b.PIF }, ["PEF"] = new[] { b.PEF } });
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
+            Assert.Equal(Warns ? shown + 1 : shown, Volatile.Read(ref System.Windows.MessageBox.Shown));
+        }
+
         [Fact]
         public void TheEquationOfMotionIsComputedFromTheLungDataContinuouslyAndForTheLastBreath()
         {
@@ -235,9 +308,9 @@ namespace PluginASLMonitor.Tests
             viewModel.BreathByBreathValues.PropertyChanged += freeze;
             try
             {
-                Monitor.WaitFor(() => viewModel.BreathByBreathValues.BreathNumber >= firstBreath + 2);
+                Monitor.WaitFor(() => viewModel.BreathByBreathValues.BreathNumber >= firstBreath + 2, Monitor.TwoBreathReports);
                 monitor.Rate.Value = 40;
-                Monitor.WaitFor(() => last >= 0);
+                Monitor.WaitFor(() => last >= 0, Monitor.TwoBreathReports);
                 Thread.Sleep(300);
                 Dictionary<string, double[]> data = recorder.Snapshot();
                 EOMWaveData[] ring = viewModel.EquationValues.ToArray();

@@ -1,8 +1,7 @@
 // Test stand-ins for the WPF types the monitor's view model names, so its source runs on Linux:
 // the application whose dispatcher runs the chart updates (here at once, on the pipe's thread),
-// the message box of the over-pressure warning (not reached: the emulated lung, with no ventilator,
-// keeps its airway pressure far below the warning's 50 cmH2O) and CommandManager (RelayCommand's
-// re-query hook).
+// the message box of the over-pressure warning (counted in Shown, for the tests) and CommandManager
+// (RelayCommand's re-query hook).
 namespace System.Windows
 {
     internal class Application
@@ -19,7 +18,13 @@ namespace System.Windows
 
     internal static class MessageBox
     {
-        public static void Show(string Text, string Caption) => Console.WriteLine(Caption + ": " + Text);
+        public static int Shown;
+
+        public static void Show(string Text, string Caption)
+        {
+            Interlocked.Increment(ref Shown);
+            Console.WriteLine(Caption + ": " + Text);
+        }
     }
 }
 

@@ -97,7 +97,15 @@ namespace AltaLor.Isl.Emulator
                         {
                             for (int i = 0; i < iterations; i++)
                             {
-                                var data = _model.Iteration(0, _spont[_spontIndex], dt);
+                                // The profile is swapped under its lock by UpdateModel, on the
+                                // port's thread; an empty one stops the stepping.
+                                float effort;
+                                lock (_spont)
+                                {
+                                    if (_spont.Count == 0) break;
+                                    effort = _spont[_spontIndex];
+                                }
+                                var data = _model.Iteration(0, effort, dt);
 
                                 // Post-increment sends the first of every DataRateDivider model
                                 // steps; with divider 4 steps 0,4,8... are sent, so at 2000 Hz the
@@ -117,10 +125,13 @@ namespace AltaLor.Isl.Emulator
 
                                 // The profile holds BreathProfileGenerator.SamplingRate (500)
                                 // entries a second, so each entry lasts 4 steps at 2000 Hz.
-                                if ((_loopTime + 1) % (ModelHz / BreathProfileGenerator.SamplingRate) == 0) _spontIndex++;
-                                // Wraps the profile so it repeats; with a 4-entry profile the
-                                // index runs 0,1,2,3,0...
-                                if (_spontIndex >= _spont.Count) _spontIndex = 0;
+                                lock (_spont)
+                                {
+                                    if ((_loopTime + 1) % (ModelHz / BreathProfileGenerator.SamplingRate) == 0) _spontIndex++;
+                                    // Wraps the profile so it repeats; with a 4-entry profile the
+                                    // index runs 0,1,2,3,0...
+                                    if (_spontIndex >= _spont.Count) _spontIndex = 0;
+                                }
                                 // Counts model steps (the device's loop ticks) since StartSim, not
                                 // milliseconds; it is sent as LoopTime.
                                 _loopTime++;
@@ -310,12 +321,15 @@ namespace AltaLor.Isl.Emulator
                 model.RRightOut,
                 parabX);
 
-            _spont.Clear();
-            // Only the first SpontaneousProfileLength entries are used; a length larger than the
-            // list just takes what is there, and zero leaves the profile empty.
-            _spont.AddRange(model.SpontaneousProfile.Take(model.SpontaneousProfileLength));
-            // The index is reset because the new profile may be shorter than the old one.
-            _spontIndex = 0;
+            lock (_spont)
+            {
+                _spont.Clear();
+                // Only the first SpontaneousProfileLength entries are used; a length larger than
+                // the list just takes what is there, and zero leaves the profile empty.
+                _spont.AddRange(model.SpontaneousProfile.Take(model.SpontaneousProfileLength));
+                // The index is reset because the new profile may be shorter than the old one.
+                _spontIndex = 0;
+            }
         }
 
         private void _islPort_InvalidMessageReceived(object? sender, InvalidMessageReceivedEventArgs e)
@@ -325,7 +339,7 @@ namespace AltaLor.Isl.Emulator
 
         /// <summary>
         /// Runs on the serial port's event thread, so these setters change fields the run loop
-        /// reads without locking.
+        /// reads without locking; only the spontaneous profile is swapped under its lock.
         /// </summary>
         private void _islPort_ValidMessageReceived(object? sender, ValidMessageReceivedEventArgs e)
         {
