@@ -134,8 +134,7 @@ namespace LaerdalSimulatorBridge
                                         }
                                         manikinname = PeltaBex.TELRAVIOConnector.ManikinName;
                                         InitializeParameters(PeltaBex.TELRAVIOConnector.manikin);
-                                        // Every successful CONNECT forces lung mode 3. The setter
-                                        // ignores this while the lungMode parameter is null.
+                                        // Every successful CONNECT forces lung mode 3.
                                         LungMode = 3;
                                     }
                                 }
