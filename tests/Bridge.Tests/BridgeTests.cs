@@ -69,6 +69,15 @@ public class BridgeTests
             Assert.Equal("Exiting", Ask("EXIT"));
             Assert.True(bridge.WaitForExit(10000));
         });
+        // A staticip.txt address that no manikin has.
+        RunBridge("SimMan1=127.0.0.2", staticIp: "127.0.0.1", bridge =>
+        {
+            var velmeLix = new VelmeLix();
+            Assert.False(velmeLix.Connect("SimMan1"));
+            Assert.Equal("Exiting", velmeLix.Disconnect());
+            Assert.True(bridge.WaitForExit(10000));
+            velmeLix.Exit();
+        });
     }
 
     /// <summary>

@@ -12,8 +12,8 @@ namespace PluginASLSessionControl.Tests
     /// <summary>
     /// One stand-in and one view model, made as the plug-in makes it (SessionControl(true)), for
     /// all tests: the host's start and pause events are the process's own, so every view model made
-    /// would follow them. The host's side holds the lung mode and those events, and is connected to
-    /// a manikin server (not a local one).
+    /// would follow them. The host's side holds the lung mode and those events; the manikin is the
+    /// plug-in's own, as the host hands it (no manikin server connected).
     /// </summary>
     public sealed class Session : IDisposable
     {
@@ -35,7 +35,6 @@ namespace PluginASLSessionControl.Tests
             ViewModel = new SessionControlViewModel(true);
             ViewModel.SessionHandler.PropertyChanged += (sender, e) => announced.Set();
             Assert.True(announced.Wait(TimeSpan.FromSeconds(10)), "the view model's pipe did not come up");
-            SessionControlViewModel.manikin.Connect("127.0.0.2", lost => { });
         }
 
         public void Dispose() => StandIn.Dispose();

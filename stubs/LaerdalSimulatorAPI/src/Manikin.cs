@@ -2,6 +2,7 @@
 // in memory, one set per parameter list name, shared by every manikin of this process. Discovery
 // lists the manikin servers that the SIMULATOR_MANIKINS environment variable names, as
 // "name=address[=type];..." (for example "SimMan1=127.0.0.1=SimMan3G"); none when it is unset.
+// Connect reaches only an address listed there.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -57,7 +58,7 @@ namespace LaerdalSimulatorAPI
         public bool Connect(string address, Action<bool> lostConnection)
         {
             IPAddress ip;
-            if (!IPAddress.TryParse(address, out ip))
+            if (!IPAddress.TryParse(address, out ip) || !ReadManikinsSetting().Any(m => m.Address.Equals(ip)))
             {
                 ExceptionReceived?.Invoke(new ExceptionData { Parameters = "No manikin server at address '" + address + "'." });
                 return false;
@@ -75,13 +76,12 @@ namespace LaerdalSimulatorAPI
             callback?.Invoke(true);
         }
 
-        /// <summary>The type the setting gives the connected address; Unknown when it gives none.</summary>
+        /// <summary>
+        /// The type the setting gives the connected address; Unknown when it gives none or no
+        /// server is connected (the host's own manikin, as a plug-in gets it).
+        /// </summary>
         public ManikinNameEnum GetManikinType()
         {
-            if (serverAddress == null)
-            {
-                throw new InvalidOperationException("Not connected to a manikin server.");
-            }
             return ReadManikinsSetting().Where(m => m.Address.Equals(serverAddress)).Select(m => m.Type)
                 .DefaultIfEmpty(ManikinNameEnum.Unknown).First();
         }
