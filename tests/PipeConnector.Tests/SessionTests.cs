@@ -1,5 +1,6 @@
 using Xunit;
 using System.Collections.Concurrent;
+using System.Configuration;
 using PipeConnector.ClientDataHandler;
 using PipeConnector.GeneralDataHandler;
 
@@ -35,6 +36,19 @@ namespace PipeConnector.Tests
             control.Disonnect();
             Assert.Equal(ConnectionState.Disconnected, Next(states));
             Assert.False(monitor.Connection);
+        }
+
+        /// <summary>
+        /// The monitor plug-in starts with the all-waveforms switch of the connector's configuration,
+        /// OpenExeConfiguration of PeltaBex.exe, that is PeltaBex.exe.config beside it (a Windows
+        /// build's output holds the exe; this one's does not, so the file is opened by name).
+        /// </summary>
+        [Fact]
+        public void TheConnectorsConfigurationHoldsTheWaveformSwitch()
+        {
+            var file = new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(AppContext.BaseDirectory, "PeltaBex.exe.config") };
+            Configuration config = ConfigurationManager.OpenMappedExeConfiguration(file, ConfigurationUserLevel.None);
+            Assert.True(Convert.ToBoolean(config.AppSettings.Settings["ShowAllWaveforms"].Value));
         }
 
         private static int Next(BlockingCollection<int> States)
