@@ -133,4 +133,21 @@ public class ScenarioTests
         await g.ScenarioHandler.MarkLearnerAction(unknown, false);
         Assert.DoesNotContain(unknown, g.Scen.CheckedLearnerActions);
     }
+
+    [Fact]
+    public void FillingOutAScenarioInfoAddsTheDefaultSettingsAndRoles()
+    {
+        var info = new ScenarioInformation { ScenarioInfoId = Guid.NewGuid() };
+        var ward = new SettingEnvironment { SettingId = Guid.NewGuid(), SettingEnvironment1 = "Ward", IsDefault = true };
+        var nurse = new LearnerRoles { LearnerRoleId = Guid.NewGuid(), Role = "Nurse", IsDefault = true };
+        var parent = new ConfederateRoles { ConfederateRoleId = Guid.NewGuid(), Role = "Parent", IsDefault = true };
+
+        g.ScenarioHandler.FillOutScenarioInfo(new List<ScenarioInformation> { info },
+            new() { ward, new() { SettingId = Guid.NewGuid(), SettingEnvironment1 = "Home" } },
+            new() { nurse, new() { LearnerRoleId = Guid.NewGuid(), Role = "Doctor", IsDefault = false } },
+            new() { parent, new() { ConfederateRoleId = Guid.NewGuid(), Role = "Porter" } });
+        Assert.Same(ward, Assert.Single(info.SettingEnvironmentToScenarioMapping).SettingEnvironment);
+        Assert.Same(nurse, Assert.Single(info.LearnerRolesToScenarioMapping).LearnerRole);
+        Assert.Same(parent, Assert.Single(info.ConfederateRoleToScenarioMapping).ConfederateRole);
+    }
 }

@@ -50,6 +50,16 @@ public class WorksheetSettingsTests
     }
 
     [Fact]
+    public async Task AWorksheetRefreshedTwiceListsEachSettingOnce()
+    {
+        var settings = new List<SettingEnvironment> { new() { SettingId = Guid.NewGuid(), SettingEnvironment1 = "Ward" }, new() { SettingId = Guid.NewGuid(), SettingEnvironment1 = "Home" } };
+        await g.ScenarioHandler.NewScenario(new List<Scenarios>(), null, Model("Start"), Worksheet(), settings, new(), new(), new());
+        await g.ScenarioHandler.RefreshScenario();
+        var sheet = (ScenarioWorksheetDTO)g.Events("RefreshScenario").Last().WorkSheets;
+        Assert.Equal(new[] { "Ward", "Home" }, sheet.Worksheet.Single(f => f.Label == "Setting Environment").Subfields.Select(f => f.Label));
+    }
+
+    [Fact]
     public async Task UncheckingEquipmentClearsItsDetails_AndAFlagThatIsNotTrueOrFalseIsRefused()
     {
         await ScenarioTests.NewScenario(g, Model("Start"));

@@ -182,9 +182,14 @@ namespace AltaLor.SDK.DTO
             }
 
             // Matches a top-level field whose label contains the text, not an exact label.
-            // Existing children are not cleared here, so the new checkboxes are appended after
-            // them.
             var setEnvFieldGroup = temp.Single(x => x.Parent == null && x.Label.Contains("Setting Environment"));
+            for (int i = setEnvFieldGroup.InverseParentNavigation.Count - 1; i >= 0; i--)
+            {
+                if (setEnvFieldGroup.InverseParentNavigation.ElementAt(i).DisplayAs != "button")
+                {
+                    setEnvFieldGroup.InverseParentNavigation.Remove(setEnvFieldGroup.InverseParentNavigation.ElementAt(i));
+                }
+            }
             // Settings flagged as default are left out, and only non-default settings become
             // checkboxes.
             var setEnvTypes = info.SettingEnvironmentToScenarioMapping.Where(x => x.SettingEnvironment.IsDefault == false);

@@ -779,7 +779,7 @@ namespace AltaLor.SDK.Scenario
 
                 if (info.SettingEnvironmentToScenarioMapping.Count() == 0)
                 {
-                    if(allSettingEnvironments == null)
+                    if(allSettingEnvironments != null)
                     {
                         defaultSettings = allSettingEnvironments?.Where(x => x.IsDefault).ToList();
                     }
@@ -797,7 +797,7 @@ namespace AltaLor.SDK.Scenario
 
                 if (info.LearnerRolesToScenarioMapping.Count() == 0)
                 {
-                    if (allLearnerRoles == null)
+                    if (allLearnerRoles != null)
                     {
                         defaultLearnerRoles = allLearnerRoles?.Where(x => x.IsDefault == true).ToList();
                     }
@@ -814,7 +814,7 @@ namespace AltaLor.SDK.Scenario
    
                 if (info.ConfederateRoleToScenarioMapping.Count() == 0)
                 {
-                    if (allConfederateRoles == null)
+                    if (allConfederateRoles != null)
                     {
                         defaultConfedRoles = allConfederateRoles?.Where(x => x.IsDefault).ToList();
                     }
