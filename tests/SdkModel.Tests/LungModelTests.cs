@@ -113,4 +113,18 @@ public class LungModelTests
         var trend = Assert.Single(g.LungModelHandler.GetTrends());
         Assert.Equal((TrendType.LINEAR, 25.0, 30.0), (trend.Type, trend.EndValue, trend.TotalTrendTime));
     }
+
+    [Fact]
+    public async Task SavingAnObstructiveOrCustomModelKeepsOneDecimalOfCompliance()
+    {
+        await Baseline(g);
+        // Obstructive (4) and custom (5) models keep one decimal of compliance; other types round to a whole number.
+        foreach (var (id, compliance) in new[] { (4, 12.5), (5, 12.5), (1, 12.0) })
+        {
+            g.Helper.ActiveLungModel = Model("Active", id, "Infant"); // compliance steps of 0.1
+            await g.LungModelHandler.SetParam("(lung_model)", "Compliance", "12.5");
+            g.LungModelHandler.SaveLungModel(Model("Saved", id));
+            Assert.Equal(compliance, ((SimplifiedLungModels)g.Events("UpdateSimplifiedLungModels").Last().Data).Compliance);
+        }
+    }
 }

@@ -26,9 +26,7 @@ namespace AltaLor.SDK.FunctionClasses
             Adolescent = 2,
             Child = 3,
             Infant = 4,
-            Neonatal = 5,
-            Obstructive,
-            Custom
+            Neonatal = 5
         }
 
         public LungModelData CurrentLungModel 

@@ -1,5 +1,5 @@
 using AltaLor.SDK.DataModels;
-using PatientTypeId = AltaLor.SDK.FunctionClasses.LungModelControl.PatientType;
+using AltaLor.SDK.Enums;
 using AltaLor.SDK.FunctionClasses;
 using AltaLor.SDK.FunctionClasses.Helpers_and_Utils;
 using AltaLor.SDK.Models;
@@ -110,8 +110,8 @@ public class LungModelHandler
     }
     /// <summary>
     /// Same arithmetic as UpdateSimplifiedLungModel, but it builds a new summary object and takes
-    /// the patient type as a raw int. In this overload, 4 and 5 receive the one-decimal compliance
-    /// rounding.
+    /// the patient type as a raw int. Here too, 4 and 5 (obstructive, custom) receive the one-decimal
+    /// compliance rounding.
     /// </summary>
     private static SimplifiedLungModels CreateSimplifiedLungModel(List<LungModelParameters> parameters, int patientType)
     {
