@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using AltaLor.Isl;
 using Isl.Tests;
+using Google.Protobuf;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 using IslDevice = AltaLor.Isl.Isl;
@@ -18,6 +19,7 @@ namespace Emulator.Tests
         readonly PtyPair _pty = new();
         readonly CancellationTokenSource _stop = new();
         readonly Task _emulator;
+        readonly IslSerialPort _port;
         readonly IslDevice _isl;
         readonly BlockingCollection<LungData> _data = new();
 
@@ -29,7 +31,7 @@ namespace Emulator.Tests
             SynchronizationContext.SetSynchronizationContext(null);
             _emulator = new EmulatorProgram(NullLogger<EmulatorProgram>.Instance, _pty.A).RunEmulator(_stop.Token);
             SynchronizationContext.SetSynchronizationContext(context);
-            _isl = new IslDevice(new IslSerialPort(_pty.B));
+            _isl = new IslDevice(_port = new IslSerialPort(_pty.B));
             _isl.LungDataReceived += (s, e) => _data.Add(e.Data);
             _isl.Open();
         }
@@ -97,6 +99,29 @@ namespace Emulator.Tests
                 if (Math.Abs(flow) > 0.05)
                     Assert.Equal(flow > 0 ? 5.0 : 10.0, -frames[i].TrachealPressure / flow, 1);
             }
+        }
+
+        [Fact]
+        public void AParabolicResistorGivesTheModelsTidalVolume()
+        {
+            // LungModel sends linear resistors; the same model goes again with the parabolic one.
+            var model = Model(10, 10, 30, 5, 10);
+            _isl.EnqueueModel(model);
+            var msg = model.ToUpdateMessage();
+            msg.Parabolic = ParabolicResistorType.LungParabolicParabolic;
+            _port.TransmitBytes(msg.ToByteArray(), MessageType.LungUpdateModel);
+            _isl.StartSimulation();
+
+            // The model: Pmus + V/C + R*Q*|Q| = 0 at an open airway, C = 40 mL/cmH2O, R = 5 in, 10 out,
+            // each effort sample held for 4 steps.
+            double v = 0, peak = 0;
+            foreach (var pmus in model.EffortProfile.SelectMany(p => Enumerable.Repeat((double)p, 4)))
+            {
+                double b = -(pmus + v / 0.040);
+                v += Math.Sign(b) * Math.Sqrt(Math.Abs(b) / (b >= 0 ? 5 : 10)) * Dt;
+                peak = Math.Max(peak, v);
+            }
+            Assert.Equal(peak, Take(2000).Max(f => f.PistonVolumePrimary), 0.001);
         }
 
         [Fact]

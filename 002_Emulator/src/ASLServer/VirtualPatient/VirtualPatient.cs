@@ -102,8 +102,10 @@ namespace ASLServer.VirtualPatient
                 double nRight = (aLeft * bRight - rTrachea * bLeft) / det;
                 bool settled = (nLeft >= 0) == (qLeft >= 0) && (nRight >= 0) == (qRight >= 0)
                     && (nLeft + nRight >= 0) == (qLeft + qRight >= 0);
-                qLeft = nLeft;
-                qRight = nRight;
+                // A resistance that grows with the flow swaps between two guesses (q, then b / (R*q));
+                // the mean of the last two settles on the flow.
+                qLeft = _parabolic == 0 ? nLeft : (qLeft + nLeft) / 2;
+                qRight = _parabolic == 0 ? nRight : (qRight + nRight) / 2;
                 if (settled && _parabolic == 0)
                     break;
             }
