@@ -703,7 +703,7 @@ namespace Plugin_ASLQuickChoice
 
         /// <summary>
         /// Shows the options for a patient type or disease state of the carousels and carries out
-        /// the one chosen; an edit is saved as SaveCustomView_Closing saves a custom state.
+        /// the one chosen; an edit or a duplicate is saved as SaveCustomView_Closing saves a custom state.
         /// </summary>
         public void ShowOptions(object item)
         {
@@ -730,16 +730,17 @@ namespace Plugin_ASLQuickChoice
                         UpdateStates(null);
                     }
                     break;
+                case "duplicate":
                 case "edit":
                     bool toSave = false;
                     if (item is States edit_state)
                     {
-                        StateEdit state_edit = new StateEdit(edit_state, config_handler, severity_handler);
+                        StateEdit state_edit = new StateEdit(edit_state, config_handler, severity_handler, options.Result == "duplicate");
                         state_edit.Owner = Window.GetWindow(main_window);
                         state_edit.ShowDialog();
                         toSave = (state_edit.layoutRoot.DataContext as StateEditViewModel).ToSave;
                     }
-                    else if (item is PatientTypes edit_type)
+                    else if (item is PatientTypes edit_type && options.Result == "edit")
                     {
                         TypeEdit type_edit = new TypeEdit(edit_type);
                         type_edit.Owner = Window.GetWindow(main_window);

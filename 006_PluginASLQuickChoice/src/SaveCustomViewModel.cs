@@ -96,9 +96,7 @@ namespace Plugin_ASLQuickChoice
                     selectedImage = DiseaseState.ImageSource;
 
 
-                    // This lookup is case-sensitive while the check above is not, so a name
-                    // differing only in case gives null here.
-                    _diseaseState = _patientType.States.FirstOrDefault(x => x.Name == _diseaseState.Name && x.Immutable == 0);
+                    _diseaseState = _patientType.States.FirstOrDefault(x => x.Name.ToLower() == _diseaseState.Name.ToLower() && x.Immutable == 0);
                     
                     UpdateAllParameters();
                     UpdateImage();

@@ -18,11 +18,11 @@ namespace Plugin_ASLQuickChoice
     /// </summary>
     public partial class StateEdit : Window
     {
-        public StateEdit(States DiseaseState, PipeConnector.ClientDataHandler.ConfigHandler Config, SeverityHandler Severity)
+        public StateEdit(States DiseaseState, PipeConnector.ClientDataHandler.ConfigHandler Config, SeverityHandler Severity, bool Duplicate)
         {
             this.InitializeComponent();
 
-            StateEditViewModel vm = new StateEditViewModel(DiseaseState, Config, Severity);
+            StateEditViewModel vm = new StateEditViewModel(DiseaseState, Config, Severity, Duplicate);
             // The view model asks the window to close through this event, so it needs no reference
             // to the window.
             vm.Close += (sender, e) => { Close(); };

@@ -1,4 +1,5 @@
 using DiseaseStateDB;
+using ModelTransferUtility.Model;
 using PipeConnector.ClientDataHandler;
 using System;
 using System.Collections.Generic;
@@ -19,6 +20,7 @@ namespace Plugin_ASLQuickChoice
         private ConfigHandler config;
         private States _diseaseState;
         private bool _toSave;
+        private bool _duplicate;
         private SeverityHandler severity;
 
         public event EventHandler Close;
@@ -36,9 +38,18 @@ namespace Plugin_ASLQuickChoice
         public ICommand SevereCommand { get; internal set; }
         public States DiseaseState { get { return _diseaseState; } }
         public bool ToSave { get { return _toSave; } }
-        public StateEditViewModel(States DiseaseState, ConfigHandler Config, SeverityHandler Severity)
+        public StateEditViewModel(States DiseaseState, ConfigHandler Config, SeverityHandler Severity, bool Duplicate = false)
         {
             _diseaseState = DiseaseState;
+            _duplicate = Duplicate;
+            if (Duplicate)
+            {
+                // A custom copy with the state's mild, moderate and severe values (011's deep copy)
+                // in the same patient type, which it joins only when saved.
+                _diseaseState = new StateModel(DiseaseState).ConvertToDbState();
+                _diseaseState.Immutable = 0;
+                _diseaseState.PatientTypes = DiseaseState.PatientTypes;
+            }
             config = Config;
             severity = Severity;
             CreateCancelCommand();
@@ -67,6 +78,7 @@ namespace Plugin_ASLQuickChoice
         public void SaveExecute()
         {
             if (MessageBox.Show("Do you want to save changes?", "Confirmation", MessageBoxButton.YesNo) == MessageBoxResult.Yes) _toSave = true;
+            if (_toSave && _duplicate) _diseaseState.PatientTypes.States.Add(_diseaseState);
             OnClose(EventArgs.Empty);
         }
 
@@ -141,7 +153,7 @@ namespace Plugin_ASLQuickChoice
                     {
                         // This uses the current culture, unlike the invariant parsing in
                         // SaveCustomViewModel.
-                        severe = Convert.ToDouble(variable.Value.Value);
+                        severe = ToDouble(variable.Value.Value);
 
                         //Get variable id from name and module name
                         long variable_id = entities.Variables.FirstOrDefault(var => var.Name == variable.Key && var.Modules.Name == module.Key).VariableID;
@@ -162,7 +174,7 @@ namespace Plugin_ASLQuickChoice
                                         {
                                             VariableID = entities.Variables.Local.First(var => var.Name == variable.Key).VariableID,
                                             MildValue = severe,
-                                            SevereValue = Convert.ToDouble(severity.GetNormValue(module.Key, variable.Key))
+                                            SevereValue = ToDouble(severity.GetNormValue(module.Key, variable.Key))
                                         });
                                     break;
                                 case (int)severityEnum.MODERATE:
@@ -171,7 +183,7 @@ namespace Plugin_ASLQuickChoice
                                         {
                                             VariableID = entities.Variables.Local.First(var => var.Name == variable.Key).VariableID,
                                             ModerateValue = severe,
-                                            SevereValue = Convert.ToDouble(severity.GetNormValue(module.Key, variable.Key))
+                                            SevereValue = ToDouble(severity.GetNormValue(module.Key, variable.Key))
                                         });
                                     break;
                                 case (int)severityEnum.SEVERE:
@@ -203,6 +215,14 @@ namespace Plugin_ASLQuickChoice
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// A lung value as a number: booleans as 1 and 0, as SaveCustomViewModel stores them.
+        /// </summary>
+        private static double ToDouble(string Value)
+        {
+            return bool.TryParse(Value, out bool flag) ? Convert.ToDouble(flag) : Convert.ToDouble(Value);
         }
 
         /// <summary>

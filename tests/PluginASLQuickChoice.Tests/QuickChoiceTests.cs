@@ -162,7 +162,8 @@ namespace PluginASLQuickChoice.Tests
 
         /// <summary>
         /// Save the lung's settings as a custom state (SaveCustom), then set its mild stage from
-        /// what differs from the type's normal VR3 (StateEdit's Mild, through DiffAgainst).
+        /// what differs from the type's normal VR3 (StateEdit's Mild, through DiffAgainst), a
+        /// boolean switched off among them.
         /// </summary>
         [Fact]
         public void CustomStateIsSavedAndItsStageSetFromTheDifferenceToTheNormalVr3()
@@ -180,7 +181,7 @@ namespace PluginASLQuickChoice.Tests
             Assert.Equal(0, saved.AffectedParameters.Single(p => p.Variables.Name == "one_compartment").SevereValue);
             Assert.Equal(15, saved.AffectedParameters.Single(p => p.Variables.Name == "breathing_rate").SevereValue);
 
-            side.SetLung("(lung_model)", new[] { "r_trachea_in", "one_compartment" }, new[] { "12", "true" });
+            side.SetLung("(lung_model)", new[] { "r_trachea_in" }, new[] { "12" });
             side.SetLung("(spont_breath)", new[] { "breathing_rate" }, new[] { "18" });
             var edit = new StateEditViewModel(saved, side.Config, side.Severity);
             MessageBox.Answer = MessageBoxResult.Yes;
@@ -192,8 +193,9 @@ namespace PluginASLQuickChoice.Tests
             using var reread = new DiseaseStateEntities(QuickChoiceSide.ConnectionString);
             var mild = reread.States.Single(s => s.Name == "Asthma").AffectedParameters.Where(p => p.MildValue != null)
                 .ToDictionary(p => p.Variables.Name, p => (p.MildValue, p.SevereValue));
-            Assert.Equal(2, mild.Count);
+            Assert.Equal(3, mild.Count);
             Assert.Equal((12.0, 20.0), mild["r_trachea_in"]);
+            Assert.Equal((0.0, 0.0), mild["one_compartment"]);
             Assert.Equal((18.0, 15.0), mild["breathing_rate"]);
         }
 
@@ -203,7 +205,7 @@ namespace PluginASLQuickChoice.Tests
         /// </summary>
         [Theory]
         [InlineData("normal", "Unable to overwrite the default AltaLor normal model. Please use a different name.", false, 12)]
-        [InlineData("Asthma", "Do you want to overwrite Asthma?", true, 30)]
+        [InlineData("ASTHMA", "Do you want to overwrite ASTHMA?", true, 30)]
         public void SavingUnderATakenNameRefusesShippedStatesAndOverwritesCustomOnes(string Name, string Asked, bool Saved, double BreathingRate)
         {
             using var entities = new DiseaseStateEntities(QuickChoiceSide.ConnectionString);
@@ -221,6 +223,41 @@ namespace PluginASLQuickChoice.Tests
             Assert.Equal(new[] { "Normal", "Asthma" }, adultStates.Select(s => s.Name));
             var rate = adultStates.First(s => s.Name.ToLower() == Name.ToLower()).AffectedParameters.Single(p => p.Variables.Name == "breathing_rate");
             Assert.Equal(BreathingRate, rate.SevereValue);
+        }
+
+        /// <summary>
+        /// Duplicate (ShowOptions' StateEdit on a copy): Cancel saves nothing; Save adds the copy,
+        /// with the state's values and the stage set from the lung, as a custom state of the same
+        /// type, and the original keeps its values.
+        /// </summary>
+        [Fact]
+        public void DuplicateSavesAnEditedCustomCopyInTheSameTypeAndNothingOnCancel()
+        {
+            using var entities = new DiseaseStateEntities(QuickChoiceSide.ConnectionString);
+            entities.PatientTypes.Load();
+            States normal = entities.PatientTypes.Local.First(t => t.Name == "Adult").States.Single();
+            new StateEditViewModel(normal, side.Config, side.Severity, true).CancelExecute();
+            entities.SaveChanges();
+
+            var edit = new StateEditViewModel(normal, side.Config, side.Severity, true);
+            edit.DiseaseState.Name = "Slow";
+            side.SetLung("(lung_model)", new[] { "one_compartment" }, new[] { "false" });
+            side.SetLung("(spont_breath)", new[] { "breathing_rate" }, new[] { "8" });
+            MessageBox.Answer = MessageBoxResult.Yes;
+            edit.ExecuteParameterSet(0);
+            edit.SaveExecute();
+            entities.SaveChanges();
+
+            using var reread = new DiseaseStateEntities(QuickChoiceSide.ConnectionString);
+            var adultStates = reread.States.Where(s => s.PatientTypeID == 1).ToList();
+            Assert.Equal(new[] { "Normal", "Slow" }, adultStates.Select(s => s.Name));
+            Assert.Equal((0L, (long?)normal.StateID), (adultStates[1].Immutable, adultStates[1].PatTypStateID));
+            var copied = adultStates[1].AffectedParameters.ToDictionary(p => p.Variables.Name, p => (p.MildValue, p.ModerateValue, p.SevereValue));
+            Assert.Equal(2, copied.Count);
+            Assert.Equal((8.0, 12.0, 12.0), copied["breathing_rate"]);
+            // Added at the mild stage, severe at the normal VR3's value.
+            Assert.Equal((0.0, (double?)null, 1.0), copied["one_compartment"]);
+            Assert.Equal(12.0, adultStates[0].AffectedParameters.Single().MildValue);
         }
     }
 }
