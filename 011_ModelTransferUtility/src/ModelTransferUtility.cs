@@ -227,7 +227,7 @@ namespace ModelTransferUtility
             try
             {
                 var myDocuments = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-                var path = @"\Zalrevel Simulation\ASL Lung Models";
+                var path = @"\Laerdal Simulation\ASL Lung Models";
                 if (!Directory.Exists(myDocuments + path))
                 {
                     Directory.CreateDirectory(myDocuments + path);

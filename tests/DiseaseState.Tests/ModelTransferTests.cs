@@ -1,88 +1,95 @@
-using System.Collections.ObjectModel;
 using System.Data.Entity;
-using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
+using System.Windows;
 using DiseaseStateDB;
+using Microsoft.Win32;
+using ModelTransferUtility;
 using ModelTransferUtility.Model;
 using Xunit;
 
 /// <summary>
-/// 011's export and import of states as .pat files. Its view model's methods show WPF dialogs
-/// (file dialogs, message boxes) and so can't run here; these tests take the steps between them:
-/// StateModel, the BinaryFormatter stream and DiseaseStateDB.
+/// 011's export and import of states as .pat files, through its own view model (built here, its
+/// dialogs answered by the stand-ins of Wpf.cs and Dialogs.cs) on a DiseaseState.db made from the
+/// shipped SQL where 011 opens it: its connection string names C:\Program Files (x86)\AltaLor
+/// Medical\Disease States\DiseaseState.db, which on Linux is a file of that name in the working
+/// folder, so each database is linked under that name and the working folder picks one.
 /// </summary>
 public class ModelTransferTests : IDisposable
 {
-    private readonly TempDatabase db = new TempDatabase();
+    private const string DbPath = @"C:\Program Files (x86)\AltaLor Medical\Disease States\DiseaseState.db";
+    private readonly string workingFolder = Environment.CurrentDirectory;
+    private readonly string home = Environment.GetEnvironmentVariable("HOME");
+    private readonly TempDatabase db = new TempDatabase(), target = new TempDatabase();
 
-    public void Dispose() => db.Dispose();
-
-    private long AddCustomState(string name, double severe)
+    public ModelTransferTests()
     {
-        using var entities = new DiseaseStateEntities(db.EntitiesConnectionString);
+        File.CreateSymbolicLink(Path.Combine(db.Folder, DbPath), db.File);
+        File.CreateSymbolicLink(Path.Combine(target.Folder, DbPath), target.File);
+        // The user's profile, in which export makes its folder.
+        Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(db.Folder, "home")).FullName);
+    }
+
+    public void Dispose()
+    {
+        Environment.CurrentDirectory = workingFolder;
+        Environment.SetEnvironmentVariable("HOME", home);
+        db.Dispose();
+        target.Dispose();
+    }
+
+    private static long AddCustomState(TempDatabase database, string name, double severe, params long[] variableIds)
+    {
+        using var entities = new DiseaseStateEntities(database.EntitiesConnectionString);
         entities.PatientTypes.Load();
         PatientTypes pediatric = entities.PatientTypes.Local.First(t => t.Name == "Pediatric");
         var state = new States { Name = name, ImageSource = "Images/Picture.png", Immutable = 0, PatientTypeID = pediatric.PatientTypeID };
-        state.AffectedParameters.Add(new AffectedParameters { VariableID = 2, MildValue = severe / 2, SevereValue = severe });
+        foreach (long variableId in variableIds)
+            state.AffectedParameters.Add(new AffectedParameters { VariableID = variableId, MildValue = severe / 2, SevereValue = severe });
         pediatric.States.Add(state);
         entities.SaveChanges();
         return state.StateID;
     }
 
+    /// <summary>
+    /// Export moves every custom state right and saves them to the file picked in 006's folder;
+    /// import into another database reads the file, adds a state it lacks and, once confirmed,
+    /// overwrites the custom state of the same name in any letter case (UpdateAllParams).
+    /// </summary>
     [Fact]
-    public void ExportedStatesReadBackFromPatFileAndImportAsNewStates()
+    public void ExportedStatesImportIntoAnotherDatabaseAddingNewAndOverwritingSameNamedStates()
     {
-        AddCustomState("Asthma", 30);
-        AddCustomState("Croup", 50);
-        string file = Path.Combine(db.Folder, "MyPatientModels.pat");
+        AddCustomState(db, "Asthma", 30, 2, 13);
+        AddCustomState(db, "Croup", 50, 2);
+        long asthmaId = AddCustomState(target, "asthma", 10, 2);
+        FileDialog.Chosen = Path.Combine(db.Folder, "MyPatientModels.pat");
+        MessageBox.Answer = MessageBoxResult.Yes;
+        MessageBox.Shown.Clear();
 
-        // ExportModels: the mutable states, each serialized as a StateModel onto one stream.
-        using (var entities = new DiseaseStateEntities(db.EntitiesConnectionString))
-        {
-            entities.States.Load();
-            IFormatter formatter = new BinaryFormatter();
-            using Stream stream = new FileStream(file, FileMode.Append, FileAccess.Write, FileShare.None);
-            foreach (States state in entities.States.Local.Where(s => s.Immutable == 0))
-                formatter.Serialize(stream, new StateModel(state));
-        }
+        Environment.CurrentDirectory = db.Folder;
+        var export = new ModelTransferUtilityViewModel("export");
+        export.SelectedLeftStates = export.LeftStates.ToList();
+        export.MoveRightCommand.Execute(null);
+        export.ExportCommand.Execute(null);
+
+        Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + @"\Laerdal Simulation\ASL Lung Models", FileDialog.OpenedIn);
         // Saved files name the assembly, so it must keep its name.
-        Assert.Contains("ModelTransferUtility, Version=", Encoding.UTF8.GetString(File.ReadAllBytes(file)));
+        Assert.Contains("ModelTransferUtility, Version=", Encoding.UTF8.GetString(File.ReadAllBytes(FileDialog.Chosen)));
 
-        // LoadStatesFromFile, into a database that doesn't hold them yet.
-        using var target = new TempDatabase();
-        var loaded = new List<States>();
-        using (Stream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
-        {
-            IFormatter formatter = new BinaryFormatter();
-            while (stream.Position != stream.Length)
-                loaded.Add(((StateModel)formatter.Deserialize(stream)).ConvertToDbState());
-        }
-        Assert.Equal(new[] { "Asthma", "Croup" }, loaded.Select(s => s.Name));
+        Environment.CurrentDirectory = target.Folder;
+        var import = new ModelTransferUtilityViewModel("import");
+        Assert.Equal(new[] { "Asthma", "Croup" }, import.LeftStates.Select(s => s.Name));
+        import.SelectedLeftStates = import.LeftStates.ToList();
+        import.MoveRightCommand.Execute(null);
+        import.ImportCommand.Execute(null);
 
-        // ImportModels for a name not among the mutable states: a new state under its type.
-        using (var entities = new DiseaseStateEntities(target.EntitiesConnectionString))
-        {
-            entities.States.Load();
-            entities.PatientTypes.Load();
-            foreach (States stateIn in loaded)
-            {
-                Assert.DoesNotContain(entities.States.Local, s => s.Name.ToLower() == stateIn.Name.ToLower() && s.Immutable == 0);
-                PatientTypes pType = entities.PatientTypes.Local.First(t => t.PatientTypeID == stateIn.PatientTypeID);
-                var newState = new States { Name = stateIn.Name, ImageSource = stateIn.ImageSource, Immutable = stateIn.Immutable, PatientTypeID = stateIn.PatientTypeID, PatientTypes = pType, PatTypStateID = stateIn.PatTypStateID };
-                foreach (AffectedParameters param in stateIn.AffectedParameters)
-                    newState.AffectedParameters.Add(new AffectedParameters { VariableID = param.VariableID, MildValue = param.MildValue, ModerateValue = param.ModerateValue, SevereValue = param.SevereValue });
-                pType.States.Add(newState);
-            }
-            entities.SaveChanges();
-        }
-        using (var entities = new DiseaseStateEntities(target.EntitiesConnectionString))
-        {
-            States croup = entities.States.Single(s => s.Name == "Croup");
-            Assert.Equal(("Pediatric", 0L), (croup.PatientTypes.Name, croup.Immutable));
-            AffectedParameters parameter = Assert.Single(croup.AffectedParameters);
-            Assert.Equal((25.0, (double?)null, 50.0), (parameter.MildValue, parameter.ModerateValue, parameter.SevereValue));
-        }
+        Assert.Equal(new[] { "2 model(s) have been saved to MyPatientModels.pat.", "Do you want to overwrite Asthma?", "2 model(s) have been imported." }, MessageBox.Shown);
+        Assert.Equal(5L, target.Scalar("SELECT COUNT(*) FROM States"));
+        Assert.Equal(2L, target.Scalar("SELECT COUNT(*) FROM AffectedParameters WHERE StateID = ? AND MildValue = 15 AND SevereValue = 30", asthmaId));
+        using var entities = new DiseaseStateEntities(target.EntitiesConnectionString);
+        States croup = entities.States.Single(s => s.Name == "Croup");
+        Assert.Equal(("Pediatric", 0L), (croup.PatientTypes.Name, croup.Immutable));
+        AffectedParameters parameter = Assert.Single(croup.AffectedParameters);
+        Assert.Equal((25.0, (double?)null, 50.0), (parameter.MildValue, parameter.ModerateValue, parameter.SevereValue));
     }
 
     [Theory]
@@ -98,37 +105,5 @@ public class ModelTransferTests : IDisposable
         Assert.Equal(expected, back.PatTypStateID);
         AffectedParameters parameter = Assert.Single(back.AffectedParameters);
         Assert.Equal(((double?)null, 20.0, 30.0), (parameter.MildValue, parameter.ModerateValue, parameter.SevereValue));
-    }
-
-    [Fact]
-    public void ImportOfAnExistingCustomNameOverwritesItsParametersInPlace()
-    {
-        long stateId = AddCustomState("Asthma", 30);
-        var stateIn = new States { Name = "ASTHMA" };
-        stateIn.AffectedParameters.Add(new AffectedParameters { VariableID = 2, SevereValue = 35 });
-        stateIn.AffectedParameters.Add(new AffectedParameters { VariableID = 13, SevereValue = 8 });
-
-        // ImportModels asks whether to overwrite; on Yes it looks the state up by name, whatever
-        // the case, and UpdateAllParams updates or adds each parameter.
-        using (var entities = new DiseaseStateEntities(db.EntitiesConnectionString))
-        {
-            entities.States.Load();
-            Assert.Contains(entities.States.Local, s => s.Name.ToLower() == stateIn.Name.ToLower() && s.Immutable == 0);
-            States existing = entities.States.FirstOrDefault(states => states.Name.ToLower() == stateIn.Name.ToLower());
-            Assert.Equal(stateId, existing.StateID);
-            foreach (AffectedParameters param in stateIn.AffectedParameters)
-            {
-                AffectedParameters affectedParam = existing.AffectedParameters.FirstOrDefault(p => p.VariableID == param.VariableID);
-                if (affectedParam == null)
-                    existing.AffectedParameters.Add(new AffectedParameters { VariableID = param.VariableID, SevereValue = param.SevereValue, StateID = existing.StateID });
-                else
-                    affectedParam.SevereValue = param.SevereValue;
-            }
-            entities.SaveChanges();
-        }
-
-        Assert.Equal(4L, db.Scalar("SELECT COUNT(*) FROM States"));
-        Assert.Equal(35.0, db.Scalar("SELECT SevereValue FROM AffectedParameters WHERE StateID = ? AND VariableID = 2", stateId));
-        Assert.Equal(8.0, db.Scalar("SELECT SevereValue FROM AffectedParameters WHERE StateID = ? AND VariableID = 13", stateId));
     }
 }
