@@ -24,6 +24,9 @@ namespace PipeConnector.Tests
             {
                 watcher.Modules["(lung_model)"].Variables[name].ValueChanged += (sender, e) => seen[name] = watcher.Modules["(lung_model)"].Variables[name].Value;
             }
+            // Each handler gets the value held as it is attached.
+            Assert.Equal("5", seen["r_trachea_in"]);
+            seen.Clear();
 
             setter.BeginSet();
             setter.Modules["(lung_model)"].Variables["r_trachea_in"].Value = "20";

@@ -91,29 +91,43 @@ namespace PluginASLBreathEffort.Tests
         }
 
         /// <summary>
-        /// The dials subscribed to (spont_breath) on the plug-in's pipe and joined as its pipe
-        /// thread joins them; another client changes the rate and the effort.
+        /// The plug-in's view model, made as its view makes it (Plugin.Create: the simple panel's
+        /// two dials and the advanced panel's ten), on a connector that already holds a rate, an
+        /// effort and steps per change: the dials and the effort curve show them. Another client
+        /// then changes the rate and ends the effort, which disables the rate dial.
         /// </summary>
         [Fact]
-        public void SpontBreathChangesReachTheDialsAndTheEffortCurve()
+        public void TheHeldAndLaterSpontBreathValuesReachTheDialsAndTheEffortCurve()
         {
             using var standIn = new StandIn();
-            var parameters = new ParameterHandler(StandIn.Connect("ASLBreathEffort"));
-            var effort = new BreathEffortHandler();
-            Dictionary<string, RadialSliderProperties> dials = Names.ToDictionary(name => name, name => new RadialSliderProperties(name));
-            parameters.Subscribe("(spont_breath)", Names, Handle: false);
-            parameters.SendSubscription();
-            foreach (KeyValuePair<string, RadialSliderProperties> dial in dials)
-            {
-                dial.Value.UpdateProfile += effort.UpdateData;
-                parameters.Modules["(spont_breath)"].Variables[dial.Key].ValueChanged += dial.Value.SetValue;
-            }
-
             var other = new ParameterHandler(StandIn.Connect("ALSMonitor"));
-            other.Set("(spont_breath)", new[] { "breathing_rate", "spont_insp_pressure" }, new[] { "30", "20.0" });
+            other.Subscribe("(spont_breath)", new[] { "breathing_rate", "spont_insp_pressure" }, true);
+            other.Subscribe("(lung_model)", new[] { "steps_per_change" }, true);
+            other.Set("(spont_breath)", new[] { "breathing_rate", "spont_insp_pressure" }, new[] { "30", "20" });
+            other.Set("(lung_model)", new[] { "steps_per_change" }, new[] { "3" });
+            StandIn.WaitFor(() => other.Modules["(spont_breath)"].Variables["spont_insp_pressure"].Value == "20"
+                && other.Modules["(lung_model)"].Variables["steps_per_change"].Value == "3");
 
-            StandIn.WaitFor(() => dials["breathing_rate"].SliderValue == 30 && dials["spont_insp_pressure"].SliderValue == 20);
-            StandIn.WaitFor(() => effort.PressureProfile.Count == 1024 && Math.Abs(effort.PressureProfile.Min(sample => sample.Pressure) + 20) < 0.01);
+            var models = new[]
+            {
+                new[] { "breathing_rate", "spont_insp_pressure" }.ToDictionary(name => name, name => new RadialSliderProperties(name)),
+                Names.ToDictionary(name => name, name => new RadialSliderProperties(name))
+            };
+            var viewModel = new InteractiveControlViewModel(models, true);
+            try
+            {
+                StandIn.WaitFor(() => models.All(dials => dials["breathing_rate"].SliderValue == 30 && dials["spont_insp_pressure"].SliderValue == 20));
+                StandIn.WaitFor(() => viewModel.StepsPerChange == 3 && viewModel.Effort.PressureProfile.Count == 1024
+                    && Math.Abs(viewModel.Effort.PressureProfile.Min(sample => sample.Pressure) + 20) < 0.01);
+
+                other.Set("(spont_breath)", new[] { "breathing_rate", "spont_insp_pressure" }, new[] { "20", "0" });
+                StandIn.WaitFor(() => models.All(dials => dials["breathing_rate"].SliderValue == 20 && dials["spont_insp_pressure"].SliderValue == 0));
+                StandIn.WaitFor(() => !viewModel.EnableRate && viewModel.Effort.PressureProfile.Count == 1536);
+            }
+            finally
+            {
+                viewModel.EndViewModel();
+            }
         }
     }
 }

@@ -46,6 +46,9 @@ namespace PluginASLMonitor.Tests
             Parameters = new ParameterHandler(main);
             Parameters.Subscribe(Lung, new[] { "r_trachea_in", "c_left_s0_a1", "r_left_out", "one_compartment" }, true);
             Parameters.Subscribe(Spont, new[] { "breathing_rate", "spont_insp_pressure", "spont_exp_pressure" }, true);
+            // Held by the lung before the view model subscribes, as the breath-effort plug-in sets them.
+            Parameters.Set(Spont, new[] { "breathing_rate", "spont_insp_pressure", "spont_exp_pressure" }, new[] { "60", "10", "2" });
+            WaitFor(() => Value(Spont, "spont_exp_pressure") == "2");
 
             ViewModel = new ASLMonitorViewModel();
             Manikin.SetParameterListName("asl");
@@ -53,8 +56,6 @@ namespace PluginASLMonitor.Tests
             Session.Connect();
             // The view model's session announces itself last on its pipe thread.
             StandIn.WaitFor(() => ViewModel.SessionHandler.State == ConnectionState.Connected);
-            // Set with the view model listening, as the breath-effort plug-in sets them.
-            Parameters.Set(Spont, new[] { "breathing_rate", "spont_insp_pressure", "spont_exp_pressure" }, new[] { "60", "10", "2" });
             Session.Simulate();
             StandIn.WaitFor(() => ViewModel.SessionHandler.State == ConnectionState.Running);
             // The first breath's rate reaches the manikin.

@@ -42,8 +42,9 @@ namespace PluginASLMonitor.Tests
         {
             var recorder = new Recorder("ASLBreathEffort", "AirwayPressure", "MusclePressure", "Chamber1Pressure", "Chamber2Pressure",
                 "TotalVolume", "TidalVolume", "Chamber1Volume", "Chamber2Volume", "TotalFlow");
-            // Recorded past a full chart, at an inspiration (both lungs above 100 mL on the manikin).
-            Monitor.WaitFor(() => recorder.Count > viewModel.VentMonValues.Count && LungVolume >> 16 > 100 && (LungVolume & 0xFFFF) > 100);
+            // Recorded past a full chart (20 s of the lung's time), at an inspiration (both lungs
+            // above 100 mL on the manikin).
+            Monitor.WaitFor(() => recorder.Count > viewModel.VentMonValues.Count && LungVolume >> 16 > 100 && (LungVolume & 0xFFFF) > 100, 60);
             viewModel.FreezeMonitor = true;
             try
             {
@@ -61,6 +62,13 @@ namespace PluginASLMonitor.Tests
                     // Flow under 1 L/min shows as 0.
                     && slot.Flow == (Math.Abs(data["TotalFlow"][i]) < 1 ? 0 : Math.Round(data["TotalFlow"][i], 1)));
                 Assert.True(end >= 0, "the chart does not hold the lung's samples");
+
+                // The chart's time is the lung's: at 60 breaths a minute its efforts start 1 s (32
+                // slots of 1/32 s) apart.
+                double[] effort = Enumerable.Range(last + 1, ring.Length).Select(i => ring[i % ring.Length].MusclePressure).ToArray();
+                int[] starts = Enumerable.Range(1, effort.Length - 1).Where(i => effort[i] < -5 && effort[i - 1] >= -5).ToArray();
+                Assert.True(starts.Length > 10, "the chart holds " + starts.Length + " efforts");
+                Assert.All(starts.Zip(starts.Skip(1), (a, b) => b - a), gap => Assert.InRange(gap, 31, 33));
 
                 // Left in the high 16 bits, right in the low, each rounded to whole mL.
                 int packed = LungVolume;
@@ -288,6 +296,7 @@ namespace PluginASLMonitor.Tests
         [Fact]
         public void TheEquationOfMotionIsComputedFromTheLungDataContinuouslyAndForTheLastBreath()
         {
+            viewModel.SelectorCommand.Execute(true);
             var recorder = new Recorder("QuickChoice", "TotalVolume", "TotalFlow", "MusclePressure", "AirwayPressure");
             double resistance = double.Parse(monitor.Value(Lung, "r_trachea_in"), CultureInfo.InvariantCulture);
             double compliance = 1 / (double.Parse(monitor.Value(Lung, "c_left_s0_a1"), CultureInfo.InvariantCulture) / 2000);
@@ -301,13 +310,13 @@ namespace PluginASLMonitor.Tests
                     viewModel.FreezeMonitor = true;
                 }
             };
-            viewModel.SelectorCommand.Execute(true);
-            firstBreath = viewModel.BreathByBreathValues.BreathNumber;
             // The chart stops as a breath becomes the last breath: one longer than the last breath
-            // before it (the rate lowered), once the equation's chart is full.
+            // before it (the rate lowered), once the equation's chart is full (20 s of the lung's time).
             viewModel.BreathByBreathValues.PropertyChanged += freeze;
             try
             {
+                Monitor.WaitFor(() => recorder.Count > viewModel.EquationValues.Count, 60);
+                firstBreath = viewModel.BreathByBreathValues.BreathNumber;
                 Monitor.WaitFor(() => viewModel.BreathByBreathValues.BreathNumber >= firstBreath + 2, Monitor.TwoBreathReports);
                 monitor.Rate.Value = 40;
                 Monitor.WaitFor(() => last >= 0, Monitor.TwoBreathReports);
@@ -322,8 +331,9 @@ namespace PluginASLMonitor.Tests
                 viewModel.LastBreathCommand.Execute(true);
                 EOMWaveData[] breath = viewModel.EquationValues.ToArray();
                 Assert.Equal(0, viewModel.EOMCursor.XValue);
-                // The last breath is the ring's samples since the breath before, timed from 0.
-                Assert.InRange(breath.Length, 100, ring.Length);
+                // The last breath is the ring's samples since the breath before, timed from 0: at
+                // least a breath at 40 a minute (1.5 s, 48 slots), less the reports' jitter.
+                Assert.InRange(breath.Length, 44, ring.Length);
                 for (int i = 0; i < breath.Length; i++)
                 {
                     EOMWaveData slot = ring[(last - breath.Length + 1 + i + ring.Length) % ring.Length];

@@ -1,7 +1,7 @@
 // Stand-in for PeltaBex (see Program.cs): the lung device on a serial port, driven through 012's
 // Isl. Its samples go through the SDK's PipeLine; each batch becomes processed data
-// (CreateProcessedData), and each finished breath its breath-by-breath values (BreathParsing,
-// BreathByBreath).
+// (CreateProcessedData), handed on at 32 samples a second of the lung's time, and each finished
+// breath its breath-by-breath values (BreathParsing, BreathByBreath).
 using System.Globalization;
 using AltaLor.Isl;
 using AltaLor.SDK.DataModels.ASLData;
@@ -27,6 +27,12 @@ namespace PeltaBex
         private const int MaxSamples = 15000;
 
         /// <summary>
+        /// Samples a second of the lung's time that "filtered" subscribers get: the plug-ins' charts
+        /// (their Settings.DisplayRate) give each sample a slot of 1/32 s.
+        /// </summary>
+        private const int DisplayRate = 32;
+
+        /// <summary>
         /// The breath values the plug-ins name, and the SDK's names for them.
         /// </summary>
         private static readonly Dictionary<string, string> BreathValues = new Dictionary<string, string>
@@ -40,6 +46,7 @@ namespace PeltaBex
         private PipeLine pipeline;
         private readonly List<ProcessedData> samples = new List<ProcessedData>();
         private int breaths;
+        private long received;
 
         /// <summary>
         /// ("filtered", processed samples) or ("breath", one breath's values), by channel.
@@ -72,6 +79,7 @@ namespace PeltaBex
         {
             pipeline = new PipeLine(null);
             samples.Clear();
+            received = 0;
             // The pipeline reads a sample every DataRate loop ticks (2 ms), as the SDK's Device sets.
             isl.SetDataRateDivider((int)pipeline.DataRate);
             isl.EnqueueModel(Model(Modules));
@@ -117,10 +125,15 @@ namespace PeltaBex
             if (batch == null) return;
             List<RawData> litres = CreateProcessedData.ConvertmLtoL(batch).Result;
             List<ProcessedData> processed = CreateProcessedData.ProcessData(litres, batch.SelectMany(raw => raw.VarsForAnalysis).ToList(), 0).Result.Data;
-            Data?.Invoke("filtered", typeof(ProcessedData).GetProperties().Where(property => property.PropertyType == typeof(double))
-                .ToDictionary(property => property.Name, property => processed.Select(sample => (double)property.GetValue(sample)).ToArray()));
+            double period = batch[0].VarsForAnalysis[0].SamplePeriod;
+            // The first sample of each 1/DisplayRate s; the breaths are found from every sample.
+            double slot(long sample) => Math.Floor(sample * period * DisplayRate);
+            List<ProcessedData> shown = processed.Where((sample, i) => slot(received + i) > slot(received + i - 1)).ToList();
+            received += processed.Count;
+            if (shown.Count > 0) Data?.Invoke("filtered", typeof(ProcessedData).GetProperties().Where(property => property.PropertyType == typeof(double))
+                .ToDictionary(property => property.Name, property => shown.Select(sample => (double)property.GetValue(sample)).ToArray()));
             samples.AddRange(processed);
-            Breaths(batch[0].VarsForAnalysis[0].SamplePeriod);
+            Breaths(period);
         }
 
         /// <summary>

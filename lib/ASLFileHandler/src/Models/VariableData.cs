@@ -17,11 +17,21 @@ public class VariableData
         SendEvent?.Invoke(this, e);
     }
     
-    public event EventHandler ValueChanged;
+    private EventHandler _valueChanged;
+
+    /// <summary>
+    /// A handler attached to a variable that holds a value is called with it at once, so one
+    /// attached after a subscription's answer gets the value the connector held.
+    /// </summary>
+    public event EventHandler ValueChanged
+    {
+        add { _valueChanged += value; if (_value != null) value(this, EventArgs.Empty); }
+        remove => _valueChanged -= value;
+    }
 
     private void OnValueChanged(EventArgs e)
     {
-        ValueChanged?.Invoke(this, e);
+        _valueChanged?.Invoke(this, e);
     }
 
     public string Module => _module;

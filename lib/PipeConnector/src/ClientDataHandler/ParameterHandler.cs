@@ -31,7 +31,8 @@ namespace PipeConnector.ClientDataHandler
 
         /// <summary>
         /// With Handle the subscription is sent at once and the current values are in Modules when
-        /// this returns; without it, it waits for SendSubscription.
+        /// this returns (each handler attached to a variable then gets its value as a change);
+        /// without it, it waits for SendSubscription.
         /// </summary>
         public void Subscribe(string Module, string[] Names, bool Handle)
         {
