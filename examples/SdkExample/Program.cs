@@ -88,7 +88,7 @@ for (var until = DateTime.UtcNow.AddSeconds(10); DateTime.UtcNow < until; await 
 }
 
 await aslHandler.StopSim();
-ASLControl.localDevice.Disconnect();
+await aslHandler.DisconnectASL();
 stop.Cancel();
 await emulator;
 File.Delete(Path.Join(folder, "COM2"));

@@ -6,39 +6,23 @@ using AltaLor.SDK.FunctionClasses;
 using AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing;
 using AltaLor.SDK.Peripheral;
 using AltaLor.SDK.Scenario;
-using Isl.Tests;
-using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
-using EmulatorProgram = AltaLor.Isl.Emulator.Emulator;
 
 namespace SdkDevice.Tests
 {
     /// <summary>
-    /// AslHandler -> ASLControl -> Device -> 012's Isl against 002's emulator on a pty pair. The
-    /// SDK opens the port EMULATE.ISL names, upper-cased and relative to its assembly folder, so
-    /// the pty's end is linked there as COM2.
+    /// AslHandler -> ASLControl -> Device -> 012's Isl against 002's emulator on a pty pair.
     /// </summary>
     [Collection("SDK statics")]
     public sealed class DeviceControlTests : IDisposable
     {
-        static readonly string Folder = AppContext.BaseDirectory;
-        readonly PtyPair _pty = new();
-        readonly CancellationTokenSource _stop = new();
-        readonly Task _emulator;
+        readonly EmulatorOnPty _emulator = new();
         readonly AslHandler _asl;
         readonly BlockingCollection<string> _states = new();
         readonly BlockingCollection<LungModelAndData> _data = new();
 
         public DeviceControlTests()
         {
-            // RunEmulator returns at its first idle wait, with its port open, and then keeps running.
-            var context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(null);
-            _emulator = new EmulatorProgram(NullLogger<EmulatorProgram>.Instance, _pty.A).RunEmulator(_stop.Token);
-            SynchronizationContext.SetSynchronizationContext(context);
-            File.CreateSymbolicLink(Path.Join(Folder, "COM2"), _pty.B);
-            File.WriteAllText(Path.Join(Folder, "EMULATE.ISL"), "COM2");
-
             var spont = new SpontBreathControl();
             _asl = new AslHandler(new ASLControl(new PeripheralHandler(spont, new PeripheralControl(spont))));
             ASLControl.OnDataReceived += StateReceived;
@@ -54,13 +38,8 @@ namespace SdkDevice.Tests
         {
             ASLControl.OnDataReceived -= StateReceived;
             ASLControl.localDevice.OnNewLungData -= _data.Add;
-            ASLControl.localDevice.Disconnect();
-            ASLControl.State = ASLControl.AslStateEnum.UNCONNECTED;
-            File.Delete(Path.Join(Folder, "COM2"));
-            File.Delete(Path.Join(Folder, "EMULATE.ISL"));
-            _stop.Cancel();
-            _emulator.Wait(5000);
-            _pty.Dispose();
+            _asl.DisconnectASL().Wait(10000);
+            _emulator.Dispose();
         }
 
         void StatesAre(params string[] expected)
@@ -146,6 +125,27 @@ namespace SdkDevice.Tests
             Assert.True(await _asl.StartSim());
             StatesAre("SIMULATIONSTARTED", "SIMULATING");
             Assert.Equal(0f, Take(1)[0].Data.LoopTime);
+
+            // A disconnect stops the run and closes the port.
+            Assert.True(await _asl.DisconnectASL());
+            StatesAre("STOPSIMULATION", "DISCONNECTING", "UNCONNECTED");
+            Assert.Equal(Device.DeviceStates.Disconnected, ASLControl.localDevice.Status);
+        }
+
+        [Fact]
+        public async Task AFirmwareUpdateIsRefusedAndTheDeviceStillConnectsAndRuns()
+        {
+            Assert.True(await _asl.ConnectASL(false));
+            StatesAre("CONNECTING", "CONNECTED");
+            // It disconnects, waits for a reboot and finds no firmware to load.
+            Assert.False(await _asl.UpdateFirmware().WaitAsync(TimeSpan.FromSeconds(40)));
+            Assert.Equal("Firmware not updated!", _asl._aslControl.ErrorMessage);
+            StatesAre("WAITING", "DISCONNECTING", "UNCONNECTED", "CONNECTING");
+
+            Assert.True(await _asl.ConnectASL(false).WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.True(await _asl.StartSim());
+            StatesAre("CONNECTING", "CONNECTED", "SIMULATIONSTARTED", "SIMULATING");
+            Take(1);
         }
     }
 }

@@ -536,6 +536,8 @@ namespace AltaLor.SDK.Devices
                 {
                     Console.WriteLine($"Error in Disconnect: {e}");
                 }
+                // The closed port takes no more models; the next Connect builds a new one.
+                islDevice = null;
             }
             Status = DeviceStates.Disconnected;
 

@@ -218,8 +218,7 @@ public class ASLControl
         {
             State = AslStateEnum.DISCONNECTING;
             await BroadcastASLStateChange();
-            ushort success = 0;
-            if (success != 1)
+            if (!localDevice.Disconnect())
             {
                 State = AslStateEnum.ERROR;
                 await BroadcastASLStateChange();
@@ -593,7 +592,10 @@ public class ASLControl
         {
             State = AslStateEnum.WAITING;
             BroadcastASLStateChange();
+            // DisconnectASL takes the same lock, so it is released around the call.
+            _aslControlLock.Release();
             await DisconnectASL();
+            await _aslControlLock.WaitAsync();
             Console.WriteLine("PeltaBex", "Waiting for ASL to reboot to update firmware");
             Thread.Sleep(10000);
             State = AslStateEnum.CONNECTING;
@@ -640,6 +642,7 @@ public class ASLControl
                 else
                 {
                     ErrorMessage = "The firmware version in the ASL is more recent than the version\n that would be installed with this upgrade.\n A \"downgrade\" is not supported.Upgrade attempt will be canceled.";
+                    _aslControlLock.Release();
                     return false;
                 }
             }
@@ -664,6 +667,7 @@ public class ASLControl
             else
             {
                 ErrorMessage = "Firmware not updated!";
+                _aslControlLock.Release();
                 return false;
             }
 
