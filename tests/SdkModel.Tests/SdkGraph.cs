@@ -137,9 +137,9 @@ public sealed class SdkGraph
     }
 
     /// <summary>Polls until the condition holds; the SDK finishes some steps on the thread pool (async void handlers).</summary>
-    public static void WaitFor(Func<bool> condition)
+    public static void WaitFor(Func<bool> condition, int seconds = 2)
     {
-        for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(10);
+        for (int i = 0; i < seconds * 100 && !condition(); i++) Thread.Sleep(10);
         Assert.True(condition());
     }
 

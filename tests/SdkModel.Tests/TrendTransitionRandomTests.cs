@@ -1,74 +1,89 @@
 using System.Reflection;
 using Xunit;
-using AltaLor.Isl;
 using AltaLor.SDK.DataModels;
 using AltaLor.SDK.Devices;
 using AltaLor.SDK.FunctionClasses;
 using AltaLor.SDK.Models;
+using SdkDevice.Tests;
 using static SdkModel.Tests.SdkGraph;
 
 namespace SdkModel.Tests;
 
-/// <summary>Trends and random draws step once per breath of the device's samples; transitions once per tick of their timer.</summary>
-public class TrendTransitionRandomTests
+/// <summary>The shared graph's device: 002's emulator, connected through the graph's AslHandler and disconnected at the end.</summary>
+public sealed class GraphOnEmulator : IDisposable
+{
+    readonly EmulatorOnPty _emulator = new();
+
+    public GraphOnEmulator() => Assert.True(Shared.AslHandler.ConnectASL(false).Result);
+
+    public void Dispose()
+    {
+        Shared.AslHandler.DisconnectASL().Wait();
+        _emulator.Dispose();
+    }
+}
+
+/// <summary>Trends and random draws step once per breath of the device and send each new value to it; transitions once per tick of their timer.</summary>
+public class TrendTransitionRandomTests : IClassFixture<GraphOnEmulator>, IDisposable
 {
     readonly SdkGraph g = Shared;
+    readonly List<(DateTime At, double R, double C)> _sent = new();
 
-    static int _breath;
+    public TrendTransitionRandomTests(GraphOnEmulator device) => ASLControl.localDevice.OnLungModelChanged += Sent;
 
-    /// <summary>The device hands over a sample of the next breath (as its Isl port's LungDataReceived does).</summary>
-    static void Breath()
+    public void Dispose()
     {
-        var sample = new LungData(new LungDataMessage { BreathCount = ++_breath, LoopTime = _breath * 8000 });
-        typeof(Device).GetMethod("IslDevice_LungDataReceived", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .Invoke(ASLControl.localDevice, new object?[] { null, new Isl.LungDataReceivedEventArgs(sample) });
+        ASLControl.localDevice.OnLungModelChanged -= Sent;
+        g.AslHandler.StopSim().Wait();
+    }
+
+    /// <summary>Each model the SDK hands the device: when, its tracheal resistance and its total compliance (mL/cmH2O).</summary>
+    void Sent(Device device, LungModel _)
+    {
+        var m = device.iModel;
+        lock (_sent) _sent.Add((DateTime.Now, m.RTracheaIn, 1000 / m.LeftCompliances.c_s0_a1 + 1000 / m.RightCompliances.c_s0_a1));
+    }
+
+    List<(DateTime At, double R, double C)> SentSince(int index) { lock (_sent) return _sent.Skip(index).ToList(); }
+
+    /// <summary>The device runs the baseline model at 240 breaths a minute; the models sent after this are recorded.</summary>
+    async Task Breathing()
+    {
+        await g.LungModelHandler.UpdateLungModel(5, 40, 5, 240);
+        Assert.True(await g.AslHandler.StartSim());
+        lock (_sent) _sent.Clear();
     }
 
     double Compliance() => 1000 / Vr3("(lung_model)", "c_left_s0_a1") + 1000 / Vr3("(lung_model)", "c_right_s0_a1");
 
     LungModelData.LungModelParam Param(string name) => g.Lmc.CurrentLungModel.LungModel.Single(p => p.Name == name);
 
-    [Fact]
-    public async Task ATrendMovesItsParameterToTheTargetOverItsTime()
-    {
-        await LungModelTests.Baseline(g);
-        await g.LungModelHandler.SetTrend("(lung_model)", "Trachea", "10", "25", ((int)TrendType.LINEAR).ToString());
-        var trend = Assert.Single(g.Trend.Trends);
-
-        var seen = new List<double>();
-        foreach (var second in new[] { 0, 2.5, 5, 7.5, 10 })
-        {
-            trend.TrendStarted = DateTime.Now.AddSeconds(-second); // the trend's clock reads this many seconds
-            Breath();
-            seen.Add(Vr3("(lung_model)", "r_trachea_in"));
-        }
-
-        Assert.Equal(new double[] { 5, 10, 15, 20, 25 }, seen);
-        WaitFor(() => g.Trend.Trends.Count == 0);
-        Assert.False(Param("Trachea").Trending);
-        Assert.Empty((List<TrendModel>)g.Events("SendTrends").Last().Data);
-        Breath();
-        Assert.Equal(25, Vr3("(lung_model)", "r_trachea_in"));
-    }
-
     [Theory]
-    [InlineData("5", TrendType.LINEAR, 500, 10, 2, 22, 90)]       // a target above the adult maximum ends at 90
-    [InlineData("10", TrendType.EXPONENTIAL, 40, 2, 1, 20, 40)]  // 10 × 2^t
-    public async Task TrendShapesAndTheCapOnTheTarget(string begin, TrendType type, double target, double time, double midSecond, double mid, double end)
+    [InlineData(5, TrendType.LINEAR, 500, 90)]      // a target above the adult maximum ends at 90
+    [InlineData(10, TrendType.EXPONENTIAL, 40, 40)] // 10 × 2^t
+    public async Task ATrendStepsTheDevicesModelEachBreathToItsCappedTarget(double begin, TrendType type, double target, double end)
     {
         await LungModelTests.Baseline(g);
-        await g.LungModelHandler.SetParam("(lung_model)", "Trachea", begin);
-        await g.LungModelHandler.AddTrend("(lung_model)", "Trachea", time, target, (int)type);
+        await g.LungModelHandler.SetParam("(lung_model)", "Trachea", begin.ToString());
+        await Breathing();
+        await g.LungModelHandler.SetTrend("(lung_model)", "Trachea", "2", target.ToString(), ((int)type).ToString());
         var trend = Assert.Single(g.Trend.Trends);
         Assert.Equal(end, trend.EndValue);
+        WaitFor(() => g.Trend.Trends.Count == 0, 5);
 
-        trend.TrendStarted = DateTime.Now.AddSeconds(-midSecond);
-        Breath();
-        Assert.Equal(mid, Vr3("(lung_model)", "r_trachea_in"));
-        trend.TrendStarted = DateTime.Now.AddSeconds(-time);
-        Breath();
+        // Each breath sends the device the value the trend has reached (in whole cmH2O/L/s), the last one its end.
+        double Reached(DateTime at)
+        {
+            var part = Math.Min((at - trend.TrendStarted).TotalSeconds / 2, 1);
+            return type == TrendType.LINEAR ? begin + (end - begin) * part : begin * Math.Pow(end / begin, part);
+        }
+        var sent = SentSince(0);
+        Assert.True(sent.Count >= 3, $"{sent.Count} models sent");
+        Assert.All(sent, s => Assert.Equal(Reached(s.At), s.R, 2.0));
+        Assert.Equal(end, sent[^1].R);
         Assert.Equal(end, Vr3("(lung_model)", "r_trachea_in"));
-        WaitFor(() => g.Trend.Trends.Count == 0);
+        Assert.False(Param("Trachea").Trending);
+        Assert.Empty((List<TrendModel>)g.Events("SendTrends").Last().Data);
     }
 
     [Fact]
@@ -135,23 +150,23 @@ public class TrendTransitionRandomTests
     public async Task RandomizationDrawsEveryBreathWithinItsBounds_AndZeroAmplitudeEndsIt()
     {
         await LungModelTests.Baseline(g);
+        await Breathing();
         await g.LungModelHandler.SetRandom("(lung_model)", "Compliance", 10);
         var compliance = Param("Compliance");
         Assert.Equal((true, 30.0, 50.0), (compliance.Randomized, compliance.RandomMin, compliance.RandomMax));
 
-        var drawn = new List<double>();
-        for (int i = 0; i < 20; i++)
-        {
-            Breath();
-            drawn.Add(Math.Round(Compliance(), 6));
-        }
+        // The device gets the base value, then a new draw each breath.
+        WaitFor(() => SentSince(0).Count >= 7, 5);
+        Assert.Equal(40, SentSince(0)[0].C, 3);
+        var drawn = SentSince(1).Select(s => Math.Round(s.C, 3)).ToList();
         Assert.All(drawn, c => Assert.InRange(c, 30, 50));
         Assert.True(drawn.Distinct().Count() > 3);
 
         await g.LungModelHandler.SetRandom("(lung_model)", "Compliance", 0);
         Assert.False(compliance.Randomized);
-        Assert.Equal(40, Compliance(), 6);
-        Breath();
+        var breath = g.Helper.BreathFileNum;
+        WaitFor(() => g.Helper.BreathFileNum != breath);
+        Assert.Equal(40, SentSince(0)[^1].C, 3);
         Assert.Equal(40, Compliance(), 6);
     }
 
@@ -174,19 +189,17 @@ public class TrendTransitionRandomTests
     public async Task TheSameSeedReplaysTheSameDraws()
     {
         await LungModelTests.Baseline(g);
+        await Breathing();
         var runs = new List<List<double>>();
         for (int run = 0; run < 2; run++)
         {
+            var from = SentSince(0).Count;
             await g.Rand.SetRandom("(lung_model)", "Trachea", 10, 1234);
-            var drawn = new List<double>();
-            for (int i = 0; i < 8; i++)
-            {
-                Breath();
-                drawn.Add(Vr3("(lung_model)", "r_trachea_in"));
-            }
-            runs.Add(drawn);
+            WaitFor(() => SentSince(from).Count >= 6, 5);
             await g.Rand.SetRandom("(lung_model)", "Trachea", 0);
+            runs.Add(SentSince(from).Take(6).Select(s => s.R).ToList());
         }
+        Assert.True(runs[0].Distinct().Count() > 2);
         Assert.Equal(runs[0], runs[1]);
     }
 

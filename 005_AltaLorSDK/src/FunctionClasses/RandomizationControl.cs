@@ -259,6 +259,7 @@ namespace AltaLor.SDK.FunctionClasses
 
                         //reset the value to the base value
                         curr.Value = curr.BaseValue;
+                        _lungModelControl.UpdateLungModel(curr.Name, curr.Value);
                     }
                 }
                 else
@@ -344,6 +345,7 @@ namespace AltaLor.SDK.FunctionClasses
 
                         //reset the value to the base value
                         curr.Value = curr.BaseValue.ToString();
+                        _spontBreathControl.UpdateLungModel(curr.Name, curr.Value);
                     }
                 }
                 else
@@ -439,6 +441,7 @@ namespace AltaLor.SDK.FunctionClasses
                     else
                         value = ((rand * (param.RandomMax - param.RandomMin) + param.RandomMin)).ToString();
                     param.Value = value;
+                    _lungModelControl.UpdateLungModel(param.Name, param.Value);
                 }
 
                 foreach (var param in _randomizedSpontBreathParams)
@@ -455,6 +458,7 @@ namespace AltaLor.SDK.FunctionClasses
                     else
                         value = ((rand * (param.RandomMax - param.RandomMin) + param.RandomMin)).ToString();
                     param.Value = value;
+                    _spontBreathControl.UpdateLungModel(param.Name, param.Value);
                 }
                 Vr3Helper.EndSet();
                 Console.WriteLine("END RANDOMIZATION");

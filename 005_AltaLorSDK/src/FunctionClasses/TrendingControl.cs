@@ -250,6 +250,11 @@ namespace AltaLor.SDK.FunctionClasses
             }
 
             trend.CurrentValue = newVal;
+            // The new value goes to the device as well, as a single parameter change does.
+            if (trend.Module == "(lung_model)")
+                _lungModelControl.UpdateLungModel(trend.Name, trend.LungModelParam.Value);
+            else if (trend.Module == "(spont_breath)")
+                _spontBreathcontrol.UpdateLungModel(trend.Name, trend.SpontBreathParam.Value);
         }
 
         private void GetTrendParam(TrendModel trend, double endValue)

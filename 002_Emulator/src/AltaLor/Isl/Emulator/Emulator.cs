@@ -25,6 +25,7 @@ namespace AltaLor.Isl.Emulator
 
         private bool _simRunning;
         private float _loopTime;
+        private int _breathCount;
 
         private int _divideCount;
 
@@ -129,8 +130,9 @@ namespace AltaLor.Isl.Emulator
                                 {
                                     if ((_loopTime + 1) % (ModelHz / BreathProfileGenerator.SamplingRate) == 0) _spontIndex++;
                                     // Wraps the profile so it repeats; with a 4-entry profile the
-                                    // index runs 0,1,2,3,0...
-                                    if (_spontIndex >= _spont.Count) _spontIndex = 0;
+                                    // index runs 0,1,2,3,0... The profile is one breath, so each
+                                    // wrap starts the next.
+                                    if (_spontIndex >= _spont.Count) { _spontIndex = 0; _breathCount++; }
                                 }
                                 // Counts model steps (the device's loop ticks) since StartSim, not
                                 // milliseconds; it is sent as LoopTime.
@@ -199,7 +201,7 @@ namespace AltaLor.Isl.Emulator
             var msg = new LungDataMessage();
             msg.AirwayPressure = (float)data.AirwayPressure;
             msg.BarometricPressure = 1033.3f;
-            msg.BreathCount = 1;
+            msg.BreathCount = _breathCount;
             msg.LoopTime = _loopTime;
             msg.ModelPressureLeft = (float)data.PressureLeft;
             msg.ModelPressureRight = (float)data.PressureRight;
@@ -238,6 +240,7 @@ namespace AltaLor.Isl.Emulator
             _simRunning = true;
 
             _loopTime = 0;
+            _breathCount = 1;
             _divideCount = 0;
         }
 
