@@ -165,8 +165,9 @@ namespace AltaLor.SDK.FunctionClasses
 
         private void ASLControl_SimStopped(object sender, EventArgs e)
         {
-            IsSimStarted = false;
-            EndScenario();
+            // A run that EndScenario already ended is not ended again by its own stop.
+            if (IsSimStarted)
+                EndScenario();
         }
 
         private async void TransitionCompleted(object sender, EventArgs e)
@@ -204,6 +205,7 @@ namespace AltaLor.SDK.FunctionClasses
 
         private async void ASLControl_SimStarted(object sender, EventArgs e)
         {
+            IsSimStarted = true;
             if (ASLControl.Mode == ASLControl.AslRunMode.Scenario)
             {
                 // The first condition is the one with phase 1 and order 1. Single throws if no
@@ -706,6 +708,7 @@ namespace AltaLor.SDK.FunctionClasses
         /// </summary>
         public async Task EndScenario()
         {
+            IsSimStarted = false;
             // The end-of-scenario note is sent to both the monitor and the peripherals before the
             // simulation stops.
             await _truMonitorControl.SendNote("Scenario has now ended.");
