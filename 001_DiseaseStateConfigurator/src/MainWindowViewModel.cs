@@ -123,6 +123,7 @@ namespace DiseaseStateConfigurator
                     ObservableCollection<State> PatientTypeStates = patient_type.States;
                     // Lets states deleted from the states grid take their affected parameters with
                     // them.
+                    PatientTypeStates.CollectionChanged -= States_collection_CollectionChanged;
                     PatientTypeStates.CollectionChanged += States_collection_CollectionChanged;
                     CollectionViewSource patientTypeStatesViewSource = (CollectionViewSource)main_window.FindResource("patientTypeStatesViewSource");
                     patientTypeStatesViewSource.Source = PatientTypeStates;
@@ -319,8 +320,13 @@ namespace DiseaseStateConfigurator
                     entities.SaveChanges();
                     Refresh();
                 }
-                catch (System.Data.Entity.Validation.DbEntityValidationException)
+                catch (System.Data.Entity.Validation.DbEntityValidationException ex)
                 {
+                    string message = "The changes could not be saved.";
+                    foreach (var result in ex.EntityValidationErrors)
+                        foreach (var error in result.ValidationErrors)
+                            message += Environment.NewLine + error.ErrorMessage;
+                    MessageBox.Show(message, "Error", MessageBoxButton.OK);
                 }
             }
         }
