@@ -114,10 +114,9 @@ namespace DiseaseStateConfigurator
                     string path = ofd.FileName.Substring(0, pos);
                     string file_name = ofd.FileName.Substring(pos + 1, ofd.FileName.Length - pos - 1);
 
-                    // File.Copy without overwrite throws when the scenarios folder already holds a
-                    // file of that name.
-                    if (path != PathHandler.Path + @"\vars\scenarios")
-                        File.Copy(ofd.FileName, PathHandler.Path + @"\vars\scenarios\" + file_name);
+                    // File.Copy replaces a file of that name already held in the scenarios folder.
+                    if (!string.Equals(path, PathHandler.Path + @"\vars\scenarios", StringComparison.OrdinalIgnoreCase))
+                        File.Copy(ofd.FileName, PathHandler.Path + @"\vars\scenarios\" + file_name, true);
 
                     // Only the file name is stored; the file is looked up in the scenarios folder.
                     VR3Src = file_name;
