@@ -23,7 +23,7 @@ namespace AltaLor.SDK.DTO
         {
             DebriefId = data.DebriefId;
             Time = data.Time;
-            ScanData = JsonConvert.DeserializeObject<List<VIKScanData>>(data.VikData);
+            ScanData = data.VikData == null ? null : JsonConvert.DeserializeObject<List<VIKScanData>>(data.VikData);
         }
     }
 }
