@@ -29,6 +29,7 @@ namespace AltaLor.SDK.DTO
         /// at a time.
         /// </summary>
         static int _lastChangeOver { get; set; }
+        static TimeSpan _lastTime { get; set; }
 
         public DebriefWaveformDTO()
         {
@@ -49,6 +50,10 @@ namespace AltaLor.SDK.DTO
             TidalVolume = data.TidalVolume;
             // Sign is flipped, so a stored 3 becomes -3.
             ChestCompression = -data.ChestCompression;
+            // A step back in time or count means a new session has started
+            if (Time < _lastTime || data.ChangeOver < _lastChangeOver)
+                _lastChangeOver = 0;
+            _lastTime = Time;
             // Must be only once per changeover
             ChangeOver = (_lastChangeOver < data.ChangeOver) ? -50 : 0;
             _lastChangeOver = data.ChangeOver;
