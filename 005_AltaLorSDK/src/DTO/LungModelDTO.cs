@@ -39,6 +39,8 @@ namespace AltaLor.SDK.DTO
             Description = model.Description;
             PatientTypeId = model.PatientTypeId;
             Validated = model.Validated;
+            DateCreated = model.DateCreated.GetValueOrDefault();
+            DateModified = model.DateModified.GetValueOrDefault();
             // A missing PatientType navigation leaves the name null while PatientTypeId is still
             // copied.
             if (model.PatientType != null)
