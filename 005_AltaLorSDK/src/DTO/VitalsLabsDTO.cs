@@ -53,7 +53,7 @@ namespace AltaLor.SDK.DTO
         private string defaultHCO3Unit = "(mEq/L)";
         private string defaultSaO2Unit = "(%)";
         private string defaultFiO2Unit = "(%)";
-        private string defaultLactateUnit = "(U/L)";
+        private string defaultLactateUnit = "(mmol/L)";
 
 
 
