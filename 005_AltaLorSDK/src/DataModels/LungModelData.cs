@@ -53,13 +53,13 @@ public class LungModelData
   }
 
   /// <summary>
-  /// Parses the live value with the current culture. A value that is not a number throws, and the
+  /// Parses the live value with the invariant culture. A value that is not a number throws, and the
   /// message is the raw text that failed to parse.
   /// </summary>
   public static double GetLungModelValueAsDouble(List<LungModelParam> dataModel, string parameterId)
   {
     LungModelParam model = GetLungModelItemById(dataModel, parameterId);
-    if (double.TryParse(model.Value, out double d))
+    if (double.TryParse(model.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double d))
       return d;
     throw new ArgumentException(model.Value);
   }
