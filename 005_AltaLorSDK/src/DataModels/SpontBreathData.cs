@@ -157,9 +157,13 @@ namespace AltaLor.SDK.DataModels
                 var type = this.GetType();
                 var argument = (SpontBreathParam)Activator.CreateInstance(type);
 
-                // This assignment reads the simulator and then writes the same value back through
-                // the copy's setter, so making a copy has the side effect of a simulator write.
-                argument.Value = Value;
+                // The copy reads the same simulator, so the value is written back through the
+                // copy's setter only when the two readings differ.
+                var currentValue = Value;
+                if (argument.Value != currentValue)
+                {
+                    argument.Value = currentValue;
+                }
                 argument.BaseValue = Value;
 
                 argument.Trending = Trending;
