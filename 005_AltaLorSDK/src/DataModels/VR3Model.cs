@@ -14,8 +14,7 @@ namespace AltaLor.SDK.DataModels
     {
         /// <summary>
         /// Raised from the CurrentValue setter once the value reaches EndValue, and from StopTrend.
-        /// It is invoked without a null check, so a handler must be attached before either path
-        /// runs.
+        /// When no handler is attached, raising it does nothing.
         /// </summary>
         public event EventHandler? TrendComplete;
         public string Module { get; set; }
@@ -121,7 +120,7 @@ namespace AltaLor.SDK.DataModels
                                 // Clears Trending before raising TrendComplete, so handlers see
                                 // the parameter as no longer trending.
                                 LungModelParam.Trending = false;
-                                TrendComplete.Invoke(this, EventArgs.Empty);
+                                TrendComplete?.Invoke(this, EventArgs.Empty);
                             }
                             LungModelParam.Value = value.ToString();
                         break;
@@ -130,7 +129,7 @@ namespace AltaLor.SDK.DataModels
                             //we've gone too far unless the trend was just set, stop the trend.
                             {
                                 SpontBreathParam.Trending = false;
-                                TrendComplete.Invoke(this, EventArgs.Empty);
+                                TrendComplete?.Invoke(this, EventArgs.Empty);
                             }
                             SpontBreathParam.Value = value.ToString();
                         break;
@@ -205,7 +204,7 @@ namespace AltaLor.SDK.DataModels
         /// </summary>
         public void StopTrend()
         {
-            TrendComplete.Invoke(this, EventArgs.Empty);
+            TrendComplete?.Invoke(this, EventArgs.Empty);
         }
 
     }
@@ -272,17 +271,17 @@ namespace AltaLor.SDK.DataModels
         }
 
         /// <summary>
-        /// Delegates to Equals, so a null left operand throws and a null right operand throws
-        /// inside Equals. Neither comparison with null is usable.
+        /// A null operand is equal only to another null; otherwise this delegates to Equals.
         /// </summary>
         public static bool operator ==(TruMonitorData x, TruMonitorData y)
         {
+            if (x is null || y is null) return ReferenceEquals(x, y);
             return x.Equals(y);
         }
 
         public static bool operator !=(TruMonitorData x, TruMonitorData y)
         {
-            return !x.Equals(y);
+            return !(x == y);
         }
     }
 
