@@ -248,10 +248,9 @@ namespace AltaLor.SDK.Devices
 
         public bool Connect(string deviceLocation=null)
         {
-            // Calling Connect while connecting, connected, running, paused, stopped or in error
-            // returns true and does nothing. Only the Disconnected and Disconnecting states
-            // proceed.
-            if (_status != DeviceStates.Disconnected && _status != DeviceStates.Disconnecting)
+            // Calling Connect while connecting, connected, running, paused or stopped returns true
+            // and does nothing. Only the Disconnected, Disconnecting and Error states proceed.
+            if (_status != DeviceStates.Disconnected && _status != DeviceStates.Disconnecting && _status != DeviceStates.Error)
             {
                 return true;
             }
@@ -393,7 +392,7 @@ namespace AltaLor.SDK.Devices
             if (activeBuffer != null)
             {
                 bufferSemaphore.Wait();
-                threadBuffer = activeBuffer.ToArray();
+                threadBuffer = activeBuffer?.ToArray();
                 activeBuffer = null;
                 bufferSemaphore.Release();
             }
@@ -411,9 +410,8 @@ namespace AltaLor.SDK.Devices
                         // therefore differs from zero, not from a real previous sample.
                         var diffVolume = data1.PistonVolumePrimary + data1.PistonVolumeSecondary - lastVolume;
                         // diffTime subtracts lastTime, which is stored in seconds (LoopTime *
-                        // 0.0005), from a raw LoopTime count. The two operands are in different
-                        // units.
-                        var diffTime = data1.LoopTime - lastTime;
+                        // 0.0005), from the current LoopTime converted the same way.
+                        var diffTime = data1.LoopTime * 0.0005 - lastTime;
 
                         // offsetTime is set only once per Device instance, on the first sample.
                         // Later runs keep that origin, and a negative LoopTime is clamped to 0
@@ -467,7 +465,7 @@ namespace AltaLor.SDK.Devices
                             Chamber2Pressure = data1.ModelPressureRight,
                             Chamber1Volume = data1.ModelVolumeLeft * 1000.0f,
                             Chamber2Volume = data1.ModelVolumeRight * 1000.0f,
-                            Flow = diffTime / 60.0f * diffVolume,
+                            Flow = diffVolume / diffTime * 60.0f,
                             MusclePressure = data1.SpontBreathPressure,
                             TidalVolume = (data1.ModelVolumeLeft + data1.ModelVolumeRight) * 1000.0f,
                             TotalVolume = (data1.PistonVolumePrimary + data1.PistonVolumeSecondary) * 1000.0f,
@@ -588,8 +586,8 @@ namespace AltaLor.SDK.Devices
             }
 
             // The simulation is stopped, the buffer cleared and the model enqueued before
-            // starting, so the new run begins from iModel. Errors are only logged, and Status
-            // becomes Running even if StartSimulation threw.
+            // starting, so the new run begins from iModel. Errors in preparation are only logged;
+            // if StartSimulation throws, false is returned.
             try
             {
                 islDevice.StopSimulation();
@@ -615,6 +613,7 @@ namespace AltaLor.SDK.Devices
             catch (Exception ex)
             {
                 Console.WriteLine($"Error in Start/Main: {ex}");
+                return false;
             }
             Status = DeviceStates.Running;
             _simulating = true;
