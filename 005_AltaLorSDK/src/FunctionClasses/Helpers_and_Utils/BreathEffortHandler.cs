@@ -109,6 +109,8 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             // The mutex serialises the generators with one another. Every return path below must
             // release it, or later calls on other threads block forever.
             mutex.WaitOne();
+            try
+            {
 
             // get spontaneous breath parameters from WVR3
             string sectionName = "(spont_breath)";
@@ -137,15 +139,15 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             double exp_hold;
             double exp_release;        // Lin: duration of expiratory release period
 
-            // A zero rate builds 2500 zero samples but returns without publishing or notifying, so
-            // PressureProfile keeps its previous value. A negative rate reaches the array
-            // allocation with a negative length.
+            // A zero rate publishes 2500 zero samples and notifies listeners. A negative rate
+            // reaches the array allocation with a negative length.
             if (breathRate == 0)        // no breath
             {
 
                 x = new double[500 * 5];
                 foreach (var t1 in x) { data.Add(new SpontBreathData.Data { Time = t1, Pressure = 0 }); }
-                mutex.ReleaseMutex();
+                PressureProfile = data;
+                NewBreathProfile?.Invoke(null, EventArgs.Empty);
                 return;
             }
 
@@ -198,7 +200,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             // pastPressureVal is taken from sample 51 once at least 52 samples exist, otherwise
             // from the last sample. It only feeds rcTime in the decay branches. With no samples at
             // all, data.Count - 1 is -1 and the indexer throws.
-            if (data.Count < 51)
+            if (data.Count < 52)
             {
                 pastPressureVal = data[data.Count - 1].Pressure;
             }
@@ -437,8 +439,11 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             NewBreathProfile?.Invoke(null, EventArgs.Empty);
 
             UpdateBreathFile(newDataArray);
-
-            mutex.ReleaseMutex();
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
 
         /// <summary>
