@@ -181,10 +181,8 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
                         }
                     }
 
-                    // The count of negative samples in the window is used as a length. The copy
-                    // takes that many samples from the effort start, not only the negative ones.
-                    inspMusclePressureSubset = new double[negativeIndex];
-                    Array.Copy(MusclePressure, _indices.StartPatInspEffort[_i], inspMusclePressureSubset, 0, negativeIndex);
+                    // The subset keeps only the negative samples of the window.
+                    inspMusclePressureSubset = inspMusclePressureSubset.Where(x => x < 0).ToArray();
 
                     if (inspMusclePressureSubset.Length != 0)
                     {
@@ -601,12 +599,12 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
         {
             // Number of samples in 100 ms. At a 0.01 s sample period that is 10.
             var numSamples = (int)Math.Ceiling(100 / (1000 * _samplePeriod));
-            // pressureVals already starts at StartInsp, yet StartInsp is added again as the offset
+            // pressureVals already starts at StartInsp, so numSamples alone is the offset
             // here. When the offset is out of range, the last sample is used, or 0 for an empty
             // array.
-            if ((_indices.StartInsp[_i] + numSamples) < pressureVals.Length)
+            if (numSamples < pressureVals.Length)
             {
-                var p_01 = pressureVals[_indices.StartInsp[_i] + numSamples];
+                var p_01 = pressureVals[numSamples];
                 breathByBreath.Mechanics.Add(new BreathByBreathInfo { Name = "P_0.1", Value = (Math.Round(p_01)).ToString(), Unit = "(cmH2O)" });
 
                 return p_01;
