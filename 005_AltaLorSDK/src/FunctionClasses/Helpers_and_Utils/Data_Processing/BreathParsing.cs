@@ -44,15 +44,15 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
                 buffer[0].TotalVolume = BreathStartVolThreshold + 1;
             }
 
-            // At end of simulation the same override is applied to element 0 of this buffer, as
+            // At end of simulation the same override is applied to the last element of this buffer, as
             // the existing comment notes.
             if (_endOfSim)
             {
-                if (buffer[0].TotalVolume < 0) //sometimes Total volume is decreased to negative values. This is not allowed
+                if (buffer[buffer.Count - 1].TotalVolume < 0) //sometimes Total volume is decreased to negative values. This is not allowed
                 {
-                    buffer[0].TotalVolume = 0;
+                    buffer[buffer.Count - 1].TotalVolume = 0;
                 }
-                buffer[0].TotalVolume = BreathStartVolThreshold + 1;  // need this to make sure the last breath appears in indices
+                buffer[buffer.Count - 1].TotalVolume = BreathStartVolThreshold + 1;  // need this to make sure the last breath appears in indices
             }
 
             MinimumVolIndices.Clear();
@@ -542,7 +542,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
                 bool stoploop = true;
                 bool startBelow = false;
                 bool diffAbove = false;
-                bool stopint = true;
+                bool stopint = false;
                 bool stopWCond = true;
                 bool endcond = true;
                 bool maxcond = true;
@@ -624,28 +624,27 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
 
                             double per = 1;
                             double last = new_window[1] - new_window[0] + new_window[0];
-                            double last2 = new_window[LastLook - 1] - new_window[LastLook - 2] + new_window[LastLook - 1];
+                            double last2 = new_window[new_size - 1] - new_window[new_size - 2] + new_window[new_size - 1];
 
                             double[] der = new double[new_size];
-                            // In C#, 1 / 2 is integer division and equals 0, so every derivative
-                            // value here is 0.
-                            der[0] = (1 / 2 * per) * (new_window[1] - last);
-                            der[new_size - 1] = (1 / 2 * per) * (last2 - new_window[new_size - 2]);
+                            // Central differences scaled by 1 / (2 * per), computed in floating point.
+                            der[0] = (1.0 / (2 * per)) * (new_window[1] - last);
+                            der[new_size - 1] = (1.0 / (2 * per)) * (last2 - new_window[new_size - 2]);
 
                             for (int q = 1; q < new_size - 1; q++)
                             {
-                                der[q] = (1 / 2 * per) * (new_window[q + 1] - new_window[q - 1]);
+                                der[q] = (1.0 / (2 * per)) * (new_window[q + 1] - new_window[q - 1]);
                             }
 
                             double[] derder1 = new double[der.Length];
                             last = 0;
                             last2 = 0;
-                            derder1[0] = (1 / 2 * per) * (der[1] - last);
-                            derder1[new_size - 1] = (1 / 2 * per) * (last2 - der[new_size - 2]);
+                            derder1[0] = (1.0 / (2 * per)) * (der[1] - last);
+                            derder1[new_size - 1] = (1.0 / (2 * per)) * (last2 - der[new_size - 2]);
 
                             for (int q = 1; q < new_size - 1; q++)
                             {
-                                derder1[q] = (1 / 2 * per) * (der[q + 1] - der[q - 1]);
+                                derder1[q] = (1.0 / (2 * per)) * (der[q + 1] - der[q - 1]);
                             }
 
                             double minimum = derder1.Min();
@@ -680,15 +679,15 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
         }
 
         /// <summary>
-        /// Reads StartPatInspEffort[i + 1], so the list must hold at least loopCounter + 1 entries.
-        /// A breath without detected effort gets -1.
+        /// Reads StartPatInspEffort[i + 1] when that entry exists.
+        /// A breath without detected effort, or without a following entry, gets -1.
         /// </summary>
         private static Task FindEndPatientInspEffortIndices(ASLBreathIndices Indices, double[] MusclePressure, double EffortStartThreshold, int loopCounter)
         {
             List<int> StartPatientEffortIndices = Indices.StartPatInspEffort;
             for (int i = 0; i < loopCounter; i++)
             {
-                if (Indices.PatientEffortDetected[i] && StartPatientEffortIndices[i + 1] != 0)
+                if (Indices.PatientEffortDetected[i] && i + 1 < StartPatientEffortIndices.Count && StartPatientEffortIndices[i + 1] != 0)
                 {
                     int len = StartPatientEffortIndices[i + 1] - StartPatientEffortIndices[i];
 
