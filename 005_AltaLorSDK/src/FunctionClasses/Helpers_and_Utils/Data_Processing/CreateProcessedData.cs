@@ -251,14 +251,14 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
           processedDataList[index].TotalVolume = (rawVent + volInFRC) * 1000.0;
           processedDataList[index].TidalVolume = (tidalVolume + volInFRC) * 1000.0;
         }
-        // The ratio divides by rawVent even when it is zero, so a zero rawVent yields NaN or
-        // infinity here, and that value flows into both chamber volumes below.
-        chamber1VolRatio = chamber1Volume / rawVent;
+        // The ratio is only taken when rawVent is not zero. A zero rawVent leaves both chamber
+        // volumes without the compression term.
+        chamber1VolRatio = rawVent == 0.0 ? 0.0 : chamber1Volume / rawVent;
         // The compression volume is split between the chambers in proportion to their raw volumes.
         // Because the two shares sum to volInFRC, Chamber1Volume plus Chamber2Volume equals
         // TotalVolume whenever rawVent is not zero.
         processedDataList[index].Chamber1Volume = (chamber1VolRatio * volInFRC + chamber1Volume) * 1000.0;
-        processedDataList[index].Chamber2Volume = (volInFRC - chamber1VolRatio * volInFRC + chamber2Volume) * 1000.0;
+        processedDataList[index].Chamber2Volume = rawVent == 0.0 ? chamber2Volume * 1000.0 : (volInFRC - chamber1VolRatio * volInFRC + chamber2Volume) * 1000.0;
         // Chamber pressure is volume over compliance plus muscle pressure. Volume is in mL at this
         // point, so c1 must be in mL per cmH2O for the result to be in cmH2O.
         processedDataList[index].Chamber1Pressure = processedDataList[index].Chamber1Volume / c1 + musclePressure;
@@ -390,9 +390,9 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
           processedDataList[index].TotalVolume = (rawVent + volInFRC) * 1000.0;
           processedDataList[index].TidalVolume = (tidalVolume + volInFRC) * 1000.0;
         }
-        chamber1VolRatio = chamber1Volume / rawVent;
+        chamber1VolRatio = rawVent == 0.0 ? 0.0 : chamber1Volume / rawVent;
         processedDataList[index].Chamber1Volume = (chamber1VolRatio * volInFRC + chamber1Volume) * 1000.0;
-        processedDataList[index].Chamber2Volume = (volInFRC - chamber1VolRatio * volInFRC + chamber2Volume) * 1000.0;
+        processedDataList[index].Chamber2Volume = rawVent == 0.0 ? chamber2Volume * 1000.0 : (volInFRC - chamber1VolRatio * volInFRC + chamber2Volume) * 1000.0;
         processedDataList[index].Chamber1Pressure = processedDataList[index].Chamber1Volume / c1 + musclePressure;
         processedDataList[index].Chamber2Pressure = processedDataList[index].Chamber2Volume / c2 + musclePressure;
         if (processedDataList[index].Time == 0.0 || processedDataList[index].Time == 0.0)
@@ -412,13 +412,14 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
         CreateProcessedData._lastChamber2Volume = processedDataList[index].Chamber2Volume;
       }
       CreateProcessedData.GetVentParams(processedDataList, vars);
+      CreateProcessedData.PerformVolumeConversions(processedDataList, volumeConversion);
       return Task.FromResult<ASLProcessedData>(new ASLProcessedData(processedDataList));
     }
 
     /// <summary>
     /// Realtime variant. It keeps its own previous-volume state so that it does not interfere with
-    /// the chart and analysis paths. It applies no pressure filtering, and its breath lookup has no
-    /// fallback: when the first breath number has no match, currVarsForAnalysis stays null.
+    /// the chart and analysis paths. It applies no pressure filtering, and its breath lookup falls
+    /// back to the first entry only when no parameters have been chosen yet.
     /// </summary>
     public static async Task<ASLProcessedData> ProcessDataRealtime(
       List<AltaLor.SDK.DataModels.ASLData.RawData> data,
@@ -475,7 +476,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
         double tidalVolume = data[i].TidalVolume;
         if (breathFileNumber != _currentBreathNum)
         {
-          VarsForAnalysis newVarsForAnalysis = varsForAnalysis.FirstOrDefault(var => var.BreathFileNum == breathFileNumber);
+          VarsForAnalysis newVarsForAnalysis = varsForAnalysis.FirstOrDefault(var => var.BreathFileNum == breathFileNumber) ?? (currVarsForAnalysis == null ? varsForAnalysis.FirstOrDefault() : null);
           if (newVarsForAnalysis != null)
           {
             currVarsForAnalysis = newVarsForAnalysis;
@@ -742,12 +743,11 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
           endWindow.Add(0.0);
       }
       // Points from Count-6 to Count-2 average 11, 9, 7, 5 and 3 of the trailing samples. The
-      // windows start at Count-11, so they centre on Count-6 only for the widest one, and the
-      // narrower windows lag behind their point.
+      // windows all end at Count-1, so each one is centred on its point.
       for (int count = 6; count > 1; --count)
       {
         if (data.Count - count >= 0)
-          filtered[data.Count - count] = endWindow.GetRange(0, count * 2 - 1).Average();
+          filtered[data.Count - count] = endWindow.GetRange(12 - count * 2, count * 2 - 1).Average();
       }
       if (data.Count - 1 >= 0)
         filtered[data.Count - 1] = filtered[data.Count - 2] - (filtered[data.Count - 3] - filtered[data.Count - 2]);
