@@ -131,10 +131,12 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
                 _activeLungModel = value;
                 // With no PatientType attached, it is looked up by id in PatientTypes. Single
                 // throws if PatientTypes is null or holds no match or more than one match. On this
-                // path the active type and validation state are not updated.
+                // path the active type and validation state are updated from the type found.
                 if (value.PatientType == null)
                 {
                     value.PatientType = PatientTypes.Single(x => value.PatientTypeId == x.PatientTypeId);
+                    ActivePatientType = value.PatientType.Type;
+                    CurrModelValidated = value.Validated;
                 }
                 else
                 {
