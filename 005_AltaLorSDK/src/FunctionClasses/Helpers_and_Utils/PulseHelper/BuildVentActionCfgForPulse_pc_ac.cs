@@ -29,6 +29,12 @@ public static partial class BuildVentActionCfgForPulse
 		mechanicalventilatorvolumecontrolTmp.SetConnection(eSwitch.On);
 		mechanicalventilatorvolumecontrolTmp.SetMode(eMechanicalVentilator_PressureControlMode.AssistedControl);
 
+		// Take the breath period from this call's rate, so the inspiratory time check does not depend on setting order.
+		if (targetMode.listOfVentSettings.Contains(nameof(VentSettingParameters.respirationRate)))
+		{
+			_TotalPeriod = 60 / updatedVentSettingsData.GetVentSettingValueAndUnits(nameof(VentSettingParameters.respirationRate)).Item1;
+		}
+
 		foreach (string ventSetting in targetMode.listOfVentSettings)
 		{
 			(double, Unit) valueAndUnits = updatedVentSettingsData.GetVentSettingValueAndUnits(ventSetting);
