@@ -56,9 +56,9 @@ public static partial class BuildVentActionCfgForPulse
 					case VentSettingParameters.inspiratoryTime:
 						// Keeps the inspiratory time below the breath period. Example: 20 breaths
 						// per minute gives a 3 s period, so an inspiratory time of 3.5 s becomes
-						// 2.99 s. When no rate was seen yet, _TotalPeriod is 0 and any
-						// non-negative value is clamped to -0.01.
-						if (_TotalPeriod <= valueAndUnits.Item1)
+						// 2.99 s. When no rate was seen yet, _TotalPeriod is 0 and the
+						// clamp is skipped.
+						if (_TotalPeriod > 0 && _TotalPeriod <= valueAndUnits.Item1)
 						{
 							// Just force a value that is close to the total period
 							double rounded = Math.Round(_TotalPeriod, 2);
