@@ -33,8 +33,9 @@ public static class ExtractPatientActionForPulse
 		var currentLungModelItem = GetLungModelItemById(dataModel, vr3Name);
 
 		extractedInfoForPulse.Item1 = currentLungModelItem.Name;
-		// A failed parse leaves the value at 0 with no error.
-		double.TryParse(currentLungModelItem.Value, out extractedInfoForPulse.Item2);
+		// A failed parse throws.
+		if (!double.TryParse(currentLungModelItem.Value, out extractedInfoForPulse.Item2))
+			throw new ArgumentException(currentLungModelItem.Value);
 		extractedInfoForPulse.Item3 = currentLungModelItem.Unit;
 		return extractedInfoForPulse;
 	}
@@ -46,7 +47,8 @@ public static class ExtractPatientActionForPulse
 		var currentLungModelItem = GetLungModelItemByNameId(dataModel, vr3Name);
 
 		extractedInfoForPulse.Item1 = currentLungModelItem.Name;
-		double.TryParse(currentLungModelItem.Value, out extractedInfoForPulse.Item2);
+		if (!double.TryParse(currentLungModelItem.Value, out extractedInfoForPulse.Item2))
+			throw new ArgumentException(currentLungModelItem.Value);
 		extractedInfoForPulse.Item3 = currentLungModelItem.Unit;
 		return extractedInfoForPulse;
 	}
@@ -171,8 +173,9 @@ public static class ExtractPatientActionForPulse
 		var currentSpontBreathItem = GetSpontBreathItemById(dataModel, vr3Name);
 
 		extractedInfoForPulse.Item1 = currentSpontBreathItem.Name;
-		// An unparsable value becomes 0.
-		double.TryParse(currentSpontBreathItem.Value, out extractedInfoForPulse.Item2);
+		// An unparsable value throws.
+		if (!double.TryParse(currentSpontBreathItem.Value, out extractedInfoForPulse.Item2))
+			throw new ArgumentException(currentSpontBreathItem.Value);
 		extractedInfoForPulse.Item3 = currentSpontBreathItem.Unit;
 		return extractedInfoForPulse;
 	}
