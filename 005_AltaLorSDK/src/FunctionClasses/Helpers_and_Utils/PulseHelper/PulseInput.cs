@@ -23,6 +23,10 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
         static SEMechanicalVentilatorPressureControl mv_PressureControl;
         static SEMechanicalVentilatorContinuousPositiveAirwayPressure mv_CPAP;
         /// <summary>
+        /// Connection state carried by the last ventilator mode action sent to the engine.
+        /// </summary>
+        static bool mv_Connected;
+        /// <summary>
         /// Takes in a ventilator setting and sets it in Pulse. May throw an exception if the provided mode is not supported (yet bad practice)
         /// </summary>
         /// <param name="targetModeObject">The ventilation mode to apply</param>
@@ -41,6 +45,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
                         SEMechanicalVentilatorVolumeControl vc = BuildVentActionCfgForPulse.GenerateVentAction_vc_ac(targetModeObject, updatedVentSettingsData);
                         pulseEngine.ProcessAction(vc);
                         mv_VolumeControl = vc;
+                        mv_Connected = true;
                         // Overwritten on every call in the working directory, so the file holds
                         // only the most recent vent action of any mode.
                         File.WriteAllText("PulseLastVentAction.txt", vc.ToString());
@@ -50,6 +55,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
                         SEMechanicalVentilatorPressureControl pc = BuildVentActionCfgForPulse.GenerateVentAction_ac_pc(targetModeObject, updatedVentSettingsData);
                         pulseEngine.ProcessAction(pc);
                         mv_PressureControl = pc;
+                        mv_Connected = true;
                         File.WriteAllText("PulseLastVentAction.txt", pc.ToString());
                         break;
                     case ModeOfVentilationParameter.cpap_plus_ps:
@@ -57,6 +63,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
                         SEMechanicalVentilatorContinuousPositiveAirwayPressure cpap = BuildVentActionCfgForPulse.GenerateVentAction_cpap_plus_ps(targetModeObject, updatedVentSettingsData);
                         pulseEngine.ProcessAction(cpap);
                         mv_CPAP = cpap;
+                        mv_Connected = true;
                         File.WriteAllText("PulseLastVentAction.txt", cpap.ToString());
                         break;
                     // Unhandled modes throw inside the lock; the lock is still released and no
@@ -127,6 +134,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
                                 mv_VolumeControl.SetConnection(eSwitch.On);
                             }
                             pulseEngine.ProcessAction(mv_VolumeControl);
+                            mv_Connected = !isStandby;
                         }
                         break;
                     case "ac_pc":
@@ -141,6 +149,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
                                 mv_PressureControl.SetConnection(eSwitch.On);
                             }
                             pulseEngine.ProcessAction(mv_PressureControl);
+                            mv_Connected = !isStandby;
                         }
                         break;
                     case "cpap_plus_ps":
@@ -155,6 +164,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
                                 mv_CPAP.SetConnection(eSwitch.On);
                             }
                             pulseEngine.ProcessAction(mv_CPAP);
+                            mv_Connected = !isStandby;
                         }
                         break;
                     default:
@@ -175,6 +185,10 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
                 HoldOutput output = new HoldOutput();
                 if (performInspiratoryHold)
                 {
+                    if (!mv_Connected)
+                    {
+                        return JsonConvert.SerializeObject(new HoldOutput { pressureValue = 0, message = "Hold not performed" });
+                    }
                     double[] corePulseOutput = pulseEngine.PullData();
                     // Breath state arrives as a double in the pulled data array and is cast to the
                     // enum before taking its name.
@@ -227,6 +241,10 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
                 HoldOutput output = new HoldOutput();
                 if (performExpiratoryHold)
                 {
+                    if (!mv_Connected)
+                    {
+                        return JsonConvert.SerializeObject(new HoldOutput { pressureValue = 0, message = "Hold not performed" });
+                    }
                     double[] corePulseOutput = pulseEngine.PullData();
                     string currentState = Enum.GetName(typeof(eBreathState), (eBreathState)(int)corePulseOutput[(int)eData.BreathState]);
                     string desiredState = Enum.GetName(typeof(eBreathState), eBreathState.ExpiratoryHold);
