@@ -46,7 +46,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper
         private static SEPatientConfiguration GenerateConfiguration(ePatient_Sex modelSex)
         {
             var patientCfg = new SEPatientConfiguration();
-            patientCfg.GetPatient().SetSex(ePatient_Sex.Male);
+            patientCfg.GetPatient().SetSex(modelSex);
             return patientCfg;
         }
 
