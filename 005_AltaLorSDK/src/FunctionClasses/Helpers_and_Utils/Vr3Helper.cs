@@ -328,11 +328,22 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
         }
         private static void UploadVR3AfterLock(Object sender, EventArgs e)
         {
-            // Stops the timer so it fires once per lock; the pending flag is cleared whether or
-            // not an upload happened.
+            // Running stepped changes advance by one step per lock period; the timer is still
+            // enabled here, so each step only marks a pending upload.
+            stepsPerChangeList.RemoveAll(step => !step.SetNextStep());
+            // Stops the timer so it fires once per lock; the pending flag is cleared once an
+            // upload has been tried.
             lock_timer.Enabled = false;
             if (lock_subscription == true)
             {
+                double msSinceLastSend = (DateTime.Now - lastSend).TotalMilliseconds;
+                if (msSinceLastSend < 1200)
+                {
+                    // Waits out the rest of the 1200 ms window with the upload still pending.
+                    lock_timer.Interval = 1200 - msSinceLastSend;
+                    lock_timer.Start();
+                    return;
+                }
 
                 Console.WriteLine("Upload new vr3 After Lock");
 
@@ -346,6 +357,8 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
                 }
             }
             lock_subscription = false;
+            if (stepsPerChangeList.Count > 0)
+                lock_timer.Start();
         }
         public static void UploadVR3()
         {
@@ -429,9 +442,9 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             // that index is returned, so values past the table end are clamped to it.
             while (Value > Array[j])
             {
-                j++;
                 if (j + 1 == Array.Count())
                     return j;
+                j++;
             }
             // Values at or below the first entry give index 0, so anything below the table start
             // is clamped to row or column 0.
@@ -519,10 +532,13 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             }
             else
             {
-                // Other values are rounded to whole numbers at each step, e.g. 10 to 15 in 2 steps
-                // gives 12.5, rounded to 12, and then 15.
+                // Other values are rounded to whole numbers at each step before the last, e.g. 10
+                // to 15 in 2 steps gives 12.5, rounded to 12, and then 15.
                 nextValue = Math.Round((TargetValue - InitValue) / StepsPerChange * CurrentStep + InitValue);
             }
+            // The last step writes the requested target itself.
+            if (CurrentStep == StepsPerChange)
+                nextValue = TargetValue;
             // Set without StepsPerChange, so a step is written directly and does not start a new
             // ramp.
             Vr3Helper.Set(Variable, nextValue);
