@@ -41,7 +41,7 @@ public class RespiProTests
         await Sdk.RespiProHandler.UpdateSettings(false, "127.0.0.1");
         using var recorder = new Recorder();
 
-        await Sdk.RespiProHandler.UpdateSettings(false, "box.local");
+        await Assert.ThrowsAsync<FormatException>(() => Sdk.RespiProHandler.UpdateSettings(false, "box.local"));
 
         Assert.True(Sdk.RpBoxControl.ConnectionSettings.UseDefaultDiscovery);
         Assert.Null(Sdk.RpBoxControl.ConnectionSettings.PmIpAddress);

@@ -38,12 +38,12 @@ public class RpBoxControl
     }
     public async Task UpdateSettings(bool useDefaultDiscoveryIn, string? rpBoxIpAddrIn = null)
     {
-        // This call is not awaited, so a parse failure in the settings update surfaces on the
-        // returned task, not here. ConnectionSettings is null until InitRespiProSettings has run.
+        // This call is awaited, so a parse failure in the settings update surfaces to the
+        // caller here. ConnectionSettings is null until InitRespiProSettings has run.
         if (useDefaultDiscoveryIn)
-            ConnectionSettings.UpdateSettings(useDefaultDiscoveryIn);
+            await ConnectionSettings.UpdateSettings(useDefaultDiscoveryIn);
         else
-            ConnectionSettings.UpdateSettings(useDefaultDiscoveryIn, rpBoxIpAddrIn);
+            await ConnectionSettings.UpdateSettings(useDefaultDiscoveryIn, rpBoxIpAddrIn);
     }
 
     public async Task Connect()
