@@ -42,6 +42,7 @@ namespace AltaLor.SDK.FunctionClasses
         static public bool IsSimStarted;
         private double _timesChecked;
         private bool _immediateTargetActivation;
+        private readonly HashSet<object> _manikinAdjustedLungModels = new(ReferenceEqualityComparer.Instance);
 
         #endregion
 
@@ -286,6 +287,7 @@ namespace AltaLor.SDK.FunctionClasses
                     CurrentCondition = condition;
                     _helper.ActiveLungModel = condition.LungModel;
                     _helper.ActiveLungModelId = condition.LungModelId;
+                    await StopConditionTimer();
                     await this.SetLungModel(condition, condition.TransitionTime);
                     int vitalsTransitionTime = condition.TransitionTime;
                     // Vitals transitions shorter than 15 seconds are applied at once. For example,
@@ -444,7 +446,10 @@ namespace AltaLor.SDK.FunctionClasses
                 PatientConditionConnections? defaultConnection = condition.PatientConditionConnections.FirstOrDefault(connection => connection.IsDefault);
                 if (defaultConnection != null)
                 {
-                    await StartTimer(defaultConnection.TimerLength.Value, defaultConnection.TargetCondition);
+                    if (ASLControl.Mode != ASLControl.AslRunMode.LungModel)
+                    {
+                        await StartTimer(defaultConnection.TimerLength.Value, defaultConnection.TargetCondition);
+                    }
                 }
                 else
                 {
@@ -510,15 +515,15 @@ namespace AltaLor.SDK.FunctionClasses
 
             if (condition.LungModel.Validated && _settingsControl.ManikinConnected)
             {
-                if (condition.LungModel.PatientType.Type == "Adult")
+                if (condition.LungModel.PatientType.Type == "Adult" && _manikinAdjustedLungModels.Add(condition.LungModel))
                 {
                     // For a validated adult model with a manikin connected, 7 is subtracted from
-                    // both trachea resistances. The result is written back into the condition's
-                    // own parameter list, so it is also what the later steps send. Single throws
-                    // if a parameter is missing or appears more than once. Values are parsed with
-                    // the invariant culture, so a decimal point is always expected.
-                    condition.LungModel.LungModelParameters.Single(x => x.VariableName == "r_trachea_in").Value = (Convert.ToDouble(condition.LungModel.LungModelParameters.Single(x => x.VariableName == "r_trachea_in").Value, System.Globalization.CultureInfo.InvariantCulture) - 7).ToString();
-                    condition.LungModel.LungModelParameters.Single(x => x.VariableName == "r_trachea_out").Value = (Convert.ToDouble(condition.LungModel.LungModelParameters.Single(x => x.VariableName == "r_trachea_out").Value, System.Globalization.CultureInfo.InvariantCulture) - 7).ToString();
+                    // both trachea resistances, once per lung model. The result is written back
+                    // into the condition's own parameter list, so it is also what the later steps
+                    // send. Single throws if a parameter is missing or appears more than once.
+                    // Values are parsed and written with the invariant culture.
+                    condition.LungModel.LungModelParameters.Single(x => x.VariableName == "r_trachea_in").Value = (Convert.ToDouble(condition.LungModel.LungModelParameters.Single(x => x.VariableName == "r_trachea_in").Value, System.Globalization.CultureInfo.InvariantCulture) - 7).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    condition.LungModel.LungModelParameters.Single(x => x.VariableName == "r_trachea_out").Value = (Convert.ToDouble(condition.LungModel.LungModelParameters.Single(x => x.VariableName == "r_trachea_out").Value, System.Globalization.CultureInfo.InvariantCulture) - 7).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
 
