@@ -76,6 +76,7 @@ namespace AltaLor.SDK.FunctionClasses
                     // PauseTime to every transition present at resume.
                     trans.PauseTime += (_timeSimResumed - _timeSimPaused).TotalSeconds;
                 }
+                _transitionTimer.Change(0, 1000);
             }
         }
 
@@ -377,18 +378,28 @@ namespace AltaLor.SDK.FunctionClasses
         public static event EventHandler TransitionOver;
         /// <summary>
         /// Drops the finished transition and raises TransitionOver once the list is empty. The
-        /// event is invoked without a null check, so it must have a subscriber by then.
+        /// event is raised only when it has a subscriber.
         /// </summary>
         private async void TransitionComplete(object sender, EventArgs e)
         {
 
             await _transitionCollectionLock.WaitAsync();
-            Transitions.Remove(sender as TransitionModel);
-            if(Transitions.Count == 0)
+            try
             {
-                TransitionOver.Invoke(null, EventArgs.Empty);
+                Transitions.Remove(sender as TransitionModel);
+                if(Transitions.Count == 0)
+                {
+                    TransitionOver?.Invoke(null, EventArgs.Empty);
+                }
             }
-            _transitionCollectionLock.Release();
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error completing transition " + ex.ToString());
+            }
+            finally
+            {
+                _transitionCollectionLock.Release();
+            }
         }
 
         public async Task StartTransition()
