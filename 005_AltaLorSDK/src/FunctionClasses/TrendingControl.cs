@@ -122,6 +122,8 @@ namespace AltaLor.SDK.FunctionClasses
         public async Task AddTrend(string Module, string Name, double Time, double EndValue, int Type)
         {
             await TrendCollectionLock.WaitAsync();
+            try
+            {
             //If trend is already present in the list, just update it
             var trendingParam = Trends.SingleOrDefault(trend => trend.Module == Module && trend.Name == Name);
             if (trendingParam != null)
@@ -133,6 +135,18 @@ namespace AltaLor.SDK.FunctionClasses
                 trendingParam.TrendStarted = DateTime.Now;
                 trendingParam.EndValue = EndValue;
                 trendingParam.PauseTime = 0;
+
+                CheckEndValue(trendingParam);
+                if (trendingParam.Module == "(lung_model)")
+                {
+                    trendingParam.LungModelParam.TrendEndValue = trendingParam.EndValue.ToString();
+                    trendingParam.LungModelParam.TrendEndTime = trendingParam.TotalTrendTime.ToString();
+                }
+                else if (trendingParam.Module == "(spont_breath)")
+                {
+                    trendingParam.SpontBreathParam.TrendEndValue = trendingParam.EndValue.ToString();
+                    trendingParam.SpontBreathParam.TrendEndTime = trendingParam.TotalTrendTime.ToString();
+                }
 
                 GetTrendSlope(trendingParam);
             }
@@ -162,7 +176,11 @@ namespace AltaLor.SDK.FunctionClasses
                 MethodName = "SendTrends"
             });
 
-            TrendCollectionLock.Release();
+            }
+            finally
+            {
+                TrendCollectionLock.Release();
+            }
 
         }
 
@@ -242,9 +260,9 @@ namespace AltaLor.SDK.FunctionClasses
                 newVal = trend.BeginValue * Math.Pow(trend.SlopeOrRatio, trend.TimeInTrend);
             }
 
-            // With an exponential ratio that is always positive, only the upward check can apply,
-            // so a falling exponential trend is never clamped here.
-            if ((newVal >= trend.EndValue && trend.SlopeOrRatio > 0) || (newVal <= trend.EndValue && trend.SlopeOrRatio < 0))
+            // The direction of travel is taken from the begin and end values, so rising and falling
+            // trends of either type are clamped at the end value.
+            if ((newVal >= trend.EndValue && trend.EndValue >= trend.BeginValue) || (newVal <= trend.EndValue && trend.EndValue < trend.BeginValue))
             {
                 newVal = trend.EndValue;
             }
