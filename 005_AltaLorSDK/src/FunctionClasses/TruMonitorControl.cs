@@ -196,7 +196,7 @@ namespace AltaLor.SDK.FunctionClasses
             {
                 OnDataReceived?.Invoke(new SDKDataReceivedEventArgs
                 {
-                    Data = false,
+                    Data = true,
                     ServerIP = PeripheralHelper.ServerIP,
                     TruMonitorPort = PeripheralHelper.TruMonitorPort,
                     CallType = "HubCall",
