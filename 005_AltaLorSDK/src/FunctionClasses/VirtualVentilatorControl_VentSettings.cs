@@ -27,13 +27,27 @@ public class VirtualVentilatorControl_VentSettings
     public ModesOfVentilationData ModeOfVentilationData
     {
         get { return _modeOfVentilationData; }
-        set => _modeOfVentilationData = value;
+        set
+        {
+            if (_modeOfVentilationData != null)
+                _modeOfVentilationData.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(VentModeAndSettingsDataChanged);
+            _modeOfVentilationData = value;
+            if (_modeOfVentilationData != null)
+                _modeOfVentilationData.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(VentModeAndSettingsDataChanged);
+        }
     }
 
     public VentSettingsData VentSettingsData
     {
         get { return _ventSettingsData; }
-        set => _ventSettingsData = value;
+        set
+        {
+            if (_ventSettingsData != null)
+                _ventSettingsData.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(VentModeAndSettingsDataChanged);
+            _ventSettingsData = value;
+            if (_ventSettingsData != null)
+                _ventSettingsData.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(VentModeAndSettingsDataChanged);
+        }
     }
 
     public VentSettingsData? StartUpVentSettingsData { get => _startUpData;
@@ -44,18 +58,15 @@ public class VirtualVentilatorControl_VentSettings
     {
         _pulse = pulse;
 
-        // The PropertyChanged handlers are attached only to the instances built here, so assigning
-        // a new object through the ModeOfVentilationData or VentSettingsData setter leaves it
-        // unobserved and its changes never reach the engine.
+        // The ModeOfVentilationData and VentSettingsData setters attach the PropertyChanged handler
+        // to each assigned object, so its changes reach the engine.
         ModeOfVentilationData = new ModesOfVentilationData();
-        ModeOfVentilationData.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(VentModeAndSettingsDataChanged);
 
         // Start-up settings get no change handler; they are only sent to the hub alongside each
         // update.
         StartUpVentSettingsData = new VentSettingsData();
 
         VentSettingsData = new VentSettingsData(); 
-        VentSettingsData.PropertyChanged +=new System.ComponentModel.PropertyChangedEventHandler(VentModeAndSettingsDataChanged);
 
         // Sends the initial default mode and settings once at construction, so the engine and the
         // hub start from the same state.
