@@ -43,23 +43,24 @@ namespace AltaLor.SDK.FunctionClasses
 
         public ushort VolumeConversionSetting
         {
-            // Returns the stored setting, not _volumeConversionSetting, so a value set here is not
-            // read back by this getter.
+            // Returns the stored setting, not _volumeConversionSetting; the setter writes both.
             get { return (ushort)_currentSettings.VolumeConversionSetting; }
             set
             {
                 _volumeConversionSetting = value;
+                _currentSettings.VolumeConversionSetting = value;
             }
         }
 
         public Palettes CurrentPalette
         {
-            // The getter reads the settings palette while the setter writes only _currentPalette,
-            // so the event fires without changing what the getter returns.
+            // The getter reads the settings palette; the setter writes it and _currentPalette
+            // before the event fires.
             get { return _currentSettings.Palette; }
             set
             {
                 _currentPalette = value;
+                _currentSettings.Palette = value;
                 PaletteChanged?.Invoke(this, null);
             }
         }
