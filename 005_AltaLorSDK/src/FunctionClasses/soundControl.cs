@@ -147,8 +147,8 @@ namespace AltaLor.SDK.FunctionClasses
 
         public void RefreshLocalSoundOptions()
         {
-            // Sends the options empty; they are filled again only by UpdateLocalSoundOptions.
-            SoundHandler.LocalSoundOptions.Clear();
+            // Rebuilds the options from the loaded sounds before sending them.
+            UpdateLocalSoundOptions();
             OnDataReceived?.Invoke(new SDKDataReceivedEventArgs { Data = SoundHandler.LocalSoundOptions, CallType = "HubCall", MethodName = "SendLocalSoundOptions" });
         }
 
@@ -261,6 +261,10 @@ namespace AltaLor.SDK.FunctionClasses
                 if (CurrentRespiScopePlaylist.BreathRate != breathrate)
                 {
                     CurrentRespiScopePlaylist.BreathRate = breathrate;
+                    if (Scope.Connected)
+                    {
+                        Scope.SendPlaylist(CurrentRespiScopePlaylist);
+                    }
                 }
 
                 // These keys must match UserFriendlyString of the lung locations, or the indexer
