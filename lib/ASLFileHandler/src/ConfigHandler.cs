@@ -216,7 +216,7 @@ namespace Handlers
                 // Walks back over trailing spaces and tabs so part 1 (the description) carries no
                 // padding.
                 j--;
-            } while (Row[k + j] == ' ' || Row[k + j] == '\t');
+            } while (j >= 0 && (Row[k + j] == ' ' || Row[k + j] == '\t'));
             RowParts.Add(Row.Substring(k, j + 1));
             k = i;
             do
