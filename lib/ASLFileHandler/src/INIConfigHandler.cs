@@ -49,7 +49,9 @@ namespace Handlers
         public override void MakeFromFile(string path)
         {
             ConfigHandler.mutex.WaitOne();
-            StreamReader fin = new StreamReader(path);
+            try
+            {
+            using StreamReader fin = new StreamReader(path);
             Modules = new Dictionary<String, ModuleData>();
             
             String currentLine;
@@ -64,15 +66,14 @@ namespace Handlers
                     keepReading = false;
                     continue;
                 }
-                // rowData[2..5] are read without checking the length, so a four- or five-part row
-                // or the "labview_only" marker throws IndexOutOfRangeException here; the mutex is
-                // then never released.
+                // Rows without a value, such as a four-part row or the "labview_only" marker, are
+                // skipped; a five-part row has no unit and takes "()".
                 rowData = RowParser(currentLine);
-                if (rowData == null) continue;
+                if (rowData == null || rowData.Length < 5) continue;
                 value = rowData[2];
                 name = rowData[3];
                 type = rowData[4];
-                unit = rowData[5];
+                unit = rowData.Length > 5 ? rowData[5] : "()";
                 if (!Modules.ContainsKey(rowData[0]))
                 {
                     Modules.Add(rowData[0], new ModuleData());
@@ -82,7 +83,11 @@ namespace Handlers
                 Modules[rowData[0]].AddVariable(name, new VariableData(value, unit, type, rowData[0], name));
             }
             fin.Close();
-            ConfigHandler.mutex.ReleaseMutex();
+            }
+            finally
+            {
+                ConfigHandler.mutex.ReleaseMutex();
+            }
         }
 
         public override void MakeFromFile()
@@ -109,8 +114,10 @@ namespace Handlers
         public override void WriteModule(string Module, Boolean overwrite)
         {
             ConfigHandler.mutex.WaitOne();
+            try
+            {
             //Writes all variables to config file
-            StreamWriter fout = new StreamWriter(Path.Join(path,"lung.ini"), !overwrite);
+            using StreamWriter fout = new StreamWriter(Path.Join(path,"lung.ini"), !overwrite);
 
             if (overwrite)
             {
@@ -127,7 +134,11 @@ namespace Handlers
             }
             fout.WriteLine("");
             fout.Close();
-            ConfigHandler.mutex.ReleaseMutex();
+            }
+            finally
+            {
+                ConfigHandler.mutex.ReleaseMutex();
+            }
         }
 
         
