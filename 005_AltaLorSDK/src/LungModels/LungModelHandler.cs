@@ -444,7 +444,7 @@ public class LungModelHandler
                     await _spontBreathControl.SetParam(name, value).ConfigureAwait(false);
                     break;
                 case "(lung_model)":
-                    _lungModelControl.SetParam(name, value);
+                    await _lungModelControl.SetParam(name, value).ConfigureAwait(false);
                     break;
             }
             // The client is refreshed only on the immediate path. A trended change reaches it
