@@ -104,7 +104,7 @@ namespace AltaLor.SDK.PipeLines
                 var volDiff = lungData.PistonVolumePrimary + lungData.PistonVolumeSecondary - lastVolume;
                 // lastTime and lastVolume come from the previous packet and are zero before the
                 // first one.
-                var timeDiff = lungData.LoopTime - lastTime;
+                var timeDiff = lungData.LoopTime * 0.0005 - lastTime;
 
                 // offsetTime starts at -1, so the first packet sets the time origin. Negative loop
                 // times are clamped to 0.
@@ -158,7 +158,7 @@ namespace AltaLor.SDK.PipeLines
                     Chamber2Pressure = lungData.ModelPressureRight, 
                     Chamber1Volume = lungData.ModelVolumeLeft * 1000.0F, 
                     Chamber2Volume = lungData.ModelVolumeRight*1000.0F, 
-                    Flow = timeDiff/60.0F*volDiff, 
+                    Flow = volDiff / timeDiff * 60.0F, 
                     MusclePressure =lungData.SpontBreathPressure, 
                     TidalVolume = (lungData.ModelVolumeLeft+lungData.ModelVolumeRight)*1000.0F, 
                     TotalVolume = (lungData.PistonVolumePrimary+lungData.PistonVolumeSecondary)*1000.0F, 
@@ -322,8 +322,8 @@ namespace AltaLor.SDK.PipeLines
             List<Tuple<double, double>> pistonFlow = new List<Tuple<double, double>>();
 
             // Flow is the change in volume since the previous point, times 60. For example, 0.1
-            // over 0.5 s gives 12. Two points with the same time divide by zero and give Infinity
-            // or NaN.
+            // over 0.5 s gives 12. The first point has no previous point, so its flow is 0. Two
+            // later points with the same time divide by zero and give Infinity or NaN.
             for (int i = 0; i < _graphData.Count; i++)
             {
                 // Vars
@@ -331,8 +331,8 @@ namespace AltaLor.SDK.PipeLines
                 double mV = _graphData[i].ModelVolumeLeft + _graphData[i].ModelVolumeRight;
                 double pV = _graphData[i].PistonVolumePrimary + _graphData[i].PistonVolumeSecondary;
 
-                double mFlow = 60.0 * ((mV - _lastModelVolume) / (time - _lastSeconds));
-                double pFlow = 60.0 * ((pV - _lastPistonVolume) / (time - _lastSeconds));
+                double mFlow = i == 0 ? 0.0 : 60.0 * ((mV - _lastModelVolume) / (time - _lastSeconds));
+                double pFlow = i == 0 ? 0.0 : 60.0 * ((pV - _lastPistonVolume) / (time - _lastSeconds));
 
                 // Add to graphs
                 modelVolume.Add(new Tuple<double, double>(time, mV));
@@ -614,9 +614,10 @@ namespace AltaLor.SDK.PipeLines
             var rem = chartData.ChartData.Where(data => data.Time == 0).Count();
             if (rem > 1)
             {
-                for (int i = 0; i < rem; i++)
+                for (int i = chartData.ChartData.Count() - 1; i >= 0; i--)
                 {
-                    chartData.ChartData.RemoveAt(i);
+                    if (chartData.ChartData[i].Time == 0)
+                        chartData.ChartData.RemoveAt(i);
                 }
             }
 
