@@ -12,10 +12,9 @@ namespace AltaLor.SDK.RespiPro;
 public class RespiProHandler
 {
     /// <summary>
-    /// This field is static, so the latest constructed handler replaces the control for every
-    /// instance.
+    /// This field belongs to each instance, so every handler keeps the control it was given.
     /// </summary>
-    private static RpBoxControl _rpBoxControl;
+    private RpBoxControl _rpBoxControl;
     
     /// <summary>
     /// Class for handling interactions with the RespiPro Servo To Servo
@@ -25,8 +24,7 @@ public class RespiProHandler
     /// </summary>
     public RespiProHandler(RpBoxControl rpBoxControl)
     {
-        // Any earlier RespiProHandler now also uses this rpBoxControl, because the field is
-        // shared.
+        // Each RespiProHandler keeps its own rpBoxControl.
         _rpBoxControl = rpBoxControl;
     }
 
