@@ -46,8 +46,12 @@ public class LocalSoundList : IReadOnlyList<LocalSoundID>
 
     public int FindSoundIndex(Func<LocalSoundID, bool> predicate)
     {
-        // First throws when nothing matches, so the -1 below is reached only if no element equals
-        // the match.
+        // First is reached only when something matches, so the -1 below is reached only if no
+        // element equals the match.
+        if (!this.Any(predicate))
+        {
+            return -1;
+        }
         var r = this.First(predicate);
         for (int i = 0; i < Count; i++)
         {
