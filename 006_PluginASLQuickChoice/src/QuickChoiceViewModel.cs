@@ -399,6 +399,10 @@ namespace Plugin_ASLQuickChoice
                     LoadedThemeFile = userselectedtheme;
                     if (!string.IsNullOrEmpty(userselectedtheme))
                     {
+                        if (Path.GetFileName(userselectedtheme) != userselectedtheme)
+                        {
+                            return;
+                        }
                         string themename = userselectedtheme.Split('.')[0];
                         string UserProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
                         string path = @"\Laerdal Simulation\Themes\" + userselectedtheme;
@@ -1009,7 +1013,8 @@ namespace Plugin_ASLQuickChoice
         {
             if (!datapipe.Start("QuickChoice"))
             {
-                throw new ArgumentException("Could not start the PipeClient for the ASL 5000 connection");
+                GlobalLogger.Log("QuickChoiceViewModel", "Could not start the PipeClient for the ASL 5000 connection");
+                return;
             }
 
             Thread t = new Thread(new ThreadStart(datapipe.ReadData));
@@ -1134,8 +1139,8 @@ namespace Plugin_ASLQuickChoice
                             }
                         }
 
-                        double normalValue = Convert.ToDouble(normalValueString);
-                        double tempval = Convert.ToDouble(temp_val);
+                        double normalValue = Convert.ToDouble(normalValueString, System.Globalization.CultureInfo.InvariantCulture);
+                        double tempval = Convert.ToDouble(temp_val, System.Globalization.CultureInfo.InvariantCulture);
 
                         if (!param.Module.Equals("(lung_model)"))
                         {
@@ -1190,8 +1195,8 @@ namespace Plugin_ASLQuickChoice
                             }
                         }
 
-                        double normalValue = Convert.ToDouble(normalValueString);
-                        double tempval = Convert.ToDouble(temp_val);
+                        double normalValue = Convert.ToDouble(normalValueString, System.Globalization.CultureInfo.InvariantCulture);
+                        double tempval = Convert.ToDouble(temp_val, System.Globalization.CultureInfo.InvariantCulture);
 
                         double expectedVal = GetExpectedDouble(expectedVar, normalValue);
 
