@@ -398,10 +398,14 @@ namespace Plugin_ASLQuickChoice
 
             parameter_handler.EndSet();
 
-            // Store the efforts just written so that a later passive toggle can restore them; in
-            // passive mode these read back as zero.
-            activeEffort = parameter_handler.Modules["(spont_breath)"].Variables["spont_insp_pressure"].Value;
-            activeExpEffort = parameter_handler.Modules["(spont_breath)"].Variables["spont_exp_pressure"].Value;
+            // Store the efforts just written so that a later passive toggle can restore them; a
+            // zero read back in passive mode is not stored.
+            var writtenEffort = parameter_handler.Modules["(spont_breath)"].Variables["spont_insp_pressure"].Value;
+            if (writtenEffort != "0")
+                activeEffort = writtenEffort;
+            var writtenExpEffort = parameter_handler.Modules["(spont_breath)"].Variables["spont_exp_pressure"].Value;
+            if (writtenExpEffort != "0")
+                activeExpEffort = writtenExpEffort;
 
         }
     }
