@@ -119,13 +119,13 @@ namespace Plugin_ASLQuickChoice
                 int index = dlg.FileName.LastIndexOf("\\");
                 string dir = dlg.FileName.Substring(0, index);
                 string filename = dlg.FileName.Substring(index + 1, dlg.FileName.Length - index - 1);
-                // This is an exact string comparison with no trailing backslash, so a path that
-                // differs only in case or form counts as another folder.
-                if (dir != Path + "\\vars\\scenarios")
+                // This is a case-insensitive string comparison with no trailing backslash, so a
+                // path that differs only in form counts as another folder.
+                if (!string.Equals(dir, Path + "\\vars\\scenarios", StringComparison.OrdinalIgnoreCase))
                 {
-                    // Without the overwrite flag, File.Copy throws when a file of that name
-                    // already exists in the scenarios folder.
-                    File.Copy(dlg.FileName, Path + "\\vars\\scenarios\\" + filename);
+                    // With the overwrite flag, a file of that name already in the scenarios
+                    // folder is replaced by the selected one.
+                    File.Copy(dlg.FileName, Path + "\\vars\\scenarios\\" + filename, true);
                 }
                 // Only the bare file name is stored, because coercion looks it up in the scenarios
                 // folder.
