@@ -843,8 +843,12 @@ namespace Plugin_ASLMonitor
                 }
                 else
                 {
-                    // Turning the pneumothorax off restores only the saved compliance and, if it
-                    // was on before, one-compartment mode.
+                    // Turning the pneumothorax off restores the saved outlet resistance (the
+                    // inlet one while in equals out) and compliance and, if it was on before,
+                    // one-compartment mode.
+                    paremeter_handler.Set("(lung_model)", new string[] { "r_left_out" },
+                        new string[] { (inEqOut ? rLeftIn : rLeftOut).ToString() });
+
                     paremeter_handler.Set("(lung_model)", new string[] { "c_left_s0_a1" },
                         new string[] { cLeft.ToString() });
 
@@ -937,6 +941,9 @@ namespace Plugin_ASLMonitor
                 }
                 else
                 {
+                    paremeter_handler.Set("(lung_model)", new string[] { "r_right_out" },
+                        new string[] { (inEqOut ? rRightIn : rRightOut).ToString() });
+
                     paremeter_handler.Set("(lung_model)", new string[] { "c_right_s0_a1" },
                         new string[] { cRight.ToString() });
 
@@ -990,8 +997,10 @@ namespace Plugin_ASLMonitor
             // Connect to data pipe...
             if (!datapipe.Start("ALSMonitor"))
             {
-                // This is thrown on the pipe worker thread, where nothing here catches it.
-                throw new ArgumentException("Could not start the PipeClient for the ASL 5000 connection");
+                // Without the pipe no data can arrive, so the failure is logged and the pipe
+                // worker thread ends.
+                GlobalLogger.Log("Monitor Startup", "Could not start the PipeClient for the ASL 5000 connection");
+                return;
             }
 
             Thread readthread = new Thread(datapipe.ReadData);
