@@ -219,13 +219,13 @@ namespace Plugin_ASLMonitor
                 double[] a = new double[MAX_CF + 2];
                 a[1] = 1;
 
-                double z = x;
-                double denom = 1;
-
-                int i = 1;
                 int wholeNumber = (int)x;
                 double fraction = x - (double)System.Convert.ToDouble(wholeNumber);
-                while (i < MAX_CF && (Math.Abs(denom / (a[i]) - x) > eps))
+                double z = x;
+                double denom = (int)(fraction + 0.5);
+
+                int i = 1;
+                while (i < MAX_CF && (Math.Abs(denom / (a[i]) - fraction) > eps))
                 {
                     i++;
                     z = 1.0 / (z - (int)z);
