@@ -95,11 +95,11 @@ namespace Plugin_ASLLungModel
 
             // Binds the XAML to this control's own properties and commands rather than to the
             // handler.
+            ConnectCommands();
             this.DataContext = this;
             // The handler holds both flags. Every setter here writes through to it, and the
             // diagram follows its PropertyChanged.
             lung_model_handler.PropertyChanged += this.Lung_model_handler_PropertyChanged;
-            ConnectCommands();
 
 
             MainGrid.ColumnDefinitions[0].Width = new GridLength(40, GridUnitType.Star);
