@@ -68,7 +68,7 @@ namespace Plugin_ASLLungModel {
             {
                 _stepsPerChange = value;
                 // Before the connection is made, the value is only kept locally.
-                if (LungModelHandler.Parameters != null)
+                if (LungModelHandler?.Parameters != null)
                 {
                     // Invariant culture matches the parse in UpdateStepsPerChange, so the value
                     // round-trips the same way on any locale.
@@ -131,7 +131,8 @@ namespace Plugin_ASLLungModel {
             var startWorked = datapipe.Start("ASLLungModel");
             if (!startWorked)
             {
-                throw new ArgumentException("Could not start the PipeClient for the ASL 5000 connection");
+                System.Diagnostics.Trace.TraceError("Could not start the PipeClient for the ASL 5000 connection");
+                return;
             }
 
             new System.Threading.Thread(datapipe.ReadData).Start();
