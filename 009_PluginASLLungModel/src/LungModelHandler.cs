@@ -169,6 +169,8 @@ namespace Plugin_ASLLungModel
                 Parameters.Modules["(lung_model)"].Variables["in_equal_out_parameters"].Value = _inEqualsOut.ToString(CultureInfo.InvariantCulture);
                 createActiveResistances();
                 OnPropertyChanged(new PropertyChangedEventArgs("InEqualsOut"));
+                OnPropertyChanged(new PropertyChangedEventArgs("RTracheaInEnabled"));
+                OnPropertyChanged(new PropertyChangedEventArgs("RTracheaOutEnabled"));
                 OnPropertyChanged(new PropertyChangedEventArgs("ResistanceEnabled"));
                 OnPropertyChanged(new PropertyChangedEventArgs("RLeftEnabled"));
                 OnPropertyChanged(new PropertyChangedEventArgs("RLeftInEnabled"));
@@ -341,9 +343,8 @@ namespace Plugin_ASLLungModel
         }
         public bool ResistanceEnabled
         {
-            // The single trachea slider is editable only with one compartment and equal in/out
-            // values.
-            get { return _oneCompartment && _inEqualsOut; }
+            // The single trachea slider is editable whenever in/out values are equal.
+            get { return _inEqualsOut; }
         }
         // RTracheaIn
         public string RTracheaIn
@@ -797,6 +798,8 @@ namespace Plugin_ASLLungModel
             Parameters.BeginSet();
             createActiveResistances();
             OnPropertyChanged(new PropertyChangedEventArgs("InEqualsOut"));
+            OnPropertyChanged(new PropertyChangedEventArgs("RTracheaInEnabled"));
+            OnPropertyChanged(new PropertyChangedEventArgs("RTracheaOutEnabled"));
             OnPropertyChanged(new PropertyChangedEventArgs("ResistanceEnabled"));
             OnPropertyChanged(new PropertyChangedEventArgs("RLeftEnabled"));
             OnPropertyChanged(new PropertyChangedEventArgs("RLeftInEnabled"));
