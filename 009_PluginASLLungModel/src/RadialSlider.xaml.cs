@@ -258,7 +258,12 @@ namespace Plugin_ASLLungModel
                     return;
                 }
 
-                double enteredValue = Convert.ToDouble(textBox.Text, CultureInfo.InvariantCulture);
+                if (!double.TryParse(textBox.Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double enteredValue))
+                {
+                    textBox.Text = viewmodel.SliderValue.ToString(CultureInfo.InvariantCulture);
+                    Keyboard.ClearFocus();
+                    return;
+                }
 
                 // Clamped to the inner slider's limits, which include the offset. The view model
                 // then removes the offset, applies CoerceMinimum and rounds.
