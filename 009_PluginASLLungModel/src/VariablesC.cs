@@ -37,14 +37,14 @@ namespace Plugin_ASLLungModel
         {
             if (Convert.ToDouble(value, CultureInfo.InvariantCulture) > maxCompliance)
             {
-                value = maxCompliance.ToString();
+                value = maxCompliance.ToString(CultureInfo.InvariantCulture);
             }
             else if (Convert.ToDouble(value, CultureInfo.InvariantCulture) < minCompliance)
             {
-                value = minCompliance.ToString();
+                value = minCompliance.ToString(CultureInfo.InvariantCulture);
             }
             Parameters.BeginSet();
-            var Val = (2000 / Convert.ToDouble(value)).ToString(CultureInfo.InvariantCulture);
+            var Val = (2000 / Convert.ToDouble(value, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
             Parameters.Modules["(lung_model)"].Variables["c_left_s0_a1"].Value = Val;
             Parameters.Modules["(lung_model)"].Variables["c_right_s0_a1"].Value = Val;
             Parameters.EndSet();
@@ -80,13 +80,13 @@ namespace Plugin_ASLLungModel
         {
             if (Convert.ToDouble(value, CultureInfo.InvariantCulture) > maxCompliance)
             {
-                value = maxCompliance.ToString();
+                value = maxCompliance.ToString(CultureInfo.InvariantCulture);
             }
             else if (Convert.ToDouble(value, CultureInfo.InvariantCulture) < minCompliance)
             {
-                value = minCompliance.ToString();
+                value = minCompliance.ToString(CultureInfo.InvariantCulture);
             }
-            var Val = (1000 / Convert.ToDouble(value)).ToString(CultureInfo.InvariantCulture);
+            var Val = (1000 / Convert.ToDouble(value, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
             Parameters.Modules["(lung_model)"].Variables["c_right_s0_a1"].Value = Val;
         }
         #endregion
@@ -119,13 +119,13 @@ namespace Plugin_ASLLungModel
         {
             if (Convert.ToDouble(value, CultureInfo.InvariantCulture) > maxCompliance)
             {
-                value = maxCompliance.ToString();
+                value = maxCompliance.ToString(CultureInfo.InvariantCulture);
             }
             else if (Convert.ToDouble(value, CultureInfo.InvariantCulture) < minCompliance)
             {
-                value = minCompliance.ToString();
+                value = minCompliance.ToString(CultureInfo.InvariantCulture);
             }
-            var Val = (1000 / Convert.ToDouble(value)).ToString(CultureInfo.InvariantCulture);
+            var Val = (1000 / Convert.ToDouble(value, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
             Parameters.Modules["(lung_model)"].Variables["c_left_s0_a1"].Value = Val;
         }
         #endregion
