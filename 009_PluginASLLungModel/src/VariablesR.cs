@@ -38,8 +38,8 @@ namespace Plugin_ASLLungModel
             }
             // Both channels are written between BeginSet and EndSet with the same value.
             Parameters.BeginSet();
-            Parameters.Modules["(lung_model)"].Variables["r_right_in"].Value = Val.ToString();
-            Parameters.Modules["(lung_model)"].Variables["r_right_out"].Value = Val.ToString();
+            Parameters.Modules["(lung_model)"].Variables["r_right_in"].Value = Val.ToString(CultureInfo.InvariantCulture);
+            Parameters.Modules["(lung_model)"].Variables["r_right_out"].Value = Val.ToString(CultureInfo.InvariantCulture);
             Parameters.EndSet();
         }
         #endregion
@@ -70,7 +70,7 @@ namespace Plugin_ASLLungModel
             {
                 Val = BranchMinRes;
             }
-            Parameters.Modules["(lung_model)"].Variables["r_right_in"].Value = Val.ToString();
+            Parameters.Modules["(lung_model)"].Variables["r_right_in"].Value = Val.ToString(CultureInfo.InvariantCulture);
         }
         #endregion
     }
@@ -100,7 +100,7 @@ namespace Plugin_ASLLungModel
             {
                 Val = BranchMinRes;
             }
-            Parameters.Modules["(lung_model)"].Variables["r_right_out"].Value = Val.ToString();
+            Parameters.Modules["(lung_model)"].Variables["r_right_out"].Value = Val.ToString(CultureInfo.InvariantCulture);
         }
         #endregion
     }
@@ -133,8 +133,8 @@ namespace Plugin_ASLLungModel
             }
             // Both channels are written between BeginSet and EndSet with the same value.
             Parameters.BeginSet();
-            Parameters.Modules["(lung_model)"].Variables["r_left_in"].Value = Val.ToString();
-            Parameters.Modules["(lung_model)"].Variables["r_left_out"].Value = Val.ToString();
+            Parameters.Modules["(lung_model)"].Variables["r_left_in"].Value = Val.ToString(CultureInfo.InvariantCulture);
+            Parameters.Modules["(lung_model)"].Variables["r_left_out"].Value = Val.ToString(CultureInfo.InvariantCulture);
             Parameters.EndSet();
         }
         #endregion
@@ -165,7 +165,7 @@ namespace Plugin_ASLLungModel
             {
                 Val = BranchMinRes;
             }
-            Parameters.Modules["(lung_model)"].Variables["r_left_in"].Value = Val.ToString();
+            Parameters.Modules["(lung_model)"].Variables["r_left_in"].Value = Val.ToString(CultureInfo.InvariantCulture);
         }
         #endregion
     }
@@ -195,7 +195,7 @@ namespace Plugin_ASLLungModel
             {
                 Val = BranchMinRes;
             }
-            Parameters.Modules["(lung_model)"].Variables["r_left_out"].Value = Val.ToString();
+            Parameters.Modules["(lung_model)"].Variables["r_left_out"].Value = Val.ToString(CultureInfo.InvariantCulture);
         }
         #endregion
     }
