@@ -45,8 +45,8 @@ namespace Plugin_ASLLungModel
             }
             // Both channels are written between BeginSet and EndSet with the same clamped value.
             Parameters.BeginSet();
-            Parameters.Modules["(lung_model)"].Variables["r_trachea_in"].Value = Val.ToString();
-            Parameters.Modules["(lung_model)"].Variables["r_trachea_out"].Value = Val.ToString();
+            Parameters.Modules["(lung_model)"].Variables["r_trachea_in"].Value = Val.ToString(CultureInfo.InvariantCulture);
+            Parameters.Modules["(lung_model)"].Variables["r_trachea_out"].Value = Val.ToString(CultureInfo.InvariantCulture);
             Parameters.EndSet();
         }
         #endregion
@@ -85,7 +85,7 @@ namespace Plugin_ASLLungModel
             {
                 Val = TrachMinRes;
             }
-            Parameters.Modules["(lung_model)"].Variables["r_trachea_in"].Value = Val.ToString();
+            Parameters.Modules["(lung_model)"].Variables["r_trachea_in"].Value = Val.ToString(CultureInfo.InvariantCulture);
         }
         #endregion
     }
@@ -120,7 +120,7 @@ namespace Plugin_ASLLungModel
             {
                 Val = TrachMinRes;
             }
-            Parameters.Modules["(lung_model)"].Variables["r_trachea_out"].Value = Val.ToString();
+            Parameters.Modules["(lung_model)"].Variables["r_trachea_out"].Value = Val.ToString(CultureInfo.InvariantCulture);
         }
         #endregion
     }
