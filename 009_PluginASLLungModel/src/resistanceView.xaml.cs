@@ -75,7 +75,8 @@ namespace Plugin_ASLLungModel
                         layoutRoot.RowDefinitions[3].Height = new GridLength(0);
 
                         layoutRoot.ColumnDefinitions[0].Width = new GridLength(0);
-                        layoutRoot.ColumnDefinitions[4].Width = new GridLength(0);
+                        layoutRoot.ColumnDefinitions[4].Width = lung_model_handler.OneCompartment
+                        ? new GridLength(20, GridUnitType.Star) : new GridLength(0);
                     }
                     else
                     {
