@@ -158,7 +158,6 @@ namespace Plugin_ASLBreathEffort
 			if (!mutex.WaitOne(1000))
 			{
 				GlobalLogger.Log("BEH DEBUG", "SE Wait Failed!");
-				mutex.ReleaseMutex();
 				return;
 			}
 
@@ -341,7 +340,6 @@ namespace Plugin_ASLBreathEffort
 			if (!mutex.WaitOne(1000))
 			{
 				GlobalLogger.Log("BEH DEBUG", "FOE Wait Failed!");
-				mutex.ReleaseMutex();
 				return;
 			}
 
@@ -505,7 +503,6 @@ namespace Plugin_ASLBreathEffort
 			if (!mutex.WaitOne(1000))
 			{
 				GlobalLogger.Log("BEH DEBUG", "SOE Wait Failed!");
-				mutex.ReleaseMutex();
 				return;
 			}
 
