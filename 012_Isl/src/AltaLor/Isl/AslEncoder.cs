@@ -83,8 +83,8 @@ namespace AltaLor.Isl
             {
                 if (toDecode[i] == DLE_BYTE)
                 {
-                    // A DLE at the last index makes i + 1 run past the end and throws.
-                    if (toDecode[i + 1] == DLE_BYTE)
+                    // A DLE at the last index has no partner, so it counts as a lone DLE.
+                    if (i + 1 < toDecode.Count && toDecode[i + 1] == DLE_BYTE)
                     {
                         decoded.Add(toDecode[i]);
                         ++i;
@@ -106,9 +106,9 @@ namespace AltaLor.Isl
             // writes them in Encode.
             ushort frameCrc = BitConverter.ToUInt16(input.Reverse().Take(2).Reverse().ToArray(), 0);
 
-            // The CRC is always checked, even when UseCRC is false. A frame sent with zero CRC
-            // bytes will fail here unless its payload CRC happens to be 0.
-            if(crc != frameCrc)
+            // The CRC is only checked when UseCRC is true; with it off the two trailing bytes
+            // are ignored.
+            if(UseCRC && crc != frameCrc)
             {
                 decoded.Clear();
             }
