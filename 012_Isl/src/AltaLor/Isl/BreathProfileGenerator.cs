@@ -89,7 +89,14 @@ namespace AltaLor.Isl
         private List<float> _pressureProfile = null;
 
         public List<float> PressureProfile { get => _pressureProfile; set => _pressureProfile = value; }
-        public BreathProfileType ProfileType { get; set; } = BreathProfileType.Sinusoidal;
+        private BreathProfileType _profileType = BreathProfileType.Sinusoidal;
+        public BreathProfileType ProfileType { get => _profileType;
+            set
+            {
+                _profileType = value;
+                ComputeEffort();
+            }
+        }
 
         /// <summary>
         /// Timing fields are percentages of the breath period, not 10 ms ticks as the field notes
@@ -227,9 +234,13 @@ namespace AltaLor.Isl
                 {
                     plateauPressure = this._pressureProfile[51];
                 }
-                else
+                else if (this._pressureProfile.Count > 0)
                 {
                     plateauPressure = this._pressureProfile[this._pressureProfile.Count - 1];
+                }
+                else
+                {
+                    plateauPressure = -1.0f * this._inspPressure;
                 }
                 timeCounter += holdTime;
                 //**End of Insp plateau**
