@@ -25,6 +25,8 @@ namespace AltaLor.Isl.IslBridge
 
         MemoryStream _buffer;
 
+        readonly object _bufferLock = new object();
+
         Timer _releaseTimer;
 
         public event EventHandler<TimedBufferReleaseEventArgs> OnBufferRelease;
@@ -50,7 +52,10 @@ namespace AltaLor.Isl.IslBridge
 
         public void Enqueue(byte data)
         {
-            _buffer.WriteByte(data);
+            lock (_bufferLock)
+            {
+                _buffer.WriteByte(data);
+            }
 
             // Fires only once the length exceeds MaxSize, so a size release carries MaxSize + 1
             // bytes, e.g. MaxSize 4 gives 5 bytes.
@@ -79,11 +84,16 @@ namespace AltaLor.Isl.IslBridge
 
         void BufferRelease()
         {
-            byte[] data = _buffer.ToArray();
+            byte[] data;
 
-            _buffer.Seek(0, SeekOrigin.Begin);
-            // Truncated after copying, so the next byte starts a new chunk.
-            _buffer.SetLength(0);
+            lock (_bufferLock)
+            {
+                data = _buffer.ToArray();
+
+                _buffer.Seek(0, SeekOrigin.Begin);
+                // Truncated after copying, so the next byte starts a new chunk.
+                _buffer.SetLength(0);
+            }
 
             OnBufferRelease?.Invoke(this, new TimedBufferReleaseEventArgs(data));
         }
