@@ -70,6 +70,19 @@ namespace AltaLor.Isl
             return false;
         }
 
+        private bool IsSuffixEscaped(long outerPos, long startPos)
+        {
+            long count = 0;
+            for (long pos = outerPos - 1; pos >= startPos + AslEncoder.Prefix.Length; pos--)
+            {
+                this._syncRxBuffer.Seek(pos, SeekOrigin.Begin);
+                if (this._syncRxBuffer.ReadByte() != AslEncoder.Suffix[0])
+                    break;
+                count++;
+            }
+            return count % 2 == 1;
+        }
+
         /// <summary>
         /// Finds a suffix with at least two CRC bytes after it. It returns the frame length from
         /// startPos and leaves Position at startPos, or returns -1.
@@ -92,10 +105,9 @@ namespace AltaLor.Isl
                     buffer = new byte[AslEncoder.Suffix.Length + 1];
                     this._syncRxBuffer.Read(buffer);
 
-                    // DLE DLE ETX is an escaped DLE followed by data, not a suffix, so the search
-                    // carries on.
-                    if (buffer[0] == AslEncoder.Suffix[0]
-                        && buffer[1] == AslEncoder.Suffix[0])
+                    // An odd run of DLE before DLE ETX is an escaped DLE followed by data, not a
+                    // suffix, so the search carries on.
+                    if (IsSuffixEscaped(outerPos, startPos))
                     {
                         //Only need to worry about 1st DLE_BYTE since both still encoded as double
                         //Start from where I failed on the next search (+1)
@@ -106,18 +118,10 @@ namespace AltaLor.Isl
                     {
                         //Move back to outer position
                         this._syncRxBuffer.Seek(outerPos - 1, SeekOrigin.Begin);
-                        //Check subset of overlap case, ensure there were enough bytes for this check
+                        //Step past the suffix, ensure there were enough bytes for it and the CRC
                         if (this._syncRxBuffer.RemainingBytes() >= AslEncoder.Suffix.Length + 2 + 1)
                         {
-                            // Only three bytes are refreshed, so buffer[2] holds the earlier read.
                             this._syncRxBuffer.Read(buffer, 0, 3);
-                            if (buffer[0] == AslEncoder.Suffix[0]
-                                && buffer[1] == AslEncoder.Suffix[0]
-                                && buffer[3] == AslEncoder.Suffix[0])
-                            {
-                                this._syncRxBuffer.Seek(outerPos + 1, SeekOrigin.Begin);
-                                continue;
-                            }
                         }
 
                         //Check there's at least 2 more bytes for CRC
