@@ -63,10 +63,13 @@ namespace LaerdalSimulatorBridge
                 {
                     string resultmsg = null;
                     string logmsg = null;
-                    // ReadLine returns null once the host closes the pipe. The loop then sleeps
-                    // and retries rather than leaving, so a closed request pipe never ends the
-                    // process.
+                    // ReadLine returns null once the host closes the pipe. The loop then ends,
+                    // so a closed request pipe ends the process.
                     string data = reader.ReadLine();
+                    if (data == null)
+                    {
+                        break;
+                    }
                     if (string.IsNullOrEmpty(data))
                     {
                         Thread.Sleep(10);
