@@ -18,7 +18,7 @@ namespace PeltaBex
         private const string IpAddressFile = "staticip.txt";
         /// <summary>
         /// This guards connect and reconnect. TryConnectManikin waits at most one second and then
-        /// carries on even if the mutex was not acquired.
+        /// returns false if the mutex was not acquired.
         /// </summary>
         private static Mutex mutex = new Mutex();
 
@@ -185,9 +185,12 @@ namespace PeltaBex
         public static bool TryConnectManikin(string manikinName)
         {
             IPAddress ip;
-            // The result is ignored. Each early return below releases the mutex, and ReleaseMutex
-            // throws if this thread does not own it.
-            mutex.WaitOne(1000);
+            // Returns false if the mutex is not acquired within one second. Each early return
+            // below releases the mutex.
+            if (!mutex.WaitOne(1000))
+            {
+                return false;
+            }
             if (Connected)
             {
                 mutex.ReleaseMutex();
@@ -397,6 +400,7 @@ namespace PeltaBex
             ManikinState = (byte)ManikinStateEnum.DISCONNECTING;
             Console.WriteLine("Disconnecting from manikin server " + ManikinName);
             manikin.Disconnect();
+            _connected = false;
             ManikinState = (byte)ManikinStateEnum.UNCONNECTED;
         }
 
