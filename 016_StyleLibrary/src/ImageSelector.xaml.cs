@@ -134,9 +134,8 @@ namespace StyleLibrary
                 // first.
                 if (fpath != startupPath + "\\Images")
                 {
-                    // Without the overwrite flag, File.Copy throws IOException when Images already
-                    // holds a file of that name.
-                    File.Copy(dlg.FileName, startupPath + "\\Images\\" + fName);
+                    // With the overwrite flag, a file of that name already in Images is replaced.
+                    File.Copy(dlg.FileName, startupPath + "\\Images\\" + fName, true);
                 }
                 // Stored as a relative path, in the same form as the default.
                 ImageSrc = "Images/" + fName;
