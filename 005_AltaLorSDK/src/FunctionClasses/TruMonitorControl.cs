@@ -251,7 +251,7 @@ namespace AltaLor.SDK.FunctionClasses
             CurrentInvestigations.labs.bloodGas.Add(new LabSetting("abg_hco", 0, "(mEq/L)", true));
             CurrentInvestigations.labs.bloodGas.Add(new LabSetting("abg_sao", 0, "(%)", true));
             CurrentInvestigations.labs.bloodGas.Add(new LabSetting("abg_f", 0, "(%)", true));
-            CurrentInvestigations.labs.bloodGas.Add(new LabSetting("abg_lactate", 0, "(U/L)", true));
+            CurrentInvestigations.labs.bloodGas.Add(new LabSetting("abg_lactate", 0, "(mmol/L)", true));
             CurrentInvestigations.labs.bloodGas.Add(new LabSetting("abg_na", 0, "(mEq/L)", true));
             CurrentInvestigations.labs.bloodGas.Add(new LabSetting("abg_k", 0, "(mEq/L)", true));
             CurrentInvestigations.labs.bloodGas.Add(new LabSetting("abg_glucose", 0, "(mg/dL)", true));
