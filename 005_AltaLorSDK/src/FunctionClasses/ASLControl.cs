@@ -279,10 +279,12 @@ public class ASLControl
             
             Thread.Sleep(500);
             // StartSimulation sets State to SIMULATING before the device start, so on failure
-            // State stays SIMULATING.
+            // State goes back to CONNECTED and the lock is released.
             if (!StartSimulation())
             {
                 RUNNING = false;
+                State = AslStateEnum.CONNECTED;
+                _aslControlLock.Release();
                 return false;
             }
         }
@@ -367,6 +369,8 @@ public class ASLControl
             if (!StartSimulation())
             {
                 RUNNING = false;
+                State = AslStateEnum.CONNECTED;
+                _aslControlLock.Release();
                 return false;
             }
         }
