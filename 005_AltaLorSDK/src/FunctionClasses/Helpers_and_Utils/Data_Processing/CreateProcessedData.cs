@@ -791,7 +791,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
       for (int count = 6; count > 1; --count)
       {
         if (data.Count - count >= 0)
-          filtered[data.Count - count] = endWindow.GetRange(0, count * 2 - 1).Average();
+          filtered[data.Count - count] = endWindow.GetRange(12 - count * 2, count * 2 - 1).Average();
       }
       return filtered;
     }
