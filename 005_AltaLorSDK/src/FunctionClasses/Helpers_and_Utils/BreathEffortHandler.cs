@@ -452,6 +452,8 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
         public static void FirstOrderEffort()
         {
             mutex.WaitOne();
+            try
+            {
 
             // get spontaneous breath parameters from WVR3
             string sectionName = "(spont_breath)";
@@ -492,7 +494,6 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
 
                 x = new double[500 * 5];
                 foreach (var t1 in x) { data.Add(new SpontBreathData.Data { Time = t1, Pressure = 0 }); }
-                mutex.ReleaseMutex();
                 return;
             }
 
@@ -618,8 +619,11 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             var newDataArray = data;
 
             UpdateBreathFile(newDataArray);
-
-            mutex.ReleaseMutex();
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
 
         /// <summary>
@@ -628,6 +632,8 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
         public static void SecondOrderEffort()
         {
             mutex.WaitOne();
+            try
+            {
 
             // get spontaneous breath parameters from WVR3
             string sectionName = "(spont_breath)";
@@ -663,8 +669,6 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
                 x = new double[500 * 5];
                 foreach (var t1 in x) { data.Add(new SpontBreathData.Data { Time = t1, Pressure = 0 }); }
                 // This is the only generator that writes the zero profile when the rate is zero.
-                // It does so after releasing the mutex.
-                mutex.ReleaseMutex();
                 UpdateBreathFile(data);
                 return; 
             }
@@ -753,8 +757,11 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
                     data.Add(new SpontBreathData.Data { Time = x[i], Pressure = 0 });                                       
 
             UpdateBreathFile(data);
-
-            mutex.ReleaseMutex();
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
         #endregion
 
