@@ -23,8 +23,8 @@ public static partial class BuildVentActionCfgForPulse
 	private static double _PEEPCurrentValue = 0;
 
 	/// <summary>
-	/// Shared across calls and modes: the rate case writes _TotalPeriod and the inspiratory-time
-	/// cases read it, so clamping depends on the order of settings and on earlier calls.
+	/// Shared across calls and modes: each call takes _TotalPeriod from its own rate before the
+	/// settings are applied, and the inspiratory-time cases read it.
 	/// </summary>
 	private static double _Itime_acvc = 0, _Itime_acpc = 0, _TotalPeriod = 0;
 
@@ -40,6 +40,12 @@ public static partial class BuildVentActionCfgForPulse
 		SEMechanicalVentilatorVolumeControl mechanicalventilatorvolumecontrolTmp = new();
 		mechanicalventilatorvolumecontrolTmp.SetConnection(eSwitch.On);
 		mechanicalventilatorvolumecontrolTmp.SetMode(eMechanicalVentilator_VolumeControlMode.AssistedControl);
+
+		// Take the breath period from this call's rate, so the inspiratory time check does not depend on setting order.
+		if (targetMode.listOfVentSettings.Contains(nameof(VentSettingParameters.respirationRate)))
+		{
+			_TotalPeriod = 60 / updatedVentSettingsData.GetVentSettingValueAndUnits(nameof(VentSettingParameters.respirationRate)).Item1;
+		}
 
 		foreach (string ventSetting in targetMode.listOfVentSettings)
 		{
