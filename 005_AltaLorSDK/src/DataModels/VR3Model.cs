@@ -109,12 +109,12 @@ namespace AltaLor.SDK.DataModels
                 switch (Module)
                 {
                     case "(lung_model)":
-                            // A positive or zero SlopeOrRatio completes the trend once the value
-                            // reaches EndValue from below; a negative or zero one completes it
-                            // once the value falls to EndValue. With a slope of 0 any value
-                            // completes at once. The value is still written below, so the final
-                            // step lands on the parameter.
-                            if ((value >= EndValue && SlopeOrRatio >= 0) || (value <= EndValue && SlopeOrRatio <= 0))
+                            // A trend whose EndValue lies at or above its BeginValue completes
+                            // once the value reaches EndValue from below; one whose EndValue lies
+                            // at or below it completes once the value falls to EndValue. With
+                            // EndValue equal to BeginValue any value completes at once. The value
+                            // is still written below, so the final step lands on the parameter.
+                            if ((value >= EndValue && EndValue >= BeginValue) || (value <= EndValue && EndValue <= BeginValue))
                                 //we've gone too far unless the trend was just set, stop the trend.
                             {
                                 // Clears Trending before raising TrendComplete, so handlers see
@@ -125,7 +125,7 @@ namespace AltaLor.SDK.DataModels
                             LungModelParam.Value = value.ToString();
                         break;
                     case "(spont_breath)":
-                            if ((value >= EndValue && SlopeOrRatio >= 0) || (value <= EndValue && SlopeOrRatio <= 0))
+                            if ((value >= EndValue && EndValue >= BeginValue) || (value <= EndValue && EndValue <= BeginValue))
                             //we've gone too far unless the trend was just set, stop the trend.
                             {
                                 SpontBreathParam.Trending = false;
