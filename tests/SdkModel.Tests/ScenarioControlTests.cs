@@ -1,4 +1,5 @@
 using Xunit;
+using AltaLor.SDK.FunctionClasses;
 using AltaLor.SDK.Models;
 using static SdkModel.Tests.SdkGraph;
 
@@ -30,6 +31,47 @@ public class ScenarioControlTests : IClassFixture<GraphOnEmulator>
         finally
         {
             g.SettingsHandler.UpdateManikinConnection(false);
+        }
+    }
+
+    [Fact]
+    public async Task ActivatingAConditionWithATransitionTimeStopsThePreviousConditionsTimer()
+    {
+        var scenario = await ScenarioTests.NewScenario(g, Model("Start"));
+        var initial = scenario.PatientConditions.Single();
+        // The initial condition's default connection has a 1 s timer and no target: when it fires, the scenario ends.
+        var timed = new PatientConditionConnections { ConnectionId = Guid.NewGuid(), StartingCondition = initial.PatientConditionId, IsDefault = true, TimerLength = 1, ScenarioId = scenario.ScenarioId };
+        scenario.PatientConditionConnections.Add(timed);
+        initial.PatientConditionConnections.Add(timed);
+        var worse = Model("Worse");
+        SetParam(worse, "r_trachea_in", "25");
+        SetParam(worse, "r_trachea_out", "25");
+        var next = new PatientConditions { PatientConditionId = Guid.NewGuid(), LungModel = worse, TransitionTime = 10 };
+        var started = false;
+        // The host answers the start by activating the first condition.
+        ScenarioControl.SimStartedEvent onStart = e => g.Scen.SimStartedExtented((PatientConditions)e.Data);
+        EventHandler<StorePatientConditionArgs> onStored = (_, a) => started |= a.ActivatedPatientCondition.ConditionID == initial.PatientConditionId;
+        ScenarioControl.OnSimStarted += onStart;
+        ScenarioControl.StorePatientCondition += onStored;
+        try
+        {
+            Assert.True(await g.AslHandler.StartScenario());
+            WaitFor(() => started);
+            Thread.Sleep(100); // its timer is started after it is stored
+
+            await g.Scen.ActivateCondition(next);
+            Thread.Sleep(1500);
+            Assert.True(ScenarioControl.IsSimStarted);
+            Assert.Same(next, g.Scen.CurrentCondition);
+        }
+        finally
+        {
+            ScenarioControl.OnSimStarted -= onStart;
+            ScenarioControl.StorePatientCondition -= onStored;
+            await g.AslHandler.StopSim();
+            await g.Trans.ClearTransitions();
+            await g.Trans.StopTimer();
+            ASLControl.Mode = ASLControl.AslRunMode.LungModel;
         }
     }
 }
