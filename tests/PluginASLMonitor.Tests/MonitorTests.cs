@@ -207,7 +207,7 @@ namespace PluginASLMonitor.Tests
         }
 
         [Fact]
-        public void APneumothoraxCollapsesThatLungAndItsEndRestoresTheCompliance()
+        public void APneumothoraxCollapsesThatLungAndItsEndRestoresTheResistanceAndCompliance()
         {
             var pneumothorax = monitor.Manikin.GetParameterAppValue<double>("pneumothoraxLeft");
             try
@@ -217,12 +217,12 @@ namespace PluginASLMonitor.Tests
                 // The collapsed side's volume goes to the manikin divided by 10.
                 Assert.Equal(25 << 16 | 300, SendVolumes(250, 300));
                 pneumothorax.Value = 0;
-                Monitor.WaitFor(() => monitor.Value(Lung, "c_left_s0_a1") == "40");
+                Monitor.WaitFor(() => monitor.Value(Lung, "r_left_out") == "0" && monitor.Value(Lung, "c_left_s0_a1") == "40");
             }
             finally
             {
                 pneumothorax.Value = 0;
-                // The end of a pneumothorax leaves the resistance; the lung's own is set back here.
+                // Should the test stop midway, the lung's own resistance is set back here.
                 monitor.Parameters.Set(Lung, new[] { "r_left_out" }, new[] { "0" });
                 Monitor.WaitFor(() => monitor.Value(Lung, "r_left_out") == "0" && monitor.Value(Lung, "c_left_s0_a1") == "40");
             }
