@@ -178,13 +178,15 @@ namespace Plugin_ASLSessionControl
 
         /// <summary>
         /// The pipe must start before the reader thread and MainHandler use it, and a failed start
-        /// throws. Announce comes last, after any manikin address has been sent.
+        /// is logged and ends this thread. Announce comes last, after any manikin address has been
+        /// sent.
         /// </summary>
         private void DataPipeThread()
         {
             if (!datapipe.Start("SessionControl"))
             {
-                throw new ArgumentException("Could not start the PipeClient for the ASL 5000 connection");
+                Console.WriteLine("Could not start the PipeClient for the ASL 5000 connection");
+                return;
             }
             new Thread(datapipe.ReadData).Start();
             main_handler = new MainHandler(datapipe);
