@@ -205,5 +205,12 @@ namespace Isl.Tests
             Assert.All(profile.Take(peak), p => Assert.InRange(p, -effort, 0f));
             Assert.All(profile.Skip((int)(0.5 * length) + 1), p => Assert.Equal(0f, p, 3));
         }
+
+        [Fact]
+        public void ZeroRiseAndHoldStillGivesAFullProfile()
+        {
+            var profile = new BreathProfileGenerator { InspRise = 0, InspHold = 0, Rate = 12 }.PressureProfile;
+            Assert.Equal(2500, profile.Count);
+        }
     }
 }
