@@ -222,7 +222,7 @@ namespace Plugin_ASLQuickChoice
         /// </summary>
         private static double ToDouble(string Value)
         {
-            return bool.TryParse(Value, out bool flag) ? Convert.ToDouble(flag) : Convert.ToDouble(Value);
+            return bool.TryParse(Value, out bool flag) ? Convert.ToDouble(flag) : Convert.ToDouble(Value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
