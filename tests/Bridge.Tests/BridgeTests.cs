@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Bridge.Tests;
 
-// Both tests use the bridge's fixed pipe names, so they stay in one class and run one at a time.
+// The tests use the bridge's fixed pipe names, so they stay in one class and run one at a time.
 public class BridgeTests
 {
     [Fact]
@@ -77,6 +77,22 @@ public class BridgeTests
             Assert.Equal("Exiting", velmeLix.Disconnect());
             Assert.True(bridge.WaitForExit(10000));
             velmeLix.Exit();
+        });
+    }
+
+    [Fact]
+    public void Bridge_EndsWhenTheHostClosesItsRequestPipeWithoutExit()
+    {
+        RunBridge("SimMan1=127.0.0.1", staticIp: null, bridge =>
+        {
+            var requests = new NamedPipeClientStream("LaerdalAPIWrapper");
+            requests.Connect(10000);
+            using var events = new NamedPipeServerStream("LaerdalAPIEvents");
+            events.WaitForConnection();
+
+            requests.Dispose();
+
+            Assert.True(bridge.WaitForExit(10000));
         });
     }
 
