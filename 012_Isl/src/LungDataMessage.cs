@@ -23,7 +23,7 @@ public sealed partial class LungDataMessage : pb::IMessage<LungDataMessage>, pb:
   [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute]
   [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
   public static pbr::MessageDescriptor Descriptor {
-    get { return GarvotorMessagesReflection.Descriptor.MessageTypes[0]; }
+    get { return IslMessagesReflection.Descriptor.MessageTypes[0]; }
   }
 
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute]

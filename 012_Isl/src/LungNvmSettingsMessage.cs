@@ -27,7 +27,7 @@ public sealed partial class LungNvmSettingsMessage : pb::IMessage<LungNvmSetting
   public static pbr::MessageDescriptor Descriptor {
     // The index 5 is this message's position in the descriptor's message list. It must stay in
     // step with the generated reflection descriptor.
-    get { return GarvotorMessagesReflection.Descriptor.MessageTypes[5]; }
+    get { return IslMessagesReflection.Descriptor.MessageTypes[5]; }
   }
 
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute]

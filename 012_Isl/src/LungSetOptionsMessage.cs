@@ -23,7 +23,7 @@ public sealed partial class LungSetOptionsMessage : pb::IMessage<LungSetOptionsM
   [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute]
   [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
   public static pbr::MessageDescriptor Descriptor {
-    get { return GarvotorMessagesReflection.Descriptor.MessageTypes[3]; }
+    get { return IslMessagesReflection.Descriptor.MessageTypes[3]; }
   }
 
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute]

@@ -22,7 +22,7 @@ public sealed partial class LungSimpleCommandMessage : pb::IMessage<LungSimpleCo
   [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute]
   [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
   public static pbr::MessageDescriptor Descriptor {
-    get { return GarvotorMessagesReflection.Descriptor.MessageTypes[2]; }
+    get { return IslMessagesReflection.Descriptor.MessageTypes[2]; }
   }
 
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute]

@@ -23,7 +23,7 @@ public sealed partial class LungStatusMessage : pb::IMessage<LungStatusMessage>,
   [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute]
   [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
   public static pbr::MessageDescriptor Descriptor {
-    get { return GarvotorMessagesReflection.Descriptor.MessageTypes[1]; }
+    get { return IslMessagesReflection.Descriptor.MessageTypes[1]; }
   }
 
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute]

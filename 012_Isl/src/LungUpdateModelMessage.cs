@@ -23,7 +23,7 @@ public sealed partial class LungUpdateModelMessage : pb::IMessage<LungUpdateMode
   [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute]
   [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
   public static pbr::MessageDescriptor Descriptor {
-    get { return GarvotorMessagesReflection.Descriptor.MessageTypes[4]; }
+    get { return IslMessagesReflection.Descriptor.MessageTypes[4]; }
   }
 
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute]

@@ -8,7 +8,7 @@ using pbr = global::Google.Protobuf.Reflection;
 /// Reflection entry point for the device messaging schema: live readings, status, simple commands,
 /// runtime options, lung model updates and stored settings.
 /// </summary>
-public static class GarvotorMessagesReflection {
+public static class IslMessagesReflection {
 
   /// <summary>
   /// Shared by every generated message and enum in this schema; message descriptors are looked up
@@ -28,7 +28,7 @@ public static class GarvotorMessagesReflection {
   /// is touched. Any exception here surfaces as a TypeInitializationException, and every later
   /// access to the class rethrows it for the rest of the process.
   /// </summary>
-  static GarvotorMessagesReflection() {
+  static IslMessagesReflection() {
     // This byte data is the only source of field numbers and wire types for reflection; the
     // message classes' own parse and write code must agree with it, so both are changed only by
     // regenerating from the same schema file.
