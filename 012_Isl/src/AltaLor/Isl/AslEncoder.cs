@@ -11,9 +11,9 @@ namespace AltaLor.Isl
     /// </summary>
     public class AslEncoder : IByteEncoder
     {
-        public static readonly byte[] Prefix = new byte[] {255, 144, 130};
+        public static readonly byte[] Prefix = new byte[] {DEL_BYTE, DLE_BYTE, STX_BYTE};
 
-        public static readonly byte[] Suffix = new byte[] {144, 131 };
+        public static readonly byte[] Suffix = new byte[] {DLE_BYTE, ETX_BYTE };
 
         public const byte DEL_BYTE = 255;
         public const byte DLE_BYTE = 144;

@@ -459,9 +459,7 @@ namespace AltaLor.Isl
                 // e^-10 complete at the segment end.
                 decayTime = holdTime / NormalizationFactor;
                 timeAxisCounter = 0;
-                // 500 is written out here where the sinusoidal branch uses SamplingRate. The two
-                // must stay equal.
-                for (; sampleCounter < (holdTime + timeCounter) * 500; ++sampleCounter, ++timeAxisCounter)
+                for (; sampleCounter < (holdTime + timeCounter) * SamplingRate; ++sampleCounter, ++timeAxisCounter)
                 {
 
                     if (sampleCounter < timeAxis.Length)
@@ -474,7 +472,7 @@ namespace AltaLor.Isl
 
                 //**Insp plateau**
                 holdTime = _inspHold / 100.0 * period;
-                for (; sampleCounter < (holdTime + timeCounter) * 500; ++sampleCounter)
+                for (; sampleCounter < (holdTime + timeCounter) * SamplingRate; ++sampleCounter)
                 {
                     if (sampleCounter < timeAxis.Length)
                     {
@@ -488,7 +486,7 @@ namespace AltaLor.Isl
                 holdTime = (_inspRelease / 100.0) * period;
                 decayTime = holdTime / NormalizationFactor;
                 timeAxisCounter = 0;
-                for (; sampleCounter < (holdTime + timeCounter) * 500; ++sampleCounter, ++timeAxisCounter)
+                for (; sampleCounter < (holdTime + timeCounter) * SamplingRate; ++sampleCounter, ++timeAxisCounter)
                 {
                     if (sampleCounter < timeAxis.Length)
                     {
@@ -501,7 +499,7 @@ namespace AltaLor.Isl
                 
                 //**Pause**
                 holdTime = this._pause / 100.0 * period;
-                for (; sampleCounter < (holdTime + timeCounter) * 500; ++sampleCounter)
+                for (; sampleCounter < (holdTime + timeCounter) * SamplingRate; ++sampleCounter)
                 {
                     if (sampleCounter < timeAxis.Length)
                     {
@@ -515,7 +513,7 @@ namespace AltaLor.Isl
                 holdTime = this._expRise / 100.0 * period;
                 decayTime = holdTime / NormalizationFactor;
                 timeAxisCounter = 0;
-                for (; sampleCounter < (holdTime + timeCounter) * 500; ++sampleCounter, ++timeAxisCounter)
+                for (; sampleCounter < (holdTime + timeCounter) * SamplingRate; ++sampleCounter, ++timeAxisCounter)
                 {
                     if (sampleCounter < timeAxis.Length)
                     {
@@ -529,7 +527,7 @@ namespace AltaLor.Isl
                 //**Exp hold**
                 holdTime = this._expHold / 100.0 * period;
 
-                for (; sampleCounter < (holdTime + timeCounter) * 500; ++sampleCounter)
+                for (; sampleCounter < (holdTime + timeCounter) * SamplingRate; ++sampleCounter)
                 {
                     if (sampleCounter < timeAxis.Length)
                     {
@@ -543,7 +541,7 @@ namespace AltaLor.Isl
                 holdTime = this._expRelease / 100.0 * period;
                 decayTime = holdTime / NormalizationFactor;
                 timeAxisCounter = 0;
-                for (; sampleCounter < (holdTime + timeCounter) * 500; ++sampleCounter, ++timeAxisCounter)
+                for (; sampleCounter < (holdTime + timeCounter) * SamplingRate; ++sampleCounter, ++timeAxisCounter)
                 {
                     if (sampleCounter < timeAxis.Length)
                     {
