@@ -195,7 +195,7 @@ namespace Plugin_ASLLungModel
                 // nominal 100, maximum 250, tick 50 gives 100 / 300 * 360 = 120 degrees, so Y = 1
                 // and X = 0.5 + 0.5 * tan(-30°) ≈ 0.21. Maximum and tick are read only when
                 // NomValue is set.
-                double rotation = (((double)nominalValue / (slider.Maximum + slider.TickFrequency)) * 360);
+                double rotation = ((nominalValue / (slider.Maximum + slider.TickFrequency)) * 360);
                 if (rotation <= 315 && rotation < 45)
                 {
                     P.X = 1;

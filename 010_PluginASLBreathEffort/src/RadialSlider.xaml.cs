@@ -32,7 +32,7 @@ namespace Plugin_ASLBreathEffort
          new FrameworkPropertyMetadata((double)(0), FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(UpdateMaxValue)));
         public static readonly DependencyProperty TickFrequencyValueProperty = DependencyProperty.Register(
          "TickFrequencyValue", typeof(int), typeof(RadialSlider),
-         new FrameworkPropertyMetadata((int)5, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(UpdateTickFrequency)));
+         new FrameworkPropertyMetadata(5, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(UpdateTickFrequency)));
         static void UpdateMaxValue(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
 

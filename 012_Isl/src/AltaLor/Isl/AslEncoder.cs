@@ -42,7 +42,7 @@ namespace AltaLor.Isl
             {
                 da = (byte)((crc >> 8) ^ buffer[bufindex++]);
                 da ^= (byte)(da >> 4);
-                crc = (ushort)((crc << 8) ^ (ushort)(da << 12) ^ (ushort)(da << 5) ^ (ushort)da);
+                crc = (ushort)((crc << 8) ^ (ushort)(da << 12) ^ (ushort)(da << 5) ^ da);
             }
             return crc;
         }

@@ -336,7 +336,7 @@ namespace AltaLor.Isl
                 {
                     if (sampleCounter < timeAxis.Length)
                     {
-                        this._pressureProfile.Add((float)0);
+                        this._pressureProfile.Add(0f);
                     }
                 }
                 timeCounter += holdTime;
@@ -364,7 +364,7 @@ namespace AltaLor.Isl
                 {
                     if (sampleCounter < timeAxis.Length)
                     {
-                        this._pressureProfile.Add((float)this._expPressure);
+                        this._pressureProfile.Add(this._expPressure);
                     }
                 }
                 timeCounter += holdTime;
@@ -503,7 +503,7 @@ namespace AltaLor.Isl
                 {
                     if (sampleCounter < timeAxis.Length)
                     {
-                        this._pressureProfile.Add((float)0);
+                        this._pressureProfile.Add(0f);
                     }
                 }
                 timeCounter += holdTime;
@@ -531,7 +531,7 @@ namespace AltaLor.Isl
                 {
                     if (sampleCounter < timeAxis.Length)
                     {
-                        this._pressureProfile.Add((float)this._expPressure);
+                        this._pressureProfile.Add(this._expPressure);
                     }
                 }
                 timeCounter += holdTime;
@@ -556,7 +556,7 @@ namespace AltaLor.Isl
             //Fill the rest of the period with zero pressure
             while (sampleCounter < timeAxis.Length)
             {
-                this._pressureProfile.Add((float)0);
+                this._pressureProfile.Add(0f);
                 ++sampleCounter;
             }
         }
