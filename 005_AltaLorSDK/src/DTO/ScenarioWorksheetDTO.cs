@@ -45,7 +45,7 @@ namespace AltaLor.SDK.DTO
                 if (PsychomotorSkillsRequired.InverseParentNavigation.Count == 0)
                 {
                     PsychomotorSkillsRequired.InverseParentNavigation.Add(
-                        IndertAddButton(PsychomotorSkillsRequired, "Add New Psychomotor Skill", "button", "PsychomotorSkillsToScenarioMapping"));
+                        InsertAddButton(PsychomotorSkillsRequired, "Add New Psychomotor Skill", "button", "PsychomotorSkillsToScenarioMapping"));
                 }
             }
 
@@ -84,7 +84,7 @@ namespace AltaLor.SDK.DTO
                 if (cogActivities.InverseParentNavigation.Count == 0)
                 {
                     cogActivities.InverseParentNavigation.Add(
-                        IndertAddButton(cogActivities, "Add New Cognitive Activity", "button", "CognitiveActivitiesToScenarioMapping"));
+                        InsertAddButton(cogActivities, "Add New Cognitive Activity", "button", "CognitiveActivitiesToScenarioMapping"));
                 }
             }
 
@@ -119,7 +119,7 @@ namespace AltaLor.SDK.DTO
                 if (learningGoals.InverseParentNavigation.Count == 0)
                 {
                     learningGoals.InverseParentNavigation.Add(
-                        IndertAddButton(learningGoals, "Add New Learning Goal", "button", "LearningGoalsToScenarioMapping"));
+                        InsertAddButton(learningGoals, "Add New Learning Goal", "button", "LearningGoalsToScenarioMapping"));
                 }
             }
             // OrderBy on HasValue puts false before true, so goals without an Order come first in
@@ -157,7 +157,7 @@ namespace AltaLor.SDK.DTO
                 if (learningObjectives.InverseParentNavigation.Count == 0)
                 {
                     learningObjectives.InverseParentNavigation.Add(
-                        IndertAddButton(learningObjectives, "Add New Learning Objective", "button", "LearningObjectiveToScenarioMapping"));
+                        InsertAddButton(learningObjectives, "Add New Learning Objective", "button", "LearningObjectiveToScenarioMapping"));
                 }
             }
             // Uses the same ordering as the goals: unordered objectives first, then by Order
@@ -301,21 +301,21 @@ namespace AltaLor.SDK.DTO
 
             // Looked up by DbObject rather than label, so the section's caption text does not
             // affect the match.
-            var preBrieeFields = temp.Single(x => x.DbObject == "PrebriefChecklistToScenarioMapping" && x.DisplayAs == "unorderedTextList");
-            for (int i = preBrieeFields.InverseParentNavigation.Count - 1; i >= 0; i--)
+            var prebriefFields = temp.Single(x => x.DbObject == "PrebriefChecklistToScenarioMapping" && x.DisplayAs == "unorderedTextList");
+            for (int i = prebriefFields.InverseParentNavigation.Count - 1; i >= 0; i--)
             {
-                if (preBrieeFields.InverseParentNavigation.ElementAt(i).DisplayAs != "button")
+                if (prebriefFields.InverseParentNavigation.ElementAt(i).DisplayAs != "button")
                 {
-                    preBrieeFields.InverseParentNavigation.Remove(preBrieeFields.InverseParentNavigation.ElementAt(i));
+                    prebriefFields.InverseParentNavigation.Remove(prebriefFields.InverseParentNavigation.ElementAt(i));
                 }
             }
 
-            if (preBrieeFields != null)
+            if (prebriefFields != null)
             {
-                if (preBrieeFields.InverseParentNavigation.Count == 0)
+                if (prebriefFields.InverseParentNavigation.Count == 0)
                 {
-                    preBrieeFields.InverseParentNavigation.Add(
-                        IndertAddButton(preBrieeFields, "Add New Pre-brief Item", "button", "PrebriefChecklistToScenarioMapping"));
+                    prebriefFields.InverseParentNavigation.Add(
+                        InsertAddButton(prebriefFields, "Add New Pre-brief Item", "button", "PrebriefChecklistToScenarioMapping"));
                 }
             }
             foreach (var mapping in info.PrebriefChecklistToScenarioMapping)
@@ -323,20 +323,20 @@ namespace AltaLor.SDK.DTO
                 // Checklist entries whose text already matches a child label are skipped. This
                 // drops duplicate mappings, and also any entry whose text equals the add button's
                 // label.
-                if (preBrieeFields.InverseParentNavigation.Any(x => x.Label == mapping.PrebriefInfo.Checklist) == false)
+                if (prebriefFields.InverseParentNavigation.Any(x => x.Label == mapping.PrebriefInfo.Checklist) == false)
                 {
                     var NewItem = new WorksheetFields
                     {
                         FieldId = Guid.NewGuid(),
                         Label = mapping.PrebriefInfo.Checklist,
                         DisplayAs = "li",
-                        ParentNavigation = preBrieeFields,
-                        Parent = preBrieeFields.FieldId,
+                        ParentNavigation = prebriefFields,
+                        Parent = prebriefFields.FieldId,
                         ExportOnly = false,
                         DbObject = "PrebriefChecklistToScenarioMapping",
                         DbField = mapping.PrebriefInfo.Checklist,
                     };
-                    preBrieeFields.InverseParentNavigation.Add(NewItem);
+                    prebriefFields.InverseParentNavigation.Add(NewItem);
                     temp.Add(NewItem);
                 }
             }
@@ -387,7 +387,7 @@ namespace AltaLor.SDK.DTO
         /// Makes an add-button child of the given section. DbField is null because the button
         /// carries no value; DbObject names the list the button adds to.
         /// </summary>
-        private WorksheetFields IndertAddButton(WorksheetFields fieldItems, string label, string displayAs, string dbObject)
+        private WorksheetFields InsertAddButton(WorksheetFields fieldItems, string label, string displayAs, string dbObject)
         {
             return new WorksheetFields
             {

@@ -265,17 +265,17 @@ namespace AltaLor.SDK.Scenario
 
                 }
 
-                var stupidList = new List<LearnerActionsToConditionMappings>();
+                var remappedActionMappings = new List<LearnerActionsToConditionMappings>();
                 if (condition.LearnerActionsToConditionMappings != null)
                 {
                     if (condition.LearnerActionsToConditionMappings.Any())
                     {
                         // Mappings are rebuilt so that they point to the temp condition ID. A null
                         // or empty set becomes an empty list.
-                        stupidList = condition.LearnerActionsToConditionMappings.Cast<LearnerActionsToConditionMappings>().Select(mapping => new LearnerActionsToConditionMappings { LearnerActionId = mapping.LearnerActionId, PatientConditionId = condition.PatientConditionId, LearnerAction = mapping.LearnerAction }).ToList();
+                        remappedActionMappings = condition.LearnerActionsToConditionMappings.Cast<LearnerActionsToConditionMappings>().Select(mapping => new LearnerActionsToConditionMappings { LearnerActionId = mapping.LearnerActionId, PatientConditionId = condition.PatientConditionId, LearnerAction = mapping.LearnerAction }).ToList();
                     }
                 }
-                condition.LearnerActionsToConditionMappings = stupidList;
+                condition.LearnerActionsToConditionMappings = remappedActionMappings;
 
                 // Child records get new keys so the copy does not share rows with the original
                 // scenario. Each foreign key is set to the same value as the child's key.
