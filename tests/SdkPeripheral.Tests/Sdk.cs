@@ -16,7 +16,7 @@ using AltaLor.SDK.Vitals;
 namespace SdkPeripheral.Tests;
 
 /// <summary>
-/// The SDK's object graph, built once in the order the SDK's start takes (gap list §4).
+/// The SDK's object graph, built once in the order the SDK's start takes.
 /// </summary>
 public static class Sdk
 {
