@@ -144,7 +144,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             if (breathRate == 0)        // no breath
             {
 
-                x = new double[500 * 5];
+                x = new double[SAMPLE_RATE_BASE * 5];
                 foreach (var t1 in x) { data.Add(new SpontBreathData.Data { Time = t1, Pressure = 0 }); }
                 PressureProfile = data;
                 NewBreathProfile?.Invoke(null, EventArgs.Empty);
@@ -492,7 +492,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             if (breathRate == 0)        // no breath
             {
 
-                x = new double[500 * 5];
+                x = new double[SAMPLE_RATE_BASE * 5];
                 foreach (var t1 in x) { data.Add(new SpontBreathData.Data { Time = t1, Pressure = 0 }); }
                 return;
             }
@@ -666,7 +666,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             int time_const = 10;
             if (breathRate == 0 ){       // no breath
                 
-                x = new double[500 * 5];
+                x = new double[SAMPLE_RATE_BASE * 5];
                 foreach (var t1 in x) { data.Add(new SpontBreathData.Data { Time = t1, Pressure = 0 }); }
                 // This is the only generator that writes the zero profile when the rate is zero.
                 UpdateBreathFile(data);
