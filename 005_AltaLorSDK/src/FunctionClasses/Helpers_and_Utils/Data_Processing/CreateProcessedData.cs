@@ -441,7 +441,6 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
       double volInFRC_L = 0.0;
       double pBaro_cmH2O = 0.0;
       CreateProcessedData.PressureFilters chosenFilter = PressureFilters.NONE;
-      double blah = CreateProcessedData._lastTotalVolumeRealtime;
       List<AltaLor.SDK.DataModels.ASLData.ProcessedData> processedData = new List<AltaLor.SDK.DataModels.ASLData.ProcessedData>();
       switch (chosenFilter)
       {
