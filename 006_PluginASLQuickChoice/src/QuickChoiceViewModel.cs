@@ -365,7 +365,7 @@ namespace Plugin_ASLQuickChoice
             _manikin.ExceptionReceived += Manikin_ExceptionReceived;
             if (_manikin != null)
             {
-                ((IValueChanged)_manikin.GetParameterAppValue<string>("frameName")).ValueChanged += FrameName_ValueChanged;
+                _manikin.GetParameterAppValue<string>("frameName").ValueChanged += FrameName_ValueChanged;
             }
         }
 
@@ -1460,7 +1460,7 @@ namespace Plugin_ASLQuickChoice
 
         private bool RemoveDialog(string StateName)
         {
-            MessageBoxResult result = (MessageBoxResult)CustomMessageBox.CustomDialog.Show("Do you really want to delete " + StateName + "?", CustomMessageBox.MessageBoxType.YesNo);
+            MessageBoxResult result = CustomMessageBox.CustomDialog.Show("Do you really want to delete " + StateName + "?", CustomMessageBox.MessageBoxType.YesNo);
             {
                 if (result == MessageBoxResult.Yes)
                 {

@@ -132,7 +132,7 @@ namespace Plugin_ASLQuickChoice
 
         public object Data
         {
-            get { return (object)GetValue(DataProperty); }
+            get { return GetValue(DataProperty); }
             set { SetValue(DataProperty, value); }
         }
 

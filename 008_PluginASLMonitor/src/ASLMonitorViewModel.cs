@@ -550,10 +550,10 @@ namespace Plugin_ASLMonitor
             int viewcapacity = Settings.DisplayRate * Settings.WindowLenght;
             VentMonValues = new ObservableCollection<ExpandedWaveData>();
             for (int i = 0; i < viewcapacity; i++)
-                VentMonValues.Add(new ExpandedWaveData((double)i / (double)Settings.DisplayRate, 0, 0, 0, 0, 0, 0, 0, 0));
+                VentMonValues.Add(new ExpandedWaveData((double)i / Settings.DisplayRate, 0, 0, 0, 0, 0, 0, 0, 0));
             ContinousEquationValues = new ObservableCollection<EOMWaveData>();
             for (int i = 0; i < viewcapacity; i++)
-                ContinousEquationValues.Add(new EOMWaveData((double)i / (double)Settings.DisplayRate, 0, 0, 0, 0));
+                ContinousEquationValues.Add(new EOMWaveData((double)i / Settings.DisplayRate, 0, 0, 0, 0));
             LastBreathEquationValues = new ObservableCollection<EOMWaveData>();
 
             // The file is looked up relative to the working directory. A negative number turns on
@@ -1007,10 +1007,10 @@ namespace Plugin_ASLMonitor
             readthread.Start();
 
             main_handler = new ClientDataHandler.MainHandler(datapipe);
-            main_handler.AssignSpecificHandler(SessionHandler as ClientDataHandler.SpecificHandler);
+            main_handler.AssignSpecificHandler(SessionHandler);
             if (laerdalHandler != null)
             {
-                main_handler.AssignSpecificHandler(laerdalHandler as ClientDataHandler.SpecificHandler);
+                main_handler.AssignSpecificHandler(laerdalHandler);
                 laerdalHandler.InvokeConnection();
                 var l = laerdalHandler.manikin;
             }
@@ -1848,7 +1848,7 @@ namespace Plugin_ASLMonitor
                     }
                     for (int i = newBreathID + LastBreathEquationValues.Count; i < eom_current_index; i++)
                     {
-                        LastBreathEquationValues.Add(new EOMWaveData((double)(i - newBreathID) / (double)Settings.DisplayRate, ContinousEquationValues[i].MusclePressure, ContinousEquationValues[i].AirwayPressure,
+                        LastBreathEquationValues.Add(new EOMWaveData((double)(i - newBreathID) / Settings.DisplayRate, ContinousEquationValues[i].MusclePressure, ContinousEquationValues[i].AirwayPressure,
                                                            ContinousEquationValues[i].Volume, ContinousEquationValues[i].Flow));
                     }
                 }
@@ -1888,14 +1888,14 @@ namespace Plugin_ASLMonitor
                     {
                         if (i < ContinousEquationValues.Count)
                         {
-                            LastBreathEquationValues.Add(new EOMWaveData((double)(i - newBreathID) / (double)Settings.DisplayRate,
+                            LastBreathEquationValues.Add(new EOMWaveData((double)(i - newBreathID) / Settings.DisplayRate,
                                 ContinousEquationValues[i].MusclePressure, ContinousEquationValues[i].AirwayPressure,
                                 ContinousEquationValues[i].Volume, ContinousEquationValues[i].Flow));
                         }
                         else
                         {
                             LastBreathEquationValues.Add(
-                                new EOMWaveData((double)(i - newBreathID) / (double)Settings.DisplayRate,
+                                new EOMWaveData((double)(i - newBreathID) / Settings.DisplayRate,
                                     ContinousEquationValues[i - ContinousEquationValues.Count].MusclePressure, ContinousEquationValues[i - ContinousEquationValues.Count].AirwayPressure,
                                     ContinousEquationValues[i - ContinousEquationValues.Count].Volume,
                                     ContinousEquationValues[i - ContinousEquationValues.Count].Flow));

@@ -66,7 +66,7 @@ namespace ModelTransferUtility.Model
             Name = state.Name;
             ImageSource = state.ImageSource;
             PatientTypeID = state.PatientTypeID;
-            Immutable = (long)state.Immutable;
+            Immutable = state.Immutable;
             StateID = state.StateID;
             if (state.PatTypStateID.HasValue)
             {
