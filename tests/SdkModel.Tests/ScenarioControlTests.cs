@@ -5,6 +5,7 @@ using static SdkModel.Tests.SdkGraph;
 
 namespace SdkModel.Tests;
 
+/// <summary>Scenarios run on the device (002's emulator).</summary>
 public class ScenarioControlTests : IClassFixture<GraphOnEmulator>
 {
     readonly SdkGraph g = Shared;
@@ -71,6 +72,32 @@ public class ScenarioControlTests : IClassFixture<GraphOnEmulator>
             await g.AslHandler.StopSim();
             await g.Trans.ClearTransitions();
             await g.Trans.StopTimer();
+            ASLControl.Mode = ASLControl.AslRunMode.LungModel;
+        }
+    }
+
+    [Fact]
+    public async Task ARunEndedByALearnerActionStoresItsResultsOnce()
+    {
+        var ended = new List<StoreScenarioArgs>();
+        EventHandler<StoreScenarioArgs> onEnd = (_, a) => { lock (ended) ended.Add(a); };
+        ScenarioControl.StoreScenario += onEnd;
+        try
+        {
+            var scenario = await ScenarioTests.NewScenario(g, Model("Start"));
+            // The learner action's connection has no target: it ends the scenario.
+            var end = new PatientConditionConnections { ConnectionId = Guid.NewGuid(), StartingCondition = scenario.PatientConditions.Single().PatientConditionId, LearnerActionId = Guid.NewGuid(), ScenarioId = scenario.ScenarioId };
+            scenario.PatientConditionConnections.Add(end);
+            Assert.True(await g.AslHandler.StartScenario());
+
+            await g.ScenarioHandler.MarkLearnerAction(end.LearnerActionId.Value, true);
+            WaitFor(() => ASLControl.State == ASLControl.AslStateEnum.STOPSIMULATION);
+            Thread.Sleep(500); // the stop's own handlers have run
+            Assert.Single(ended);
+        }
+        finally
+        {
+            ScenarioControl.StoreScenario -= onEnd;
             ASLControl.Mode = ASLControl.AslRunMode.LungModel;
         }
     }

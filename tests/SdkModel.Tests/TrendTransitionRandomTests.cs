@@ -61,6 +61,7 @@ public class TrendTransitionRandomTests : IClassFixture<GraphOnEmulator>, IDispo
     [Theory]
     [InlineData(5, TrendType.LINEAR, 500, 90)]      // a target above the adult maximum ends at 90
     [InlineData(10, TrendType.EXPONENTIAL, 40, 40)] // 10 × 2^t
+    [InlineData(40, TrendType.EXPONENTIAL, 10, 10)] // 40 × 2^-t, falling
     public async Task ATrendStepsTheDevicesModelEachBreathToItsCappedTarget(double begin, TrendType type, double target, double end)
     {
         await LungModelTests.Baseline(g);
@@ -210,5 +211,16 @@ public class TrendTransitionRandomTests : IClassFixture<GraphOnEmulator>, IDispo
         await g.Rand.SetRandom("(lung_model)", "No Such Parameter", 5);
         Assert.Empty(g.Rand.RandomizedLungModelParams);
         Assert.Single(g.Events("SendVR3")); // the client is still refreshed
+    }
+
+    [Fact]
+    public async Task ATrendOnAnUnknownParameterFails_AndTheNextTrendStillStarts()
+    {
+        await LungModelTests.Baseline(g);
+        await Assert.ThrowsAnyAsync<Exception>(() => g.LungModelHandler.SetTrend("(lung_model)", "No Such Parameter", "2", "10", ((int)TrendType.LINEAR).ToString()));
+
+        await g.LungModelHandler.SetTrend("(lung_model)", "Trachea", "2", "10", ((int)TrendType.LINEAR).ToString()).WaitAsync(TimeSpan.FromSeconds(2));
+        Assert.Equal("Trachea", Assert.Single(g.Trend.Trends).Name);
+        await g.Trend.RemoveAllTrends();
     }
 }

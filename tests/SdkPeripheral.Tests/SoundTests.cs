@@ -1,6 +1,10 @@
 using Xunit;
 using AltaLor.RespiScopeLib;
 using AltaLor.SDK.Sounds;
+using System.Net;
+using AltaLor.SDK.FunctionClasses;
+using AltaLor.SDK.Models;
+using AltaLor.SDK.Sound;
 
 namespace SdkPeripheral.Tests;
 
@@ -35,5 +39,40 @@ public class SoundTests
         using var recorder = new Recorder();
         Assert.False(await Sdk.SoundHandler.ConnectScope("scope-1"));
         Assert.Empty(recorder.Calls("SendRespiScopeConnectionStatus"));
+    }
+
+    [Fact]
+    public async Task A_new_breath_rate_reaches_the_connected_scope()
+    {
+        using var scope = new LineDevice(14046);
+        using var recorder = new Recorder();
+        var sound = new SoundControl();
+        var breathRateUpdated = (Action<double>)recorder.Last("BreathRateUpdated").Data;
+
+        Assert.True(await sound.Connect(IPAddress.Loopback));
+        scope.ReadLine();
+        breathRateUpdated(20);
+
+        Assert.Equal(20, Playlist.DeserializeFromJson(scope.ReadLine()).BreathRate);
+        await sound.Disconnect(IPAddress.Loopback);
+    }
+
+    [Fact]
+    public void Refreshed_local_sound_options_carry_the_loaded_sounds()
+    {
+        using var recorder = new Recorder();
+        var loaded = SoundHandler.localSounds;
+        SoundHandler.localSounds = new List<LocalSounds> { new() { SoundId = Guid.NewGuid(), AuscultationId = (int)AuscultationLocation.Trachea, Name = "stridor" } };
+        try
+        {
+            Sdk.SoundHandler.RefreshLocalSoundOptions();
+
+            var options = (Dictionary<string, LocalLocationSounds>)recorder.Last("SendLocalSoundOptions").Data;
+            Assert.Equal("stridor", options[AuscultationLocation.Trachea.UserFriendlyString()].AvailableSounds.Single().Name);
+        }
+        finally
+        {
+            SoundHandler.localSounds = loaded;
+        }
     }
 }

@@ -2,6 +2,8 @@ using Xunit;
 using AltaLor.SDK.DataModels;
 using AltaLor.SDK.DataModels.ASLData;
 using AltaLor.SDK.DataModels.VirtualVentilator.MechanicalVentilationOutput;
+using AltaLor.SDK.FunctionClasses;
+using AltaLor.SDK.FunctionClasses.Helpers_and_Utils;
 using AltaLor.SDK.FunctionClasses.Helpers_and_Utils.PulseHelper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -103,5 +105,23 @@ public class VirtualVentilatorTests
         Sdk.Advance(1);
 
         Assert.Equal("9", LastScalars(recorder)["peakInspiratoryPressure"]);
+    }
+
+    [Fact]
+    public void A_virtual_ventilator_that_connects_is_reported_connected()
+    {
+        using var recorder = new Recorder();
+        string device = ASLControl.Device;
+        ASLControl.Device = "Standalone";
+        try
+        {
+            PeripheralHelper.VentMonitorConnected = true;
+            Assert.True((bool)recorder.Last("SendVentConnectionStatus").Data);
+        }
+        finally
+        {
+            PeripheralHelper.VentMonitorConnected = false;
+            ASLControl.Device = device;
+        }
     }
 }
