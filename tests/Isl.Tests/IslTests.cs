@@ -180,6 +180,23 @@ namespace Isl.Tests
             Assert.Equal(new byte[] { 0xFF, 0x90, 0x82, 3, 0x90, 0x90, 0x83, 0x90, 0x90, 0x90, 0x90, 0x82, 0xFF, 7, 0x90, 0x83 }, frame.Take(16));
             Assert.Equal(Payload, encoder.Decode(frame));
         }
+
+        [Fact]
+        public void FrameWhosePayloadEndsInDleArrivesValid()
+        {
+            using var pty = new PtyPair();
+            using var receiver = new IslSerialPort(pty.A);
+            using var sender = new IslSerialPort(pty.B);
+            var valids = new FrameQueue(receiver);
+            receiver.Open();
+            sender.Open();
+
+            sender.TransmitBytes(new byte[] { 7, AslEncoder.DLE_BYTE }, MessageType.LungData);
+
+            var got = valids.Take();
+            Assert.Equal(MessageType.LungData, got.MessageType);
+            Assert.Equal(new byte[] { 7, AslEncoder.DLE_BYTE }, got.Data);
+        }
     }
 
     public class BreathProfileGeneratorTests

@@ -132,5 +132,40 @@ namespace SdkDevice.Tests
             var batch = await NextBatch(pipeline);
             Assert.Equal(samples.Skip(40).Select(s => (double)(s.ModelVolumeLeft * 1000f)), batch.Select(raw => raw.Chamber1Volume));
         }
+
+        [Fact]
+        public async Task A_steady_piston_stroke_gives_its_flow_in_litres_a_minute()
+        {
+            // 1 mL every sample of 4 loop ticks (2 ms): 0.5 L/s, 30 L/min.
+            var pipeline = new PipeLine(null);
+            var model = Model();
+            while (await pipeline.Analyser.GetRawData() != null) { }
+            for (int n = 1; n <= 40; n++)
+                await pipeline.Process(new LungData(new LungDataMessage { LoopTime = 4 * n, BreathCount = 1, PistonVolumePrimary = n / 1000f }), model);
+
+            Assert.All(await NextBatch(pipeline), raw => Assert.Equal(30, raw.Flow, 0.5));
+        }
+
+        [Fact]
+        public async Task P01IsTheAirwayPressureATenthOfASecondIntoInspiration()
+        {
+            // 20 breaths a minute of 500 mL: the airway holds 15 cmH2O while the volume rises for
+            // the first second, then 5 cmH2O while it falls.
+            var processed = Enumerable.Range(0, 3 * 1500).Select(n =>
+            {
+                int i = n % 1500;
+                return new ProcessedData
+                {
+                    Time = n * SamplePeriod,
+                    TotalVolume = i < 500 ? i : 500 * Math.Exp(-(i - 500) * SamplePeriod / 0.25),
+                    AirwayPressure = i < 500 ? 15 : 5,
+                };
+            }).ToList();
+            var indices = await BreathParsing.GetBreathIndices(processed, 4.0, 4.0, 0.5, false, SamplePeriod);
+            var breaths = await BreathByBreath.GetBreathByBreathData(processed, indices, SamplePeriod);
+
+            Assert.NotEmpty(breaths);
+            Assert.All(breaths, breath => Assert.Equal(15, Value(breath, "P_0.1")));
+        }
     }
 }
