@@ -292,6 +292,8 @@ public class ASLControl
         {
             Console.WriteLine(e.ToString());
             State = AslStateEnum.CONNECTED;
+            _aslControlLock.Release();
+            return false;
         }
         Thread.Sleep(50);
         State = AslStateEnum.SIMULATIONSTARTED;
@@ -378,6 +380,8 @@ public class ASLControl
         {
             Console.WriteLine(e.ToString());
             State = AslStateEnum.CONNECTED;
+            _aslControlLock.Release();
+            return false;
         }
         Thread.Sleep(50);
         State = AslStateEnum.SIMULATIONSTARTED;
