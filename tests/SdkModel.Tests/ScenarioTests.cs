@@ -97,6 +97,35 @@ public class ScenarioTests
     }
 
     [Fact]
+    public async Task ANewPhaseStartsEmptyAndAPastedConditionPointsAtItsNewVitalsRecords()
+    {
+        var scenario = await NewScenario(g, Model("Start"));
+        var initial = scenario.PatientConditions.Single();
+        g.ClearEvents();
+
+        g.ScenarioHandler.AddPhase("Phase%202");
+        var phase = (ScenarioPhases)Assert.Single(g.Events("AddPhase")).Data;
+        Assert.Empty(phase.PatientConditions);
+
+        // A copied condition with its vitals records, as the clipboard hands it back.
+        var old = Guid.NewGuid();
+        var pasted = new PatientConditions
+        {
+            Name = "Copy", VitalsParametersId = old, VitalsParameters = new() { VitalsParametersId = old },
+            VitalsWaveformsId = old, VitalsWaveforms = new() { VitalsWaveformsId = old },
+            VitalsLabsAbgId = old, VitalsLabsAbg = new() { LabsAbgId = old }, VitalsLabsBioId = old, VitalsLabsBio = new() { LabsBioId = old },
+            VitalsLabsHemaId = old, VitalsLabsHema = new() { LabsHemaId = old }, VitalsImagesId = old, VitalsImages = new() { VitalsImagesId = old },
+        };
+        g.ScenarioHandler.Paste(initial.PatientConditionId, phase.PhaseId, pasted);
+
+        var keys = new[] { pasted.VitalsParameters.VitalsParametersId, pasted.VitalsWaveforms.VitalsWaveformsId, pasted.VitalsLabsAbg.LabsAbgId,
+            pasted.VitalsLabsBio.LabsBioId, pasted.VitalsLabsHema.LabsHemaId, pasted.VitalsImages.VitalsImagesId };
+        Assert.DoesNotContain(old, keys);
+        Assert.Equal(keys, new[] { pasted.VitalsParametersId, pasted.VitalsWaveformsId, pasted.VitalsLabsAbgId,
+            pasted.VitalsLabsBioId, pasted.VitalsLabsHemaId, pasted.VitalsImagesId });
+    }
+
+    [Fact]
     public async Task OpeningASavedScenarioWorksOnACopyUnderNewIds()
     {
         var scenario = await NewScenario(g, Model("Start"));

@@ -489,7 +489,7 @@ namespace AltaLor.SDK.Scenario
 
         public async Task ActivateConditionNow(PatientConditions toActivate)
         {
-            _scenarioControl.ActivateConditionNow(toActivate);
+            await _scenarioControl.ActivateConditionNow(toActivate);
         }
 
         public void StorePatientCondition(PatientConditionDTO currCondition, PatientConditions condition)
@@ -574,31 +574,31 @@ namespace AltaLor.SDK.Scenario
 
             if (conToCopy.VitalsParametersId != null)
             {
-                conToCopy.VitalsParameters.VitalsParametersId = Guid.NewGuid();
+                conToCopy.VitalsParametersId = conToCopy.VitalsParameters.VitalsParametersId = Guid.NewGuid();
             }
 
             if (conToCopy.VitalsWaveformsId != null)
             {
-                conToCopy.VitalsWaveforms.VitalsWaveformsId = Guid.NewGuid();
+                conToCopy.VitalsWaveformsId = conToCopy.VitalsWaveforms.VitalsWaveformsId = Guid.NewGuid();
             }
 
             if (conToCopy.VitalsLabsAbg != null)
             {
-                conToCopy.VitalsLabsAbg.LabsAbgId = Guid.NewGuid();
+                conToCopy.VitalsLabsAbgId = conToCopy.VitalsLabsAbg.LabsAbgId = Guid.NewGuid();
             }
 
             if (conToCopy.VitalsLabsBio != null)
             {
-                conToCopy.VitalsLabsBio.LabsBioId = Guid.NewGuid();
+                conToCopy.VitalsLabsBioId = conToCopy.VitalsLabsBio.LabsBioId = Guid.NewGuid();
             }
 
             if (conToCopy.VitalsLabsHema != null)
             {
-                conToCopy.VitalsLabsHema.LabsHemaId = Guid.NewGuid();
+                conToCopy.VitalsLabsHemaId = conToCopy.VitalsLabsHema.LabsHemaId = Guid.NewGuid();
             }
             if (conToCopy.VitalsImagesId != null)
             {
-                conToCopy.VitalsImages.VitalsImagesId = Guid.NewGuid();
+                conToCopy.VitalsImagesId = conToCopy.VitalsImages.VitalsImagesId = Guid.NewGuid();
             }
             if (conToCopy.VentSettings != null)
             {
@@ -704,7 +704,7 @@ namespace AltaLor.SDK.Scenario
 
             OnDataReceived?.Invoke(new SDKDataReceivedEventArgs { Data = phase, CallType = "DbApiCall", MethodName = "AddPhase" });
 
-            phase.PatientConditions = _scenarioControl.CurrentScenario.PatientConditions;
+            phase.PatientConditions = new List<PatientConditions>();
 
             _scenarioControl.CurrentScenario.ScenarioPhases.Add(phase);
 
