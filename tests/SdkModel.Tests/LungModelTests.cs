@@ -96,9 +96,12 @@ public class LungModelTests
         Assert.Equal(5, Vr3("(spont_breath)", "spont_insp_pressure"));
         Assert.Equal(-5, ASLControl.localDevice.iModel.EffortProfile.Min(), 1);
 
-        // An effort of exactly "0" is taken as apnea, which reaches the device at once.
+        // An effort of exactly "0" is taken as apnea, which reaches the device at once; leaving it
+        // restores the effort set before.
         await g.LungModelHandler.SetParam("(spont_breath)", "Effort", "0");
         Assert.Equal(0, ASLControl.localDevice.iModel.EffortProfile.Min());
+        await g.LungModelHandler.SetApnea(false);
+        Assert.Equal(5, Vr3("(spont_breath)", "spont_insp_pressure"));
     }
 
     [Fact]

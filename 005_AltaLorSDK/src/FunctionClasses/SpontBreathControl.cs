@@ -196,15 +196,16 @@ public class SpontBreathControl
     {
         try
         {
-            _currentSpontBreath.SpontBreath.FirstOrDefault(param => param.Name == name).Value = value;
-            _currentSpontBreath.SpontBreath.FirstOrDefault(param => param.Name == name).BaseValue = value;
-
             // An Effort of exactly "0" is treated as apnea unless it comes from a cough. The
-            // string must match "0" exactly, so "0.0" does not count.
+            // string must match "0" exactly, so "0.0" does not count. Apnea is set before the
+            // value is written, so it saves the effort that clearing it restores.
             if (name == "Effort" && value == "0" && cough == false)
             {
                 await SetApnea(true);
             }
+
+            _currentSpontBreath.SpontBreath.FirstOrDefault(param => param.Name == name).Value = value;
+            _currentSpontBreath.SpontBreath.FirstOrDefault(param => param.Name == name).BaseValue = value;
         }
         catch (Exception e)
         {
