@@ -1,5 +1,6 @@
 using Xunit;
 using AltaLor.SDK.DataModels;
+using AltaLor.SDK.FunctionClasses.Helpers_and_Utils;
 using static SdkModel.Tests.SdkGraph;
 
 namespace SdkModel.Tests;
@@ -22,5 +23,21 @@ public class BreathEffortHandlerTests
         Assert.Equal(9, Vr3("(spont_breath)", "insp_rise"));
         var profile = (List<SpontBreathData.Data>)g.Events("SendBreathProfile").Last().Data;
         Assert.Equal(500 * 60 / 53, profile.Count);
+    }
+
+    [Fact]
+    public async Task AComputedFirstOrderEffortIsPublishedAsTheNewProfile()
+    {
+        await LungModelTests.Baseline(g);
+        var before = BreathEffortHandler.PressureProfile;
+        g.ClearEvents();
+
+        // The 50 ms timer runs the first-order generator.
+        BreathEffortHandler.ComputeEffort();
+
+        WaitFor(() => BreathEffortHandler.PressureProfile != before && g.Events("SendBreathProfile").Any());
+        var profile = (List<SpontBreathData.Data>)g.Events("SendBreathProfile").Last().Data;
+        Assert.Same(BreathEffortHandler.PressureProfile, profile);
+        Assert.Equal(500 * 60 / 15, profile.Count);
     }
 }

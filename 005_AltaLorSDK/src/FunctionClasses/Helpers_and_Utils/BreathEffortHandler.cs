@@ -494,6 +494,8 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
 
                 x = new double[SAMPLE_RATE_BASE * 5];
                 foreach (var t1 in x) { data.Add(new SpontBreathData.Data { Time = t1, Pressure = 0 }); }
+                PressureProfile = data;
+                NewBreathProfile?.Invoke(null, EventArgs.Empty);
                 return;
             }
 
@@ -617,6 +619,9 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils
             }
 
             var newDataArray = data;
+
+            PressureProfile = data;
+            NewBreathProfile?.Invoke(null, EventArgs.Empty);
 
             UpdateBreathFile(newDataArray);
             }
