@@ -24,7 +24,7 @@ public class VirtualVentilatorTests
         return frame["patientMechanics"]!.ToDictionary(m => (string)m["id"]!, m => (string)m["value"]!);
     }
 
-    private static double Plateau(string holdOutput) => (double)JObject.Parse(holdOutput)["pressureValue"]!;
+    private static double Plateau(string holdOutput) => (double)JObject.Parse(holdOutput)["PressureValue"]!;
 
     [Theory]
     [InlineData("vc_ac", "tidalVolume", 450, "tidalVolume", "450")]

@@ -5,9 +5,10 @@ using System.Text.Json.Serialization;
 public class HoldOutput
 {
 	/// <summary>
-	/// The serialized JSON names are PressureValue and Message, whatever the field names are.
+	/// The serialized JSON names are PressureValue and Message, whatever the field names are, with
+	/// either serializer (PulseInput writes it with Newtonsoft).
 	/// </summary>
-	[JsonPropertyName("PressureValue")] public double pressureValue = 0;
+	[JsonPropertyName("PressureValue"), Newtonsoft.Json.JsonProperty("PressureValue")] public double pressureValue = 0;
 
-	[JsonPropertyName("Message")] public string message = "";
+	[JsonPropertyName("Message"), Newtonsoft.Json.JsonProperty("Message")] public string message = "";
 }
