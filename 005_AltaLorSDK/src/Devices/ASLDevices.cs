@@ -443,7 +443,7 @@ namespace AltaLor.SDK.Devices
                             CLeftCompensated = model.LeftCompliances.c_s0_a1,
                             CRightCompensated = model.RightCompliances.c_s0_a1,
                             GasTemp = _currentAnalogData.AmbientTemperature,
-                            CylinderTemp = data1.PistonVolumePrimary,
+                            CylinderTemp = _currentAnalogData.PistonTemperatureSetting,
                             Pbaro = BAROMETRIC_BASE,
                             URC = model.Urc,
                             SamplePeriod = 0.002,

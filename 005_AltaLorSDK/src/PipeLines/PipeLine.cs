@@ -138,7 +138,7 @@ namespace AltaLor.SDK.PipeLines
                     CLeftCompensated = model.LeftCompliances.c_s0_a1,
                     CRightCompensated = model.RightCompliances.c_s0_a1,
                     GasTemp = _currentAnalogData.AmbientTemperature, 
-                    CylinderTemp = lungData.PistonVolumePrimary, 
+                    CylinderTemp = _currentAnalogData.PistonTemperatureSetting, 
                     Pbaro = BAROMETRIC_BASE, 
                     URC = model.Urc,
                     SamplePeriod = 0.002, 

@@ -825,7 +825,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
         /// </summary>
         /// <param name="processedData">Process data bulk - All values</param>
         /// <param name="indices">Link to data memeber in the indices</param>
-        /// <returns>true on completion</returns>
+        /// <returns>true on completion, false when the filtering or the breath-by-breath step throws</returns>
         public static async Task<bool> HandleData(ASLProcessedData processedData, ASLBreathIndices indices, List<VarsForAnalysis> varsForAnalysis)
         {
             // The mutex serializes breath-by-breath processing across callers. ReleaseMutex in the
@@ -844,6 +844,7 @@ namespace AltaLor.SDK.FunctionClasses.Helpers_and_Utils.Data_Processing
             }
             catch (Exception)
             {
+                return false;
             }
             finally
             {
