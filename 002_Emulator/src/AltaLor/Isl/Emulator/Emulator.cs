@@ -168,9 +168,10 @@ namespace AltaLor.Isl.Emulator
             var opts = LungSetOptionsMessage.Parser.ParseFrom(data);
 
             _log.Log(LogLevel.Information, "SetOptions: Change data rate divider to {0}", opts.DataRateDivider);
-            // Takes effect on the next model step; _divideCount is not reset here, so if it
-            // already exceeds the new divider no data is sent.
+            // Takes effect on the next model step, which is sent: the count restarts, so a divider
+            // lowered below the count reached so far still matches.
             DataRateDivider = opts.DataRateDivider;
+            _divideCount = 0;
         }
 
         private void SimpleCommand(byte[] data)
