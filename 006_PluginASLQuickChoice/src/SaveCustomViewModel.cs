@@ -178,7 +178,7 @@ namespace Plugin_ASLQuickChoice
                         _diseaseState.AffectedParameters.Add(
                             new AffectedParameters
                             {
-                                VariableID = _entities.Variables.Local.First(var => var.Name == variable.Key).VariableID,
+                                VariableID = variable_id,
                                 SevereValue = switch_on_value,
                                 StateID = this._diseaseState.StateID
                             });
@@ -253,7 +253,7 @@ namespace Plugin_ASLQuickChoice
                             _diseaseState.AffectedParameters.Add(
                                 new AffectedParameters
                                 {
-                                    VariableID = _entities.Variables.Local.First(var => var.Name == variable.Key).VariableID,
+                                    VariableID = variable_id,
                                     SevereValue = switch_on_value
                                 });
                         }

@@ -151,8 +151,7 @@ namespace Plugin_ASLQuickChoice
                 {
                     foreach (KeyValuePair<string, VariableData> variable in module.Value.Variables)
                     {
-                        // This uses the current culture, unlike the invariant parsing in
-                        // SaveCustomViewModel.
+                        // This uses the invariant culture, as SaveCustomViewModel's parsing does.
                         severe = ToDouble(variable.Value.Value);
 
                         //Get variable id from name and module name
@@ -172,7 +171,7 @@ namespace Plugin_ASLQuickChoice
                                     _diseaseState.AffectedParameters.Add(
                                         new AffectedParameters
                                         {
-                                            VariableID = entities.Variables.Local.First(var => var.Name == variable.Key).VariableID,
+                                            VariableID = variable_id,
                                             MildValue = severe,
                                             SevereValue = ToDouble(severity.GetNormValue(module.Key, variable.Key))
                                         });
@@ -181,7 +180,7 @@ namespace Plugin_ASLQuickChoice
                                     _diseaseState.AffectedParameters.Add(
                                         new AffectedParameters
                                         {
-                                            VariableID = entities.Variables.Local.First(var => var.Name == variable.Key).VariableID,
+                                            VariableID = variable_id,
                                             ModerateValue = severe,
                                             SevereValue = ToDouble(severity.GetNormValue(module.Key, variable.Key))
                                         });
@@ -190,7 +189,7 @@ namespace Plugin_ASLQuickChoice
                                     _diseaseState.AffectedParameters.Add(
                                         new AffectedParameters
                                         {
-                                            VariableID = entities.Variables.Local.First(var => var.Name == variable.Key).VariableID,
+                                            VariableID = variable_id,
                                             SevereValue = severe
                                         });
                                     break;

@@ -169,6 +169,8 @@ namespace PluginASLQuickChoice.Tests
         public void CustomStateIsSavedAndItsStageSetFromTheDifferenceToTheNormalVr3()
         {
             using var entities = new DiseaseStateEntities(QuickChoiceSide.ConnectionString);
+            // Another module holding a variable of the same name, listed first.
+            entities.Database.ExecuteSqlCommand("INSERT INTO Modules (ModuleID, Name) VALUES (3, '(other)'); INSERT INTO Variables (VariableID, Name, ModuleID) VALUES (0, 'r_trachea_in', 3)");
             entities.PatientTypes.Load();
             side.SetLung("(lung_model)", new[] { "r_trachea_in", "one_compartment" }, new[] { "20", "false" });
 
@@ -177,7 +179,7 @@ namespace PluginASLQuickChoice.Tests
             Assert.Equal(0, saved.Immutable);
             // Every variable the plug-in holds, at its current value; booleans as 1 and 0.
             Assert.Equal(21, saved.AffectedParameters.Count);
-            Assert.Equal(20, saved.AffectedParameters.Single(p => p.Variables.Name == "r_trachea_in").SevereValue);
+            Assert.Equal((20, "(lung_model)"), saved.AffectedParameters.Where(p => p.Variables.Name == "r_trachea_in").Select(p => (p.SevereValue, p.Variables.Modules.Name)).Single());
             Assert.Equal(0, saved.AffectedParameters.Single(p => p.Variables.Name == "one_compartment").SevereValue);
             Assert.Equal(15, saved.AffectedParameters.Single(p => p.Variables.Name == "breathing_rate").SevereValue);
 
