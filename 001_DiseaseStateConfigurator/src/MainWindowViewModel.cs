@@ -129,10 +129,11 @@ namespace DiseaseStateConfigurator
                     patientTypeStatesViewSource.Source = PatientTypeStates;
                 }
             }
-            else if (e.RemovedItems[0] is PatientType)
+            else if (e.RemovedItems[0] is PatientType && entities.Entry(e.RemovedItems[0]).State == EntityState.Deleted)
             {
-                // With nothing newly selected, the types that lost their selection are handled as
-                // deletions.
+                // With nothing newly selected, a type whose row the grid deleted is handled as a
+                // deletion; one merely deselected, or left behind when Refresh rebinds the grid,
+                // is not.
                 foreach (PatientType removed_type in e.RemovedItems)
                     RemoveType(removed_type);
             }
