@@ -417,7 +417,7 @@ namespace Plugin_ASLQuickChoice
                             }
                         }
 
-                        IFormatter formatter = new BinaryFormatter();
+                        IFormatter formatter = new BinaryFormatter { Binder = new StateModelBinder() };
                         Stream stream = new FileStream(completepathfile, FileMode.Open, System.IO.FileAccess.Read, FileShare.Read);
                         while (stream.Position != stream.Length)
                         {
