@@ -411,7 +411,7 @@ namespace AltaLor.SDK.PipeLines
 
             _currentAnalogData.PistonTemperatureSetting = analogData[4, 0] * 10 + 0;
             _currentAnalogData.Aux1 = analogData[5, 0];
-            _currentAnalogData.Aux1 = analogData[6, 0];
+            _currentAnalogData.Aux2 = analogData[6, 0];
         }
 
         /// <summary>
