@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
+using System.Runtime.Serialization;
 
 namespace ModelTransferUtility.Model
 {
@@ -108,4 +111,27 @@ namespace ModelTransferUtility.Model
     }
     
 
+    /// <summary>
+    /// Binds only the types that ExportModels writes to a .pat file; a file naming any other type
+    /// is refused instead of constructing it.
+    /// </summary>
+    public class StateModelBinder : SerializationBinder
+    {
+        // StateModel's parameters are an ObservableCollection, written with its list and monitor.
+        private static readonly Type[] Written =
+        {
+            typeof(StateModel), typeof(ParameterModel), typeof(ObservableCollection<ParameterModel>), typeof(List<ParameterModel>),
+            typeof(ObservableCollection<>).GetNestedType("SimpleMonitor", System.Reflection.BindingFlags.NonPublic).MakeGenericType(typeof(ParameterModel))
+        };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (!Written.Contains(type))
+            {
+                throw new SerializationException("A model file may not hold " + typeName + ".");
+            }
+            return type;
+        }
+    }
 }
